@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public enum FactionRelationship
+{
+	/// <summary>
+	/// Aggressive is 0, so an unset relationship reads as hostile.
+	/// </summary>
+	Aggressive,
+	Friendly
+}

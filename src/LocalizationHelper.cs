@@ -1,0 +1,8 @@
+// Adds helper for effects
+public class LocalizationHelper
+{
+    /// <summary>
+    /// Private constructor prevents instances.
+    /// </summary>
+    private LocalizationHelper() { }
+}

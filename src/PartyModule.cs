@@ -1,0 +1,15 @@
+using System;
+
+[Serializable]
+public class PartyModule : Module
+{
+    /// <summary>
+    /// Stored only; nothing in this module reads it.
+    /// </summary>
+    private PartyEvent partyEvent;
+
+    public void SetPartyEvent(PartyEvent partyEvent)
+    {
+        this.partyEvent = partyEvent;
+    }
+}

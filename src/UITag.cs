@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Only a flag; what reads clickable lies outside these files.
+/// </summary>
+public class UITag : MonoBehaviour
+{
+    public bool clickable = true;
+
+}
