@@ -134,10 +134,10 @@ public class BuildInfoPanel : MonoBehaviour
 
         // The icon is looked up by name, furniture first and construction second; a name found in
         // neither throws.
-        var description = FurnitureFactory.GetFurnitureDescription(iconName);
-        if (description != null)
+        var furnitureDescription = FurnitureFactory.GetFurnitureDescription(iconName);
+        if (furnitureDescription != null)
         {
-            iconImage.sprite = description.GetBigSprite();
+            iconImage.sprite = furnitureDescription.GetBigSprite();
         }
         else
         {

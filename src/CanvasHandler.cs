@@ -142,7 +142,7 @@ public class CanvasHandler : MonoBehaviour
     {
         if(interactionPanel.IsOpen())
         {
-            interactionPanel.HideInteractions();
+            interactionPanel.HideInteractions(false);
         }
     }
 

@@ -50,12 +50,12 @@ public class CharacterEquipmentPanel : MonoBehaviour {
     {
         // Both remove handlers rely on UpdateHuman having been called first; human is null until
         // then.
-        human.SetCurrentTask(new InteractionInfo(Interaction.TakeTool, human.GetInteractable()), false);
+        human.SetCurrentTask(new InteractionInfo(Interaction.TakeTool, human.GetInteractable(), null, false, InteractionPanel.GetInteractionDefaultPriority(Interaction.TakeTool)), false);
     }
 
     private void ArmorRemoveButtonClicked()
     {
-        human.SetCurrentTask(new InteractionInfo(Interaction.TakeClothes, human.GetInteractable()), false);
+        human.SetCurrentTask(new InteractionInfo(Interaction.TakeClothes, human.GetInteractable(), null, false, InteractionPanel.GetInteractionDefaultPriority(Interaction.TakeClothes)), false);
     }
 
     public void UpdateHuman(HumanAI human)
@@ -82,7 +82,7 @@ public class CharacterEquipmentPanel : MonoBehaviour {
                 // The empty slot sprite depends on mode: Task shows the no-tool sprite, any other
                 // mode shows the no-weapon sprite. Control mode is part of the change check for
                 // this reason.
-                equippedWeaponToolImage.overrideSprite = human.controlMode == ControlMode.Task ? noToolSprite : noWeaponSprite;
+                equippedWeaponToolImage.overrideSprite = human.controlMode == ControlMode.Civilian ? noToolSprite : noWeaponSprite;
                 equippedWeaponToolImage.color = equippedDefaultSpriteColor;
                 weaponDamageText.text = Localization.GetText("damage") + ":";
                 weaponDamageText.color = new Color(0.3f, 0.3f, 0.3f);
@@ -110,7 +110,7 @@ public class CharacterEquipmentPanel : MonoBehaviour {
             if (armorName == null)
             {
                 armorNameText.text = Localization.GetText("clothing");
-                equippedClothingArmorImage.overrideSprite = human.controlMode == ControlMode.Task ? noClothingSprite : noArmorSprite;
+                equippedClothingArmorImage.overrideSprite = human.controlMode == ControlMode.Civilian ? noClothingSprite : noArmorSprite;
                 equippedClothingArmorImage.color = equippedDefaultSpriteColor;
                 armorProtectionText.text = Localization.GetText("protection") + ":";
                 armorProtectionText.color = new Color(0.3f, 0.3f, 0.3f);

@@ -85,7 +85,7 @@ public class CharacterPanel : MonoBehaviour, EscapableMenu
 
     void UpdateControlMode()
     {
-        human.SetControlMode(controlModeButton.isPressed ? ControlMode.Combat : ControlMode.Task);
+        human.SetControlMode(controlModeButton.isPressed ? ControlMode.Combat : ControlMode.Civilian);
     }
 
     /// <summary>

@@ -184,8 +184,8 @@ public class CheatMenu : MonoBehaviour
             HumanAI activeHuman = humanManager.GetActiveHuman();
             if (activeHuman != null)
             {
-                // doEmote is false, so the colonist goes unconscious without the emote.
-                activeHuman.LoseConsciousness(doEmote: false);
+                // considerBlockTime is false, so the cheat knocks the colonist out even while blocked or asleep.
+                activeHuman.LoseConsciousness(considerBlockTime: false);
             }
         });
         dieButton.onClick.AddListener(() => {

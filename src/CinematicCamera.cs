@@ -133,7 +133,7 @@ public class CinematicCamera : MonoBehaviour, EscapableMenu
 
             if (isSettingAutoRotationTarget)
             {
-                autoRotationTarget = BuildRaycaster.GetRayHitPosition(false);
+                autoRotationTarget = BuildRaycaster.GetRayHitPosition(false, 0);
                 autoRotationTargetObject.transform.position = autoRotationTarget;
             }
 

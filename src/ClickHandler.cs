@@ -307,7 +307,7 @@ public class ClickHandler : MonoBehaviour
             if (hitGameObject != null && hitGameObject.GetComponent<HumanMonoBehaviour>() != null)
             {
                 HumanAI hitHuman = hitGameObject.GetComponent<HumanMonoBehaviour>().human;
-                bool belongsToPlayerFaction = hitHuman.faction.GetFactionType() == FactionType.Player || IngameDebugger.IsDebuggingEnabled();
+                bool belongsToPlayerFaction = hitHuman.faction.GetFactionType() == FactionType.Colony || IngameDebugger.IsDebuggingEnabled();
                 // Only living humans of the player faction can be selected, or any living human
                 // while debugging.
                 if (hitHuman.alive && belongsToPlayerFaction)

@@ -8,13 +8,9 @@ using UnityEngine.UI;
 /// means building with constructionDesc, otherwise a delete tool); currentBuildMode is the drag in
 /// progress and is None between mouse down and mouse up.
 /// </summary>
-public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
+public class ConstructionBuildComponent : BuildComponent, EscapableMenu
 {
-    public TutorialManager tutorialManager;
     public ConstructionManager constructionManager;
-    public BuildSelectPanel buildSelectPanel;
-    public Material ghostMaterial;
-    public Material redGhostMaterial;
 
     // construction building properties
     private ConstructionDescription constructionDesc;
@@ -94,7 +90,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
         // The indicator follows the hover cell; GetWallPoints, GetFloorPoints and the confirm
         // actions read the drag end back from these indicator positions, so they must be set
         // before those run.
-        GridPoint hoverPos = BuildRaycaster.GetBuildPosition(avoidPawnCollision: true);
+        GridPoint hoverPos = BuildRaycaster.GetBuildPosition(true, 0f);
         floorIndicator.transform.position = hoverPos.worldPos();
         wallIndicator.transform.position = hoverPos.worldPos();
 
@@ -271,7 +267,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
         }
     }
 
-    public bool CanSwitchToHuman()
+    public override bool CanSwitchToHuman()
     {
         return currentBuildMode == ConstructionBuildMode.None;
     }
@@ -399,7 +395,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
         SetConstruction(null);
     }
 
-    public bool HandleMouseDown()
+    public override bool HandleMouseDown()
     {
         // A drag already in progress ignores a second button press.
         if (currentBuildMode != ConstructionBuildMode.None)
@@ -425,7 +421,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
             }
             // The drag start is read here, after the mode switch; a build type other than floor or
             // wall sets a start without starting a drag.
-            initialPosition = BuildRaycaster.GetBuildPosition(avoidPawnCollision: true);
+            initialPosition = BuildRaycaster.GetBuildPosition(true, 0f);
             UIAudioSource.PlayAudioClip(UISound.ConstructionStart);
         } 
         else if(permanentBuildMode == ConstructionBuildMode.DestroyingFloor)
@@ -444,7 +440,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
         return true;
     }
 
-    public void HandleMouseUp()
+    public override void HandleMouseUp()
     {
         switch(permanentBuildMode)
         {
@@ -540,7 +536,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
     /// Right drag removes constructions of the selected type while building, without switching
     /// tools.
     /// </summary>
-    public void HandleRightMouseDown()
+    public override void HandleRightMouseDown()
     {
         if (currentBuildMode != ConstructionBuildMode.None || constructionDesc == null)
         {
@@ -572,7 +568,7 @@ public class ConstructionBuildComponent : MonoBehaviour, EscapableMenu
         initialPosition = new GridPoint(wallIndicator.transform.position);
     }
 
-    public void HandleRightMouseUp()
+    public override void HandleRightMouseUp()
     {
         HandleDeleteFinished();
     }

@@ -117,7 +117,7 @@ public class CrewSelectPanel : MonoBehaviour
         {
             // None is skipped so it gets no row; every other profession gets exactly one row, in
             // enum order.
-            if (profession != ProfessionType.None)
+            if (profession != ProfessionType.NoJob)
             {
                 var level = configuration.profession.GetProfessionLevel(profession);
 

@@ -55,7 +55,7 @@ public class DesignationComponent : MonoBehaviour
             return;
         }
 
-        GridPoint hoverPos = BuildRaycaster.GetBuildPosition(avoidPawnCollision: true);
+        GridPoint hoverPos = BuildRaycaster.GetBuildPosition(false, 0);
         designationIndicator.transform.position = hoverPos.worldPos();
 
         bool playStepSound = false;
@@ -120,7 +120,7 @@ public class DesignationComponent : MonoBehaviour
     private void StartDesignation(DesignationMode designationMode)
     {
         designationModeCurrent = designationMode;
-        initialPosition = BuildRaycaster.GetBuildPosition(avoidPawnCollision: true);
+        initialPosition = BuildRaycaster.GetBuildPosition(false, 0);
         UpdateColor();
         UIAudioSource.PlayAudioClip(UISound.ConstructionStart);
     }

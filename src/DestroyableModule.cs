@@ -76,7 +76,7 @@ public class DestroyableModule : Module
 			// destroying one.
 			if (parent.faction != null)
 			{
-				if (parent.faction.GetFactionType() == Faction.FactionType.Player)
+				if (parent.faction.GetFactionType() == FactionType.Colony)
 				{
 					NotificationPanel.ShowNotification(NotificationMessage.Fight, parent, false);
 				}

@@ -25,7 +25,7 @@ public class TimedEffect : Effect
             case Type.LegBroken:
                 // A broken limb cancels whatever the colonist was doing; a merely hurt limb does
                 // not.
-                human.ClearInteractions();
+                human.ClearInteractions(false);
                 NotificationPanel.ShowNotification( NotificationMessage.LegBroken, human );
                 break;
 
@@ -34,7 +34,7 @@ public class TimedEffect : Effect
                 break;
 
             case Type.ArmBroken:
-                human.ClearInteractions();
+                human.ClearInteractions(false);
                 NotificationPanel.ShowNotification( NotificationMessage.ArmBroken, human );
                 break;
 

@@ -109,7 +109,7 @@ public class EquipmentSet
         }
 
         //Complete tutorial part
-        if( human.faction.GetFactionType() == Faction.FactionType.Player )
+        if( human.faction.GetFactionType() == FactionType.Colony )
             human.humanManager.GetComponent<TutorialManager>().HasEquippedSomething();
         // Set last, after the floor and storage copies have been removed.
         equipment.SetWornByHuman( human );

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Pathfinding;
 
 /// <summary>
 /// Furniture is first placed as a ghost, then built; building adds its wealth to the total, and

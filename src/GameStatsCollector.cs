@@ -263,7 +263,7 @@ public class GameStatsCollector : MonoBehaviour
                 humanPackage.hunger = human.hunger;
                 humanPackage.energy = human.energy;
                 humanPackage.conscious = human.conscious;
-                if (human.faction.GetFactionType() == FactionType.Settlers)
+                if (human.faction.GetFactionType() == FactionType.Colony)
                 {
                     humanPackage.foodExpectation = !human.expectations.foodExpectation.IsActive(human) ||
                                                    human.expectations.foodExpectation.IsSatisfied(human);

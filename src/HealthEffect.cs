@@ -234,7 +234,7 @@ public class HealthEffect : Effect
 
     public override void Start(HumanAI human)
     {
-        if(human.faction.GetFactionType() == FactionType.Colonists)
+        if(human.faction.GetFactionType() == FactionType.Colony)
         {
             switch(this.type)
             {

@@ -538,7 +538,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
         // or energy under 0.2 scales it down linearly. The third is distance: it goes from 1 at
         // distance 0 to 0.5 at 60 units or more. Example: relaxing with hunger 0.1 at 30 units
         // gives 1 × 0.5 × 0.75 = 0.375.
-        if (potentialPartner.faction.GetFactionRelationship(faction) == FactionRelationship.Unfriendly || this == potentialPartner || idleInteractionForbiddenTimer > 0)
+        if (potentialPartner.faction.GetFactionRelationship(faction) == FactionRelationship.Aggressive || this == potentialPartner || idleInteractionForbiddenTimer > 0)
 		{
             return 0;
 		}
@@ -1370,7 +1370,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
 
     public bool WillWorkAutomatically()
     {
-        return controlMode == ControlMode.Job && this.wontWorkReasons.Count == 0 && CanWork() && CanWalk() && !IsLockedUp() && !IsPartying(); 
+        return controlMode == ControlMode.Civilian && this.wontWorkReasons.Count == 0 && CanWork() && CanWalk() && !IsLockedUp() && !IsPartying(); 
     }
 	
 	public bool IsLazy()
@@ -2226,7 +2226,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
 
     public HumanAI SearchForTalkPartner()
     {
-        var nearbyFriends = faction.GetHumans().Where(x => x.GetInteractable().GetInteractions(this).Any(y => y.interaction == Interaction.Talk)).OrderByDescending(x => x.GetTalkativeScore(this));
+        var nearbyFriends = faction.GetHumans().Where(x => x.GetInteractable().GetInteractions(this, true).Any(y => y.interaction == Interaction.Talk)).OrderByDescending(x => x.GetTalkativeScore(this));
         if (nearbyFriends.Count() == 0)
         {
             return null;
@@ -2289,7 +2289,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
         foreach (Vector3 tryPosition in Helper.GetNearbyPositionsOnFloor(position, distance))
         {
             var newWorldTarget = new WorldTarget(tryPosition);
-            if (newWorldTarget.GetPossibleInteractions(this).Contains(interaction))
+            if (newWorldTarget.GetPossibleInteractions(this, true).Contains(interaction))
             {
                 // there shouldn't be other humans nearby
                 if (distanceToOtherHumans >= 0 && !humanManager.GetHumans().All(x => x == this || (x.GetPosition() - position).sqrMagnitude > distSquared))

@@ -107,7 +107,7 @@ public class HumanInteractable : Interactable
 				{
 					if (this.human.equipmentSet.HasSomeEquipment())
 					{
-						yield return new InteractionRestricted(Interaction.RemoveEquipment, null);
+						yield return new InteractionRestricted(Interaction.RemoveEquipment);
 					}
 				}
 
@@ -149,13 +149,13 @@ public class HumanInteractable : Interactable
 						{
 							if (!this.human.IsLockedUp())
 							{
-								yield return new InteractionRestricted(Interaction.CarryToBed, null);
+								yield return new InteractionRestricted(Interaction.CarryToBed);
 							}
 						}
 						else
 						{
-							yield return new InteractionRestricted(Interaction.Talk, null);
-							yield return new InteractionRestricted(Interaction.Hug, null);
+							yield return new InteractionRestricted(Interaction.Talk);
+							yield return new InteractionRestricted(Interaction.Hug);
 						}
 					}
 
@@ -167,7 +167,7 @@ public class HumanInteractable : Interactable
 					}, false, true, default(Vector3));
 					if (this.human.IsHelpless() && !this.human.IsLockedUp() && hasCell != null)
 					{
-						yield return new InteractionRestricted(Interaction.LockUp, null);
+						yield return new InteractionRestricted(Interaction.LockUp);
 					}
 
 					InteractionRestriction pacifistRestriction = new InteractionRestrictionTrait(TraitType.Pacifist, true);
@@ -189,7 +189,7 @@ public class HumanInteractable : Interactable
 				else
 				{
 					// The dead get only Bury, whatever their faction.
-					yield return new InteractionRestricted(Interaction.Bury, null);
+					yield return new InteractionRestricted(Interaction.Bury);
 				}
 			}
 		}

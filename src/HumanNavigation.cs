@@ -137,9 +137,9 @@ public class HumanNavigation
             {
                 // Walls on a link are destroyed when an interaction is running; either way the
                 // link is completed and the agent warped back to where the human stands.
-                if (human.GetCurrentInteraction() != Interaction.None)
+                if (human.GetCurrentInteraction() != Interaction.NoInteraction)
                 {
-                    human.SetCurrentTask(new InteractionInfo(Interaction.Destroy, wall.GetInteractable(), issuedByAI: human.GetCurrentInteractionInfo().issuedByAI, priority: human.GetCurrentInteractionInfo().priority), false);
+                    human.SetCurrentTask(new InteractionInfo(Interaction.Destroy, wall.GetInteractable(), restrictions: null, issuedByAI: human.GetCurrentInteractionInfo().issuedByAI, priority: human.GetCurrentInteractionInfo().priority), false);
                     this.EnableAgent(false);
                     agent.CompleteOffMeshLink();
                     agent.Warp(human.GetPosition());

@@ -69,7 +69,7 @@ public class HumanPersonalInfo
         liveEventYoung = youngPossibilities.ToList()[(Random.Range(0, youngPossibilities.Count()))];
 
         // How was life when older?
-        int wiseChance = liveEventYoung == LiveEventYoung.ChildhoodDumbass ? 0 : (liveEventYoung == LiveEventYoung.ChildhoodGenius ? 3 : 1);
+        int wiseChance = liveEventYoung == LiveEventYoung.ChildhoodDumbass ? 0 : (liveEventYoung == LiveEventYoung.ChildhoodProdigy ? 3 : 1);
 
         List<KeyValuePair<LiveEventOlder, int>> olderEventFrequency = new List<KeyValuePair<LiveEventOlder, int>>()
         {

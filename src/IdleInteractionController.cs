@@ -39,7 +39,7 @@ public class IdleInteractionController : InteractionController
             if(positionControlModule == null) return null;
 
             var furniture = positionControlModule.parent;
-            if(!furniture.GetInteractable().GetPossibleInteractions(human).Contains(Interaction.Sit)) return null;
+            if(!furniture.GetInteractable().GetPossibleInteractions(human, true).Contains(Interaction.Sit)) return null;
             return new InteractionInfo(Interaction.Sit, furniture.GetInteractable(), null, true, interactionPriority);
         }
 

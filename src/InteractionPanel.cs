@@ -72,7 +72,7 @@ public class InteractionPanel : MonoBehaviour
 
         // This keeps one entry per distinct interaction. Its restriction data comes from whichever
         // selected human listed it first, and that data is what a click later issues.
-        var interactionOptions = humansToInteract.SelectMany(x => currentInteractable.GetInteractions(x)).GroupBy(x => x.interaction).Select(group => group.First()).ToList();
+        var interactionOptions = humansToInteract.SelectMany(x => currentInteractable.GetInteractions(x, false)).GroupBy(x => x.interaction).Select(group => group.First()).ToList();
 
         if (interactionOptions.Count == 0)
             return false;
@@ -89,7 +89,7 @@ public class InteractionPanel : MonoBehaviour
         {
             // An option is drawn as available if at least one selected human is not restricted
             // from it.
-            bool isInteractionPossible = humansToInteract.Any(x => !interactionRestricted.IsRestricted(currentInteractable, x));
+            bool isInteractionPossible = humansToInteract.Any(x => !interactionRestricted.IsRestricted(currentInteractable, x, false));
 
             float startProg = ((float)i) / interactionOptions.Count;
 
@@ -224,9 +224,9 @@ public class InteractionPanel : MonoBehaviour
                     {
                         // Only humans who can currently perform the interaction get the order. The
                         // others in the selection keep their tasks.
-                        if (currentInteractable.GetPossibleInteractions(humanToInteract).Contains(targetInteraction))
+                        if (currentInteractable.GetPossibleInteractions(humanToInteract, false).Contains(targetInteraction))
                         {
-                            var interactionInfo = new InteractionInfo(targetInteraction, currentInteractable, restrictions: targetInteractionOption.interactionRestricted.restrictions, priority: GetInteractionDefaultPriority(targetInteraction));
+                            var interactionInfo = new InteractionInfo(targetInteraction, currentInteractable, issuedByAI: false, restrictions: targetInteractionOption.interactionRestricted.restrictions, priority: GetInteractionDefaultPriority(targetInteraction));
                             // Holding the multiple-orders key queues the task. Otherwise it
                             // replaces all existing orders.
                             if (CustomInput.GetButton(Keybinding.MultipleOrders))
@@ -237,7 +237,7 @@ public class InteractionPanel : MonoBehaviour
                             else
                             {
                                 // Clear previous interactions
-                                humanToInteract.ClearInteractions();
+                                humanToInteract.ClearInteractions(true);
                                 humanToInteract.SetCurrentTask(interactionInfo);
                                 // This stops the human's decision maker from overriding the new
                                 // order right away.
@@ -273,7 +273,7 @@ public class InteractionPanel : MonoBehaviour
             {
                 // Hover colouring and the reason text judge restrictions against the first
                 // selected human only.
-                bool isRestricted = interactionOption.interactionRestricted.IsRestricted(currentInteractable, humansToInteract.First());
+                bool isRestricted = interactionOption.interactionRestricted.IsRestricted(currentInteractable, humansToInteract.First(), false);
 
                 if (interactionOption.panelObject == newLastSelectedPanelObject && !isRestricted)
                     interactionOption.panelObject.GetComponent<Image>().color = new Color(0.592f, 0.503f, 0, 1);
@@ -284,7 +284,7 @@ public class InteractionPanel : MonoBehaviour
                     interactionOption.panelObject.GetComponent<Image>().color = new Color(0.5f, 0.5f, 0.5f, 1);
                     if (interactionOption.panelObject == newLastSelectedPanelObject)
                     {
-                        string restrictionReason = interactionOption.interactionRestricted.GetRestrictionReason(currentInteractable, humansToInteract.First());
+                        string restrictionReason = interactionOption.interactionRestricted.GetRestrictionReason(currentInteractable, humansToInteract.First(), false);
                         interactionOption.textObject.GetComponent<Text>().text = restrictionReason;
                     }
                     else

@@ -1,4 +1,3 @@
-using Helpers;
 
 [System.Serializable]
 public class InteractionRestrictionResearchNecessary : InteractionRestriction

@@ -79,7 +79,7 @@ public class MessagePanel : MonoBehaviour, ModalElement {
 				backgroundPanel.SetActive( false );
 			}
 
-			if ( trackObject is HumanAI && ( trackObject as HumanAI ).faction.GetFactionType() == Faction.Type.PLAYER ) {
+			if ( trackObject is HumanAI && ( trackObject as HumanAI ).faction.GetFactionType() == FactionType.Colony ) {
 				if ( ( trackObject as HumanAI ).alive ) {
 					// Select human.
 					GameObject.FindWithTag( "WorldScripts" ).GetComponent<HumanManager>().SwitchActiveHuman( trackObject as HumanAI, false );

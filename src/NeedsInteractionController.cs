@@ -24,12 +24,12 @@ public class NeedsInteractionController : InteractionController
     public InteractionInfo GetInteractionProposal(HumanAI human)
     {
         // Eat
-        if(human.hunger < 0.2f && (human.faction.GetFactionType() != FactionType.Colonists || GameState.Instance.GetResource(Resource.FoodRawEdible) + GameState.Instance.GetResource(Resource.FoodCooked) >= human.GetNecessaryFoodAmount()))
+        if(human.hunger < 0.2f && (human.faction.GetFactionType() != FactionType.Colony || GameState.Instance.GetResource(Resource.FoodRawEdible) + GameState.Instance.GetResource(Resource.FoodCooked) >= human.GetNecessaryFoodAmount()))
         {
             if(eatForbiddenTimer == 0 && !human.IsLockedUp())
             {
                 Interactable interactable;
-                if(human.faction.GetFactionType() == FactionType.Colonists)
+                if(human.faction.GetFactionType() == FactionType.Colony)
                     interactable = human.expectations.foodExpectation.SelectBestFoodContainer(human.SearchForInteractablesWithInteraction(Interaction.Eat, 90), human);
                 else                
                     interactable = human.SearchForInteractableWithInteraction(Interaction.Eat, 50);
@@ -49,7 +49,7 @@ public class NeedsInteractionController : InteractionController
             {
                 // The owned bed wins only if it offers Sleep to this human and is probably
                 // reachable.
-                if(human.GetOwnedStuff(OwnershipCategory.Bed) != null && human.GetOwnedStuff(OwnershipCategory.Bed).parent.GetInteractable().GetPossibleInteractions(human).Contains(Interaction.Sleep) && human.humanNavigation.IsInteractableProbablyReachable(human.GetOwnedStuff(OwnershipCategory.Bed).parent.GetID()))
+                if(human.GetOwnedStuff(OwnershipCategory.Bed) != null && human.GetOwnedStuff(OwnershipCategory.Bed).parent.GetInteractable().GetPossibleInteractions(human, true).Contains(Interaction.Sleep) && human.humanNavigation.IsInteractableProbablyReachable(human.GetOwnedStuff(OwnershipCategory.Bed).parent.GetID()))
                     interactableToSleepIn = human.GetOwnedStuff(OwnershipCategory.Bed).parent.GetInteractable();
                 else
                 {
@@ -91,7 +91,7 @@ public class NeedsInteractionController : InteractionController
                 // Each abort blocks only its own need; all three sleep variants share one timer.
                 eatForbiddenTimer = 80; break;
             case Interaction.Sleep:
-            case Interaction.SleepOnBench:
+            case Interaction.SleepUntilHealthy:
             case Interaction.SleepOnGround:
                 sleepForbiddenTimer = 80; break;
             case Interaction.TakeHealingPotion:

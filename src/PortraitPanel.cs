@@ -155,7 +155,7 @@ public class PortraitPanel : MonoBehaviour
 			expectationImage.GetComponent<TooltipHoverable>().Init(Localization.GetText("expectations"), expectationText);
 		}
 
-		maskBackgroundPanel.color = human.controlMode == Human.ControlMode.Civilian ? maskBackgroundCivilianModeColor : maskBackgroundCombatModeColor;
+		maskBackgroundPanel.color = human.controlMode == ControlMode.Civilian ? maskBackgroundCivilianModeColor : maskBackgroundCombatModeColor;
 		// At 30 health out of 60 maximum, the frame is half full.
 		lifeFrame.fillAmount = human.health / human.maxHealth;
 		// Recorded last so both tooltip checks above compare against the previous frame's state.

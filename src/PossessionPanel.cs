@@ -71,7 +71,7 @@ public class PossessionPanel : MonoBehaviour
 		}
 
 		gridPanel.SetTooltipTexts(x => new Pair<string, string>(((FurniturePossession)x).GetPossessionStandardText(false, human.gender), ""));
-		gridPanel.SetIconBackgrounds(iconObject => human.possessionSet.IsStandardFulfilled((FurniturePossession)iconObject.idObject) ? new Color(0.5f, 0.47f, 0.4f) : new Color(0.713f, 0.227f, 0.249f));
+		gridPanel.SetIconBackgrounds(iconObject => human.possessionSet.IsStandardFulfilled((FurniturePossession)iconObject.idObject, false) ? new Color(0.5f, 0.47f, 0.4f) : new Color(0.713f, 0.227f, 0.249f));
 
 		// This does not raise the callback, so showing a colonist never writes their pay level
 		// back.

@@ -1,4 +1,3 @@
-using Pathfinding;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -104,7 +103,7 @@ public class ProductionModule : Module
 
         var interactionRestrictions = new List<InteractionRestriction>();
 
-        if (requiredSkillParsed != Skill.NONE)
+        if (requiredSkillParsed != Skill.Undefined)
         {
             interactionRestrictions.Add(new InteractionRestrictionSkill(requiredSkillParsed));
         }
@@ -127,7 +126,7 @@ public class ProductionModule : Module
         // only player interactions
         if (PlayerCanChangeProduction())
         {
-            yield return new InteractionRestricted(Interaction.GiveProductionOrders, null);
+            yield return new InteractionRestricted(Interaction.GiveProductionOrders);
         }
     }
 

@@ -185,7 +185,7 @@ public class Profession
 	public List<InteractionRestricted> GetInteractions(HumanAI human)
 	{
 		List<InteractionRestricted> interactions = new List<InteractionRestricted>();
-		if (human.faction.GetFactionType() != FactionType.Player)
+		if (human.faction.GetFactionType() != FactionType.Colony)
 		{
 			return interactions;
 		}

@@ -26,6 +26,6 @@ public class RemovableModule : Module
 
     public override IEnumerable<InteractionRestricted> GetInteractions(HumanAI actor, bool issuedByAI, bool objectInteraction)
     {
-        yield return new InteractionRestricted(Interaction.Remove, null);
+        yield return new InteractionRestricted(Interaction.Remove);
     }
 }

@@ -38,7 +38,7 @@ public class ResourceModule : Module
     {
         // NONE doubles as "not yet looked up", so the lookup runs lazily and again whenever the
         // name maps to NONE.
-        if (resource == Resource.NONE)
+        if (resource == Resource.None)
         {
             resource = GameState.GetResourceByString(this.resourceName);
         }
@@ -90,7 +90,7 @@ public class ResourceModule : Module
 
         var interactionRestrictions = new List<InteractionRestriction>();
 
-        if (requiredSkillParsed != Skill.NONE)
+        if (requiredSkillParsed != Skill.Undefined)
         {
             interactionRestrictions.Add(new InteractionRestrictionSkill(requiredSkillParsed));
         }

@@ -47,7 +47,7 @@ public class SitModule : Module
         if (!onlyForPositionControlledHumans 
             || (posc != null && posc.GetOccupant() == actor))
         {
-            yield return new InteractionRestricted(Interaction.Sit, null);
+            yield return new InteractionRestricted(Interaction.Sit);
         }
     }
 

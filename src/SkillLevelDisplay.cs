@@ -23,7 +23,7 @@ public class SkillLevelDisplay : MonoBehaviour
 	public void UpdateUI(ProfessionType type, int level)
 	{
 		// A Null profession hides all stars.
-		if (type == ProfessionType.Null)
+		if (type == ProfessionType.NoJob)
 		{
 			image1.gameObject.SetActive(false);
 			image2.gameObject.SetActive(false);

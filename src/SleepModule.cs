@@ -43,7 +43,7 @@ public class SleepModule : Module
 
         // Enemies get nothing from a furniture with an enemy home module, apart from any
         // CarryToBed already yielded.
-        if (actor.faction.GetFactionType() == Faction.Type.Enemy && parent.GetModule<EnemyHomeModule>() != null)
+        if (actor.faction.GetFactionType() == FactionType.Goblins && parent.GetModule<EnemyHomeModule>() != null)
         {
             yield break;
         }
@@ -58,11 +58,11 @@ public class SleepModule : Module
             }
         }
 
-        yield return new InteractionRestricted(Interaction.Sleep, null);
+        yield return new InteractionRestricted(Interaction.Sleep);
 
         if (!actor.IsFullyHealthy())
         {
-            yield return new InteractionRestricted(Interaction.SleepUntilHealthy, null);
+            yield return new InteractionRestricted(Interaction.SleepUntilHealthy);
         }
     }
 
@@ -85,7 +85,7 @@ public class SleepModule : Module
         }
 
         // The carried person is given a task to sleep here until healthy.
-        objectInteractable.GetPrimaryHolder<HumanAI>().SetCurrentTask(new InteractionInfo(Interaction.SleepUntilHealthy, this.parent.GetInteractable()));
+        objectInteractable.GetPrimaryHolder<HumanAI>().SetCurrentTask(new InteractionInfo(Interaction.SleepUntilHealthy, this.parent.GetInteractable(), null, true, 80));
 
         return true;
     }

@@ -52,7 +52,7 @@ public class Smiley : MonoBehaviour
 	public void TriggerHappy()
 	{
 		// Only living player colonists show moods.
-		if (targetHuman.faction.GetFactionType() != Faction.FactionType.Player || !targetHuman.alive)
+		if (targetHuman.faction.GetFactionType() != FactionType.Colony || !targetHuman.alive)
 		{
 			return;
 		}
@@ -66,7 +66,7 @@ public class Smiley : MonoBehaviour
 
 	public void TriggerSad()
 	{
-		if (targetHuman.faction.GetFactionType() != Faction.FactionType.Player || !targetHuman.alive)
+		if (targetHuman.faction.GetFactionType() != FactionType.Colony || !targetHuman.alive)
 		{
 			return;
 		}

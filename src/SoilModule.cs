@@ -152,7 +152,7 @@ public class SoilModule : Module, SeasonChangeObserver
 		{
 			case PlantStage.NoPlant:
 				var sowRestrictions = new List<InteractionRestriction> { resourceRestriction, seasonRestriction };
-				if(requiredSowingSkill != Skill.None)
+				if(requiredSowingSkill != Skill.Undefined)
 					sowRestrictions.Add(new InteractionRestrictionSkill(requiredSowingSkill));
 				// Not enough time left to grow before a season in which the plant dies.
 				if(timeToGrow + timeToGrowDeviation + 30 > SeasonManager.GetTimeUntilSeasonChange() &&

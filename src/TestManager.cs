@@ -696,7 +696,7 @@ public class ResearchProductionTest : Test
         var loadedFurniture = FurnitureFactory.GetConstructableFurniture().First(x => x.GetID() == marketID);
         // The reloaded construction site is looked up by ID because the objects from before the
         // save were replaced.
-        loadedHuman.SetCurrentTask(new InteractionInfo(Interaction.Construct, loadedFurniture.GetInteractable()));
+        loadedHuman.SetCurrentTask(new InteractionInfo(Interaction.Construct, loadedFurniture.GetInteractable(), null, false, InteractionPanel.GetInteractionDefaultPriority(Interaction.Construct)));
 
 
         while(!loadedFurniture.IsBuilt())

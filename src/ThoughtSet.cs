@@ -44,7 +44,7 @@ public class ThoughtSet
     public ThoughtSet(HumanAI human)
     {
         thoughts = new List<Thought>();
-        AddThought(new TimedThought(Thought.Type.NewColony), null);
+        AddThought(new TimedThought(Thought.Type.NewColony, null), null);
 
         ResetTimeUntilNegativeMoodGoesOff();
     }

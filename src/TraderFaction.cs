@@ -27,7 +27,7 @@ public class TraderFaction : Faction, VisitorFaction
     {
         switch (faction.GetFactionType()) 
         {
-            case FactionType.Player:
+            case FactionType.Colony:
                 return wasAttackedByColony ? FactionRelationship.Aggressive : FactionRelationship.Friendly;
 
             case FactionType.Goblins:
@@ -82,7 +82,7 @@ public class TraderFaction : Faction, VisitorFaction
         // conscious.
         if (!isLeaving && !wasAttackedByColony && interactionTargetHuman.conscious)
         {
-            interactions.Add(new InteractionRestricted(Interaction.Trade, null));
+            interactions.Add(new InteractionRestricted(Interaction.Trade));
         }
         return interactions;
     }

@@ -100,7 +100,7 @@ public class TraitSet
 
     /// <summary>
     /// Clears the traits, then rolls 2 or 3 of them (the upper bound of Next is exclusive), for
-    /// HumanType.Human only. Other types get no traits and the points come back unchanged. There
+    /// HumanType.Colonist only. Other types get no traits and the points come back unchanged. There
     /// are at most 20 draws, so fewer traits can result. Each accepted trait's points are added to
     /// the returned total.
     /// </summary>
@@ -108,7 +108,7 @@ public class TraitSet
     {
         traits.Clear();
 
-        if (humanType != HumanType.Human)
+        if (humanType != HumanType.Colonist)
         {
             return points;
         }
@@ -121,7 +121,7 @@ public class TraitSet
             if (traits.Count >= traitCount) break;
 
             TraitType trait = (TraitType)values.GetValue(random.Next(values.Length));
-            bool condition = !traits.Contains(trait) && trait != TraitType.None;
+            bool condition = !traits.Contains(trait);
             // A drawn Limping is dropped 40% of the time, which makes it rarer than other traits.
             if (trait == TraitType.Limping && UnityEngine.Random.Range(0f, 1f) < 0.4f)
                 condition = false;
@@ -187,13 +187,13 @@ public class TraitSet
     public void RemoveTrait(TraitType trait, HumanAI human)
     {
         traits.Remove(trait);
-        human.onShouldUpdateUI(human);
+        human.onShouldUpdateUI.Invoke(human);
     }
 
     public void AddTrait(TraitType trait, HumanAI human)
     {
         traits.Add(trait);
-        human.onShouldUpdateUI(human);
+        human.onShouldUpdateUI.Invoke(human);
     }
 
     /// <summary>

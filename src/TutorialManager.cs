@@ -139,7 +139,7 @@ public class TutorialManager : MonoBehaviour {
         // either way.
         if(GetComponent<HumanManager>().colonyFaction.GetLivingHumans().Count() < 4 && GetComponent<AttentionManager>().IsAttentionDrawn() == false) {
             if(FurnitureFactory.GetConstructableFurniture().FirstOrDefault<Furniture>((Furniture x) => x.GetModule<AttentionModule>() != null) == null) {
-                NotificationItem bonfireNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedToBuildBonfire, null, shortMessage:false);
+                NotificationItem bonfireNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedToBuildBonfire, null);
                 if(bonfireNotification != null) {
                     notificationItems.Add(bonfireNotification);
                 }
@@ -150,7 +150,7 @@ public class TutorialManager : MonoBehaviour {
         if(GetComponent<HumanManager>().colonyFaction.GetLivingHumans().Count() < 3 && GetComponent<AttentionManager>().IsAttentionDrawn()) {
             HumanAI humanWithUnfulfilledExpectations = GetComponent<HumanManager>().colonyFaction.GetLivingHumans().FirstOrDefault<HumanAI>(x => !x.expectations.IsReadyForImmigrants(x));
             if(humanWithUnfulfilledExpectations != null) {
-                NotificationItem expectationsNotification = NotificationPanel.ShowNotification(NotificationMessage.UnfulfilledExpectations, humanWithUnfulfilledExpectations, shortMessage:true);
+                NotificationItem expectationsNotification = NotificationPanel.ShowNotification(NotificationMessage.UnfulfilledExpectations, humanWithUnfulfilledExpectations);
                 if(expectationsNotification != null) {
                     notificationItems.Add(expectationsNotification);
                 }
@@ -161,7 +161,7 @@ public class TutorialManager : MonoBehaviour {
         if(!ResearchManager.Instance.IsAllUnlocked()) {
             // Asks for a bookstand when nothing under construction produces "scienceCrystal".
             if(!FurnitureFactory.GetConstructableFurniture().Any<Furniture>((Furniture x) => x.GetModule<ProductionModule>() != null && x.GetModule<ProductionModule>().GetOutputs().Contains("scienceCrystal"))) {
-                NotificationItem bookstandNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedBookstand, null, shortMessage:false);
+                NotificationItem bookstandNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedBookstand, null);
                 if(bookstandNotification != null) {
                     notificationItems.Add(bookstandNotification);
                     // Each check returns only when the notification was really shown, so a null
@@ -172,7 +172,7 @@ public class TutorialManager : MonoBehaviour {
         }
 
         if(!ResearchManager.Instance.IsAllUnlocked() && ResearchManager.Instance.GetCurrentResearch() == null) {
-            NotificationItem selectResearchNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedToSelectResearch, null, shortMessage:false);
+            NotificationItem selectResearchNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedToSelectResearch, null);
             if(selectResearchNotification != null) {
                 notificationItems.Add(selectResearchNotification);
                 return;
@@ -180,7 +180,7 @@ public class TutorialManager : MonoBehaviour {
         }
 
         if(ResearchManager.Instance.GetCurrentResearch() != null && GameState.Instance.GetResource(Resource.Crystal) < 1) {
-            NotificationItem crystalsNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedCrystals, null, shortMessage:false);
+            NotificationItem crystalsNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedCrystals, null);
             if(crystalsNotification != null) {
                 notificationItems.Add(crystalsNotification);
                 return;
@@ -190,7 +190,7 @@ public class TutorialManager : MonoBehaviour {
         // Asks for analysis only at the very start: a research picked, crystals held, no progress
         // and nothing unlocked.
         if(ResearchManager.Instance.GetCurrentResearch() != null && GameState.Instance.GetResource(Resource.Crystal) > 0 && ResearchManager.Instance.GetCurrentResearchProgress() == 0 && ResearchManager.Instance.IsNoneUnlocked()) {
-            NotificationItem analyzeNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedToAnalyzeCrystals, null, shortMessage:false);
+            NotificationItem analyzeNotification = NotificationPanel.ShowNotification(NotificationMessage.NeedToAnalyzeCrystals, null);
             if(analyzeNotification != null) {
                 notificationItems.Add(analyzeNotification);
                 return;

@@ -279,7 +279,7 @@ public class InteractionWish : Wish {
             case Type.GetProfession:
                 // The fulfilled flag is set once and never cleared here, so losing the job or bed
                 // afterwards does not undo the wish.
-                if (human.profession.type != ProfessionType.None) {
+                if (human.profession.type != ProfessionType.NoJob) {
                     fulfilled = true;
                 }
                 break;
@@ -411,9 +411,9 @@ public class InteractionWish : Wish {
             return;
         var constructionManager = GameObject.FindGameObjectWithTag("WorldScripts").GetComponent<ConstructionManager>();
         // hack to make furniture sets easier
-        if (furniturePossession.category == OwnershipCategory.Pet) {
+        if (furniturePossession.category == FurniturePossession.Category.None) {
             if (furniture.furnitureName == furniturePossession.specificName
-                && furniture.faction.GetFactionType() == FactionType.Player
+                && furniture.faction.GetFactionType() == FactionType.Colony
                 && furniturePossession.IsFurnitureAtLocation(new GridPoint(furniture.GetPosition(),true), human)) {
                 fulfilled = true;
             }

@@ -268,7 +268,7 @@ public class WishManager {
 		}
 
 		// profession wishes
-		if ( human.profession.type  == ProfessionType.NoProfession) {
+		if ( human.profession.type  == ProfessionType.NoJob) {
 			simpleWishes.Add( new Pair<Wish, float>( new BasicWish( BasicWish.Type.GetProfession, 15, human ), 3.0f ) );
 		} else if( human.profession.GetProfessionLevel( human.profession.type ) < 3 && human.traitSet.GetLearningFactor() > 0 ) {
 			difficultWishes.Add( new Pair<Wish, float>( new PromotionWish( human.profession.type, human.profession.GetProfessionLevel( human.profession.type ) + 1, 100, human ), 1.0f ) );
@@ -284,7 +284,7 @@ public class WishManager {
 		
 
 		foreach( WishDescription wishDesc in FurnitureFactory.GetWishDescriptions().Where(f => f.generateWish) ) {
-			if (wishDesc.GetLocation() == FurniturePossession.Location.Bedroom || wishDesc.GetLocation() == FurniturePossession.Location.House){
+			if (wishDesc.GetLocation() == FurniturePossession.Location.Room || wishDesc.GetLocation() == FurniturePossession.Location.House){
 				if (human.GetBedroom() == null)
 					continue;     // Skip this wish
 			}
@@ -303,7 +303,7 @@ public class WishManager {
 
 			Pair<Wish, float> item;
 
-			if ( wishDesc.GetCategory() == OwnershipCategory.Nothing ) {
+			if ( wishDesc.GetCategory() == FurniturePossession.Category.None ) {
 				item = new Pair<Wish, float>( new FurnitureWish( new FurniturePossession( wishDesc.GetLocation(), wishDesc.furnitureName ), false, 75, human ), probability );
 
 			} else {
@@ -327,9 +327,9 @@ public class WishManager {
 		// Add standards wishes, which will fulfill only when the humans acquires the standard 
 		foreach ( FurniturePossession f in human.possessionSet.GetUnfulfilledStandards()) {
 			// Standard wishes give zero points.
-			var wish = new FurnitureWish( f, isStandardWish: true, 0, human);
-			simpleWishes.Add( new Pair<Wish, float>( wish, 3.0f ) );
-			difficultWishes.Add(new Pair<Wish, float>(wish, 3.0f));
+			var standardWish = new FurnitureWish( f, getBackWish: true, 0, human);
+			simpleWishes.Add( new Pair<Wish, float>( standardWish, 3.0f ) );
+			difficultWishes.Add(new Pair<Wish, float>(standardWish, 3.0f));
 		}
 	
 

@@ -10,7 +10,7 @@ public class WorkInteractionController : InteractionController
 {
     public InteractionInfo GetInteractionProposal(HumanAI human)
     {
-        if(human.IsLockedUp() || !human.WillWorkAutomatically() || human.IsLazy() || human.faction.GetFactionType() != FactionType.Colonists || human.controlMode == ControlMode.Combat)
+        if(human.IsLockedUp() || !human.WillWorkAutomatically() || human.IsLazy() || human.faction.GetFactionType() != FactionType.Colony || human.controlMode == ControlMode.Combat)
             return null;
 
         System.Random shuffle = new System.Random();

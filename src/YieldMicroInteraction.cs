@@ -103,7 +103,7 @@ public class YieldMicroInteraction
     public void Fail()
     {
         InteractionInfo.interactable = null;
-        human.AbortInteractionAt(0);
+        human.AbortInteractionAt(0, false);
         if (continueOnFail)
             Continue(10f);
         failed = true;
@@ -494,7 +494,7 @@ public class YieldMicroInteraction
 
             Resource takenMeal = Resource.Apple;
             int dummy;
-            if (human.faction.GetFactionType() == Faction.Type.Player && !TryTakeFood(2, out dummy, out takenMeal, targetHuman))
+            if (human.faction.GetFactionType() == FactionType.Colony && !TryTakeFood(2, out dummy, out takenMeal, targetHuman))
                 yield return YieldResult.Failed;
 
             TurnToTarget();
@@ -1249,7 +1249,7 @@ public class YieldMicroInteraction
         // The target's own bed is used only if it is probably reachable. Otherwise any bed with a
         // SleepModule found by the search is used.
         if (bed == null || !human.humanNavigation.IsInteractableProbablyReachable(bed.GetGameRepresentationID()))
-            bed = human.SearchForTaskWithModule<SleepModule>(global::Interaction.CarryToBed);
+            bed = human.SearchForTaskWithModule<SleepModule>(global::Interaction.CarryToBed, 300f, true);
 
         // From here on a failure must not chain to another CarryToBed. Otherwise a missing bed
         // would keep retrying on nearby bodies.
@@ -1299,7 +1299,7 @@ public class YieldMicroInteraction
 
         yield return LockInteraction();
 
-        Interactable grave = human.SearchForTaskWithModule<GraveModule>(global::Interaction.Bury);
+        Interactable grave = human.SearchForTaskWithModule<GraveModule>(global::Interaction.Bury, 300f, true);
 
         // As in CarryToBed, a missing grave ends the task without seeking another body to bury.
         continueOnFail = false;
@@ -1869,7 +1869,7 @@ public class YieldMicroInteraction
     /// </summary>
     private IEnumerable<YieldResult> RefuseInteraction(Sprite icon)
     {
-        if (human.faction.GetFactionType() != Faction.Type.Player)
+        if (human.faction.GetFactionType() != FactionType.Colony)
         {
             yield return YieldResult.Failed;
             yield break;
@@ -2114,7 +2114,7 @@ public class YieldMicroInteraction
             // a 30% chance, decided once at the start.
             if (Time.time - talkStartTime > 30f)
             {
-                human.thoughtSet.AddThought(new TimedThought(isBadConversation ? Thought.Type.BadConversation : Thought.Type.NiceConversation, partner), human);
+                human.thoughtSet.AddThought(new TimedThought(isBadConversation ? Thought.Type.BadConversation : Thought.Type.PleasantConversation, partner), human);
                 talkStartTime = Time.time;
                 human.EnjoyParty();
             }
@@ -2473,7 +2473,7 @@ public class YieldMicroInteraction
     {
         Interactable continueTarget = human.SearchForInteractableWithInteraction(Interaction, distance, InteractionInfo.restrictions);
 
-        human.AbortInteractionAt(0);
+        human.AbortInteractionAt(0, false);
         if (continueTarget != null)
             human.SetCurrentTask(new InteractionInfo(Interaction, continueTarget, InteractionInfo.restrictions, true, InteractionInfo.priority, false, false, true), false);
     }

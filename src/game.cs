@@ -9,11 +9,8 @@ using System.Net.Http;
 using UnityEngine.Profiling;
 using UnityEngine.Animations;
 using UnityEngine.UI;
-using Proyecto26;
 using Newtonsoft.Json.Linq;
 using System;
-using RSG;
-using SimpleFileBrowser;
 using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
@@ -172,9 +169,9 @@ public class WilhelmAppearance : Appearance
             hair.GetComponent<SkinnedMeshRenderer>().material.color = hairColor;
         }
 
-        Material mat = torso.GetComponent<SkinnedMeshRenderer>().material;
-        mat.SetColor("_Color1", shirtColor);
-        torso.GetComponent<SkinnedMeshRenderer>().material = mat;
+        Material torsoMat = torso.GetComponent<SkinnedMeshRenderer>().material;
+        torsoMat.SetColor("_Color1", shirtColor);
+        torso.GetComponent<SkinnedMeshRenderer>().material = torsoMat;
 
         Material matFace = face.GetComponent<SkinnedMeshRenderer>().material;
         // The face shader's _Color6 takes the hair colour, which matches the eyebrows to the hair.
@@ -360,7 +357,7 @@ public class DecisionMaker
                 {
                     // Skipped when already fighting this exact target, while the player has
                     // forbidden fighting, or when the switching margin isn't met.
-                    if (!new InteractionInfo(Interaction.Fight, biggestThreat.GetInteractable()).EqualsInteraction(thisHuman.GetCurrentInteractionInfo()) && fightForbiddenTimer == 0 && isThreatMuchLessThanFightedFor)
+                    if (!new InteractionInfo(Interaction.Fight, biggestThreat.GetInteractable(), null, true, 90).EqualsInteraction(thisHuman.GetCurrentInteractionInfo()) && fightForbiddenTimer == 0 && isThreatMuchLessThanFightedFor)
                     {
                         StartFightAgainstBiggestThreat(biggestThreat);
                     }
@@ -443,7 +440,7 @@ public class DecisionMaker
             {
                 // Aborting the current fight clears the forbid timer, so the new fight is not
                 // blocked.
-                thisHuman.AbortInteractionAt(0);
+                thisHuman.AbortInteractionAt(0, false);
                 fightForbiddenTimer = 0;
             }
             else
@@ -520,7 +517,7 @@ public class DecisionMaker
         {
             if (thisHuman.GetCurrentInteractionInfo() != null && (thisHuman.GetCurrentInteractionInfo().issuedByAI || thisHuman.IsLazy()) && !thisHuman.GetCurrentInteractionInfo().shouldBeFinished)
             {
-                thisHuman.AbortInteractionAt(0);
+                thisHuman.AbortInteractionAt(0, false);
             }
         }
 
@@ -566,7 +563,7 @@ public class DecisionMaker
 
     public void StartedInteraction(Interaction interaction, Interactable interactable, bool issuedByAI)
     {
-        if (interaction == Interaction.Hit || interaction == Interaction.Kick)
+        if (interaction == Interaction.Fight || interaction == Interaction.Kill)
         {
             fightForbiddenTimer = 0;
         }
@@ -582,7 +579,7 @@ public class DecisionMaker
 
     public void PlayerAbortedInteraction(Interaction interaction)
     {
-        if (interaction == Interaction.Hit || interaction == Interaction.Kick)
+        if (interaction == Interaction.Fight || interaction == Interaction.Kill)
         {
             // Once the player cancels a hit or kick, the AI won't start fights on its own for 30
             // seconds. A new hit or kick clears this at once.
@@ -647,13 +644,13 @@ public class EquipmentInteractionController : InteractionController
     public static EquipmentStorageModule CheckShouldEquipEquipment(HumanAI human, bool actionEquipment)
     {
         OwnershipModule ownedStuff;
-        if (human.controlMode == HumanAI.ControlMode.Local)
+        if (human.controlMode == ControlMode.Civilian)
         {
-            ownedStuff = human.GetOwnedStuff(actionEquipment ? OwnershipCategory.ActionEquipment : OwnershipCategory.ClothingEquipment);            
+            ownedStuff = human.GetOwnedStuff(actionEquipment ? OwnershipCategory.ToolStorage : OwnershipCategory.ClothesStorage);            
         } 
         else
         {
-            ownedStuff = human.GetOwnedStuff(actionEquipment ? OwnershipCategory.ActionEquipmentPlayer : OwnershipCategory.ClothingEquipmentPlayer);
+            ownedStuff = human.GetOwnedStuff(actionEquipment ? OwnershipCategory.WeaponStorage : OwnershipCategory.ArmorStorage);
         }
 
         if (ownedStuff != null && human.humanNavigation.IsInteractableProbablyReachable(ownedStuff.parent.GetID()))

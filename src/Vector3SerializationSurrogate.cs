@@ -1,0 +1,21 @@
+using System.Runtime.Serialization;
+using UnityEngine;
+
+/// <summary>
+/// Lets BinaryFormatter write and read Vector3 values as their three floats.
+/// </summary>
+public class Vector3SerializationSurrogate : ISerializationSurrogate
+{
+    public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+    {
+        Vector3 v = (Vector3)obj;
+        info.AddValue("x", v.x);
+        info.AddValue("y", v.y);
+        info.AddValue("z", v.z);
+    }
+
+    public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+        return new Vector3(info.GetSingle("x"), info.GetSingle("y"), info.GetSingle("z"));
+    }
+}
