@@ -60,6 +60,7 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
+            Cloner.CreateEvents(c);
             c.m_Messages = Engine.MessagesOf(type);
             this.m_Components.Add(c);
             if (!this.m_IsAsset) Engine.Register(c);

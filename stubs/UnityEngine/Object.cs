@@ -140,6 +140,15 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields(from.GetType())) f.SetValue(to, CloneValue(f.GetValue(from), map));
         }
 
+        // Unity's serializer never leaves a serialized UnityEvent field null on a component.
+        internal static void CreateEvents(Component c)
+        {
+            foreach (FieldInfo f in Fields(c.GetType()))
+            {
+                if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(c) is null) f.SetValue(c, Activator.CreateInstance(f.FieldType, true));
+            }
+        }
+
         private static FieldInfo[] Fields(Type type)
         {
             if (!fieldCache.TryGetValue(type, out FieldInfo[] fields))
