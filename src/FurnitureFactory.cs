@@ -54,7 +54,7 @@ public class FurnitureFactory : MonoBehaviour {
     /// becomes empty. The returned point should be stored as the next oldGridPoint.
     /// </summary>
     public static GridPoint ReplaceFurnitureGridPoint(GridPoint oldGridPoint, Furniture furniture) {
-        if (furnituresByGridPoint.ContainsKey(oldGridPoint)) {
+        if (oldGridPoint != null && furnituresByGridPoint.ContainsKey(oldGridPoint)) {
             furnituresByGridPoint[oldGridPoint].Remove(furniture);
             if (furnituresByGridPoint[oldGridPoint].Count == 0) {
                 furnituresByGridPoint.Remove(oldGridPoint);

@@ -24,6 +24,9 @@ namespace UnityEngine
         // end of each frame).
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Component> components = new List<Component>();
+        // The same components by their type, so that a lookup by type need not walk them all.
+        private static readonly Dictionary<Type, List<Component>> byType = new Dictionary<Type, List<Component>>();
+        internal static readonly List<Collider> colliders = new List<Collider>();
         private static readonly List<Component> updaters = new List<Component>();
         private static readonly List<Component> startQueue = new List<Component>();
         private static readonly List<Component> deferred = new List<Component>();
@@ -82,6 +85,8 @@ namespace UnityEngine
             Input.EndFrame();
             objects.RemoveAll(go => go.m_Destroyed);
             components.RemoveAll(c => c.m_Destroyed);
+            foreach (List<Component> list in byType.Values) list.RemoveAll(c => c.m_Destroyed);
+            colliders.RemoveAll(c => c.m_Destroyed);
             updaters.RemoveAll(c => c.m_Destroyed);
         }
 
@@ -112,6 +117,8 @@ namespace UnityEngine
             }
             objects.Clear();
             components.Clear();
+            byType.Clear();
+            colliders.Clear();
             updaters.Clear();
             startQueue.Clear();
             deferred.Clear();
@@ -137,9 +144,13 @@ namespace UnityEngine
         internal static List<T> AllLive<T>()
         {
             var list = new List<T>();
-            foreach (Component c in components)
+            foreach (KeyValuePair<Type, List<Component>> entry in byType)
             {
-                if (!c.m_Destroyed && c is T t && c.m_GameObject.activeInHierarchy) list.Add(t);
+                if (!typeof(T).IsAssignableFrom(entry.Key)) continue;
+                foreach (Component c in entry.Value)
+                {
+                    if (!c.m_Destroyed && c.m_GameObject.activeInHierarchy) list.Add((T)(object)c);
+                }
             }
             return list;
         }
@@ -206,6 +217,9 @@ namespace UnityEngine
         internal static void Register(Component c)
         {
             components.Add(c);
+            if (!byType.TryGetValue(c.GetType(), out List<Component> sameType)) byType[c.GetType()] = sameType = new List<Component>();
+            sameType.Add(c);
+            if (c is Collider collider) colliders.Add(collider);
             Messages m = c.m_Messages;
             if (m.Update == null && m.LateUpdate == null && m.FixedUpdate == null) return;
             int i = updaters.Count;

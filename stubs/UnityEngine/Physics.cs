@@ -133,13 +133,91 @@ namespace UnityEngine
     {
         private const int IgnoreRaycastLayer = 2;
 
-        private static IEnumerable<Collider> Colliders => Engine.AllLive<Collider>().Where(c => c.enabled);
+        // Colliders sit in a grid of cells by their bounds, taken anew each frame and as colliders
+        // appear (Unity too syncs moved transforms to physics once a step).
+        private const float Cell = 8f;
+        private static readonly Dictionary<(int, int), List<Collider>> grid = new Dictionary<(int, int), List<Collider>>();
+        private static readonly List<Collider> wide = new List<Collider>();
+        private static int known;
+        private static int builtFrame = -1;
+        private static int minX, minZ, maxX, maxZ;
+
+        private static void Sync()
+        {
+            List<Collider> all = Engine.colliders;
+            if (builtFrame != Time.frameCount || all.Count < known)
+            {
+                grid.Clear();
+                wide.Clear();
+                known = 0;
+                builtFrame = Time.frameCount;
+                minX = minZ = int.MaxValue;
+                maxX = maxZ = int.MinValue;
+            }
+            for (; known < all.Count; known++)
+            {
+                Collider c = all[known];
+                if (!c || !c.gameObject.activeInHierarchy) continue;
+                Bounds b = c.bounds;
+                int x0 = CellOf(b.min.x), x1 = CellOf(b.max.x), z0 = CellOf(b.min.z), z1 = CellOf(b.max.z);
+                if (x1 - x0 > 64 || z1 - z0 > 64)
+                {
+                    wide.Add(c);
+                    continue;
+                }
+                minX = Math.Min(minX, x0); maxX = Math.Max(maxX, x1); minZ = Math.Min(minZ, z0); maxZ = Math.Max(maxZ, z1);
+                for (int x = x0; x <= x1; x++)
+                {
+                    for (int z = z0; z <= z1; z++)
+                    {
+                        if (!grid.TryGetValue((x, z), out List<Collider> list)) grid[(x, z)] = list = new List<Collider>();
+                        list.Add(c);
+                    }
+                }
+            }
+        }
+
+        private static int CellOf(float v) => (int)Math.Floor(Math.Clamp(v, -1e6f, 1e6f) / Cell);
+
+        // The live, enabled colliders in the cells of an x-z rectangle, and the wide ones.
+        private static HashSet<Collider> Near(float x0, float z0, float x1, float z1, HashSet<Collider> found = null)
+        {
+            found ??= new HashSet<Collider>(wide);
+            for (int x = Math.Max(CellOf(x0), minX); x <= Math.Min(CellOf(x1), maxX); x++)
+            {
+                for (int z = Math.Max(CellOf(z0), minZ); z <= Math.Min(CellOf(z1), maxZ); z++)
+                {
+                    if (grid.TryGetValue((x, z), out List<Collider> list)) found.UnionWith(list);
+                }
+            }
+            found.RemoveWhere(c => !c || !c.enabled || !c.gameObject.activeInHierarchy);
+            return found;
+        }
+
+        // The colliders near a ray, walked in half-cell steps across the grid.
+        private static HashSet<Collider> Along(Ray ray, float maxDistance)
+        {
+            Sync();
+            var found = new HashSet<Collider>(wide);
+            float flat = MathF.Sqrt(ray.direction.x * ray.direction.x + ray.direction.z * ray.direction.z);
+            float cx = ray.origin.x - (minX + maxX) * Cell / 2, cz = ray.origin.z - (minZ + maxZ) * Cell / 2;
+            float length = flat < 1e-6f ? 0f : Math.Min(maxDistance * flat, (Math.Max(maxX - minX, maxZ - minZ) + 2) * Cell * 1.5f + MathF.Sqrt(cx * cx + cz * cz));
+            Vector3 step = flat < 1e-6f ? Vector3.zero : new Vector3(ray.direction.x, 0, ray.direction.z) / flat * (Cell / 2);
+            Vector3 p = ray.origin;
+            for (float walked = 0f; ; walked += Cell / 2)
+            {
+                Vector3 q = p + step;
+                Near(Math.Min(p.x, q.x), Math.Min(p.z, q.z), Math.Max(p.x, q.x), Math.Max(p.z, q.z), found);
+                if (walked >= length) return found;
+                p = q;
+            }
+        }
 
         // Hits in no particular order; a collider the ray starts inside is not hit.
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
-            foreach (Collider c in Colliders)
+            foreach (Collider c in Along(ray, maxDistance))
             {
                 if (c.gameObject.layer != IgnoreRaycastLayer && Enter(c.bounds, ray, out float t) && t <= maxDistance)
                 {
@@ -163,12 +241,14 @@ namespace UnityEngine
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
         {
             Bounds box = new Bounds(center, halfExtents * 2f);
-            return Colliders.Where(c => c.bounds.Intersects(box)).ToArray();
+            Sync();
+            return Near(box.min.x, box.min.z, box.max.x, box.max.z).Where(c => c.bounds.Intersects(box)).ToArray();
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius)
         {
-            return Colliders.Where(c =>
+            Sync();
+            return Near(position.x - radius, position.z - radius, position.x + radius, position.z + radius).Where(c =>
             {
                 Bounds b = c.bounds;
                 Vector3 closest = Vector3.Max(b.min, Vector3.Min(b.max, position));

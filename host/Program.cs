@@ -1,0 +1,183 @@
+// The start program: plays the engine's player. It registers the scene builders, loads the main
+// menu and then runs the player's commands, one a line, from standard input or a script file.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    // Registers every scene builder and loads the first scene (the tests start the same way).
+    public static void Start(string firstScene = "mainMenuBackground")
+    {
+        Placeholders.Register();
+        Engine.RegisterScene("mainMenuBackground", MainMenuScene.Build);
+        Engine.RegisterScene("crewSelect", CrewSelectScene.Build);
+        Engine.RegisterScene("loadingScreen", SmallScenes.LoadingScreen);
+        Engine.RegisterScene("scene", GameScene.Build);
+        Engine.RegisterScene("errorScreen", SmallScenes.ErrorScreen);
+        Engine.RegisterScene("skeletonExporter", ToolScenes.SkeletonExporter);
+        // The scene switches at the end of the first frame; Start runs in the second.
+        SceneManager.LoadScene(firstScene);
+        Engine.RunFrames(2);
+    }
+
+    private static int Main(string[] args)
+    {
+        TextReader input = Console.In;
+        string firstScene = "mainMenuBackground";
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--script": input = File.OpenText(args[++i]); break;
+                case "--data": Engine.persistentDataPath = Path.GetFullPath(args[++i]); break;
+                case "--editor": Engine.isEditor = true; break;
+                case "--tests": MainMenuScene.runTests = true; break;
+                case "--scene": firstScene = args[++i]; break;
+                default: Console.Error.WriteLine("usage: Host [--script FILE] [--data DIR] [--editor] [--tests] [--scene TOOLSCENE]"); return 2;
+            }
+        }
+        Start(firstScene);
+
+        int failed = 0;
+        string line;
+        while (!Engine.quitRequested && (line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line == "" || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            if (line == "quit") break;
+            try
+            {
+                Command(line);
+            }
+            catch (Exception e)
+            {
+                failed++;
+                // A wrong command gets its message; an exception from the game its stack too.
+                Exception inner = e is TargetInvocationException t ? t.InnerException : e;
+                Console.WriteLine("[host] " + line + ": " + (inner is ArgumentException || inner is FormatException ? inner.Message : inner.ToString()));
+            }
+        }
+        Engine.Quit();
+        return failed == 0 ? 0 : 1;
+    }
+
+    // One player command, as typed.
+    public static void Command(string line) => Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+
+    private static void Run(string[] w)
+    {
+        string rest = w.Length > 2 ? string.Join(" ", w.Skip(2)) : "";
+        switch (w[0])
+        {
+            case "wait": Engine.RunSeconds(Number(w[1])); return;
+            case "frames": Engine.RunFrames(int.Parse(w[1])); return;
+            case "key":
+                if (Enum.TryParse(w[1], out KeyCode key) && Enum.IsDefined(key) && !char.IsDigit(w[1][0])) Input.PressKey(key);
+                else Input.PressButton(w[1]);
+                break;
+            case "click": Click(Find(w[1])); break;
+            case "set": Set(Find(w[1]), rest); break;
+            case "call": Call(Find(w[1]), w[2], w.Skip(3).ToArray()); break;
+            case "mouse": Mouse(w); break;
+            case "screen": Walk((go, path, depth) => { foreach (Text t in go.GetComponents<Text>()) if (t.enabled && t.text != "") Console.WriteLine(path + ": " + t.text.Replace("\n", " | ")); }); return;
+            case "tree": Walk((go, path, depth) => Console.WriteLine(new string(' ', 2 * depth) + go.name + " [" + string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]")); return;
+            default: throw new ArgumentException("unknown command");
+        }
+        // Two frames: the action, then the Start of anything it opened (a scene switches at the end
+        // of a frame and its objects start in the next).
+        Engine.RunFrames(2);
+    }
+
+    private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    // An active object by its path from a scene root ("Canvas/panel/button").
+    private static GameObject Find(string path) => GameObject.Find(path.Contains('/') ? path : "/" + path) ?? throw new ArgumentException("no active object " + path);
+
+    // A click: a button fires if interactable, a toggle flips, pointer handlers get down and up.
+    private static void Click(GameObject go)
+    {
+        Button button = go.GetComponent<Button>();
+        if (button != null && button.interactable) button.onClick.Invoke();
+        Toggle toggle = go.GetComponent<Toggle>();
+        if (toggle != null && toggle.interactable) toggle.isOn = !toggle.isOn;
+        var data = new PointerEventData(null) { position = Input.mousePosition };
+        foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+        foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
+    }
+
+    private static void Set(GameObject go, string value)
+    {
+        if (go.GetComponent<InputField>() is InputField field && field != null)
+        {
+            field.text = value;
+            field.onEndEdit.Invoke(value);
+        }
+        else if (go.GetComponent<Slider>() is Slider slider && slider != null) slider.value = Number(value);
+        else if (go.GetComponent<Dropdown>() is Dropdown dropdown && dropdown != null) dropdown.value = int.Parse(value);
+        else throw new ArgumentException("no input field, slider or dropdown");
+    }
+
+    // Calls the public method of that name and argument count on a component of the object.
+    private static void Call(GameObject go, string name, string[] args)
+    {
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            MethodInfo m = c.GetType().GetMethods().FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args.Length);
+            if (m == null) continue;
+            object[] values = m.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+            object result = m.Invoke(m.IsStatic ? null : c, values);
+            if (m.ReturnType != typeof(void)) Console.WriteLine("= " + result);
+            return;
+        }
+        throw new ArgumentException("no public method " + name + " with " + args.Length + " arguments");
+    }
+
+    private static object Convert(string s, Type t)
+    {
+        if (t.IsEnum) return Enum.Parse(t, s, true);
+        return System.Convert.ChangeType(s, Nullable.GetUnderlyingType(t) ?? t, CultureInfo.InvariantCulture);
+    }
+
+    // mouse X Z [left|right] [down|up|click]: points at the ground position (X, 0, Z) and uses a
+    // button (the code reads the buttons "Fire1"/"Fire2" and the keys Mouse0/Mouse1).
+    private static void Mouse(string[] w)
+    {
+        Camera cam = Camera.main ?? throw new ArgumentException("no main camera");
+        Input.SetMousePosition(cam.WorldToScreenPoint(new Vector3(Number(w[1]), 0f, Number(w[2]))));
+        if (w.Length > 3)
+        {
+            bool left = w[3] == "left";
+            if (!left && w[3] != "right") throw new ArgumentException("left or right");
+            string button = left ? "Fire1" : "Fire2";
+            string action = w.Length > 4 ? w[4] : "click";
+            if (action == "down" || action == "click") Input.PressKey(left ? KeyCode.Mouse0 : KeyCode.Mouse1);
+            if (action == "down") Input.HoldButton(button, true);
+            else if (action == "up") Input.HoldButton(button, false);
+            else if (action == "click") Input.PressButton(button);
+            else throw new ArgumentException("down, up or click");
+        }
+    }
+
+    // Every active object under the scene roots, with its path and depth.
+    private static void Walk(Action<GameObject, string, int> visit)
+    {
+        foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null && g.activeSelf)) Walk(root, root.name, 0, visit);
+    }
+
+    private static void Walk(GameObject go, string path, int depth, Action<GameObject, string, int> visit)
+    {
+        visit(go, path, depth);
+        foreach (Transform child in go.transform)
+        {
+            if (child.gameObject.activeSelf) Walk(child.gameObject, path + "/" + child.name, depth + 1, visit);
+        }
+    }
+}

@@ -1,0 +1,294 @@
+// Builder of the gameplay scene "scene": the world scripts, the camera, the HUD canvas and its
+// panels, the input and build tools, the environment objects and the colonist and goblin prefabs.
+// Panels get their sub-panels from Fill and their widgets, plain objects and art from
+// Wiring.AutoWire; only what those can't know (templates' parts, fixed groups, links between
+// objects) is wired here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+
+static class GameScene
+{
+    // The scene's one-of-a-kind objects: a field of their type links to them, a field of another
+    // game component type gets a new child of its own (Fill).
+    private static readonly List<Component> singles = new List<Component>();
+
+    public static void Build()
+    {
+        GamePlaceholders.Register();
+        singles.Clear();
+
+        // Environment: the terrain is the ground plane y = 0, the sea a plane just below it.
+        Root("Terrain", typeof(Terrain), typeof(Collider), typeof(NavMeshSourceTag)).GetComponent<Terrain>().terrainData =
+            new TerrainData { terrainLayers = new[] { new TerrainLayer() } };
+        GameObject water = Root("Water", typeof(WaterColorManager), typeof(BoxCollider));
+        water.transform.position = new Vector3(256f, -0.5f, 256f);
+        water.transform.localScale = new Vector3(2048f, 0.1f, 2048f);
+        NavMeshSurface surface = Root("NavMesh", typeof(NavMeshHandler), typeof(NavMeshSurface)).GetComponent<NavMeshSurface>();
+        surface.navMeshData = new NavMeshData();
+        surface.center = new Vector3(256f, 0f, 256f);
+        surface.size = new Vector3(512f, 20f, 512f);
+        Root("Environment", typeof(PrecipitationManager), typeof(ReflectionMixer), typeof(ReflectionProbe), typeof(UIAudioSource), typeof(WorldAudioManager))
+            .GetComponent<ReflectionMixer>().renderTexture = new RenderTexture(512, 512, 0);
+        Root("GoblinFactory", typeof(GoblinFactory));
+
+        GameObject world = Root("WorldScripts", typeof(SaveLoadController), typeof(FurnitureFactory), typeof(EquipmentManager),
+            typeof(ForumMessageSender), typeof(SaveLoadWorldPieceController), typeof(HighlightManager), typeof(IngameMainMenuHandler));
+        world.tag = "WorldScripts";
+        Root("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraMovement)).tag = "MainCamera";
+
+        // Input and build tools; ClickHandler gives build clicks to the first BuildComponent.
+        GameObject tools = Root("ClickHandler", typeof(ConstructionBuildComponent), typeof(FurnitureBuildComponent), typeof(ClickHandler),
+            typeof(DesignationComponent), typeof(GridManager));
+        var construction = tools.GetComponent<ConstructionBuildComponent>();
+        construction.wallResourcesPopup = Popup(tools.transform, "wallResourcesPopup");
+        construction.floorResourcesPopup = Popup(tools.transform, "floorResourcesPopup");
+        construction.ghostWall = Model(tools.transform, "ghostWall");
+        construction.ghostFloor = Model(tools.transform, "ghostFloor");
+        var grids = tools.GetComponent<GridManager>();
+        grids.grid = Wiring.Add<MeshRenderer>(tools.transform, "grid").gameObject;
+        grids.halfGrid = Wiring.Add<MeshRenderer>(tools.transform, "halfGrid").gameObject;
+
+        // Colonists and goblins.
+        HumanManager humans = world.GetComponent<HumanManager>();
+        humans.humanAvatar = Engine.CreateAsset(Placeholders.Wilhelm);
+        humans.humanPrefab = Engine.CreateAsset(() => HumanPrefab("Colonist"));
+        humans.goblinAvatar = Engine.CreateAsset(Placeholders.Wilhelm);
+        humans.goblinPrefab = Engine.CreateAsset(() => HumanPrefab("Goblin"));
+        humans.assetReferences = new AssetReferences { name = "AssetReferences" };
+        foreach (FieldInfo f in typeof(AssetReferences).GetFields()) f.SetValue(humans.assetReferences, Engine.CreateAsset(() => new GameObject(f.Name)));
+
+        // The HUD.
+        Transform canvas = Wiring.Canvas();
+        canvas.gameObject.AddComponent<CanvasHandler>();
+        singles.AddRange(canvas.GetComponents<Component>());
+        Wiring.Add<RectTransform>(canvas, "progressbars");
+        Wiring.Add<RectTransform>(canvas, "smileys");
+        tools.GetComponent<ClickHandler>().draggingGameObject = Wiring.Add<Image>(canvas, "draggingGameObject").gameObject;
+        var character = Panel<CharacterPanel>(canvas);
+        Panel<ExpectationsPanel>(character.transform).buildComponent = construction;
+        var group = Panel<HumanGroupPanel>(canvas);
+        group.detailPanelTemplate = Part<HumanGroupDetailPanel>(group.transform, "detailPanelTemplate").gameObject;
+        canvas.GetComponent<CanvasHandler>().humanGroupPanel = group.gameObject;
+        Panel<InteractionPanel>(canvas);
+        var chain = Panel<InteractionChainPanel>(canvas);
+        chain.template = Part<TooltipHoverable>(chain.transform, "template").gameObject;
+        Wiring.Add<Image>(chain.template.transform, "icon");
+        var team = Panel<TeamPanel>(canvas);
+        PortraitPanel portrait = team.template = Part<PortraitPanel>(team.transform, "template");
+        Wiring.Add<Image>(portrait.transform, "exclamationMark");
+        portrait.moodImage = Part<TooltipHoverable>(portrait.transform, "moodImage").GetComponent<Image>();
+        portrait.expectationImage = Part<TooltipHoverable>(portrait.transform, "expectationImage").GetComponent<Image>();
+
+        var buildSelect = Panel<BuildSelectPanel>(canvas);
+        ToggleButton category = buildSelect.categoryButtonTemplate = Part<ToggleButton>(buildSelect.transform, "categoryButtonTemplate");
+        Wiring.Add<Text>(category.transform, "Text");
+        category.gameObject.AddComponent<Highlightable>();
+        buildSelect.sectionTemplate = Part<BuildPanelSection>(buildSelect.transform, "sectionTemplate");
+        GridPanel grid = buildSelect.sectionTemplate.gridPanel = Part<GridPanel>(buildSelect.sectionTemplate.transform, "gridPanel");
+        grid.templateIcon = Part<GridIcon>(grid.transform, "templateIcon");
+        Wiring.Add<Image>(Wiring.Add<Image>(grid.templateIcon.transform, "frame").transform, "image");
+        grid.templateIcon.gameObject.AddComponent<Highlightable>();
+        grid.templateIcon.gameObject.AddComponent<GreyablePanel>();
+        var buildMenu = Panel<BuildMenuPanel>(canvas);
+        foreach (string mode in new[] { "household", "construction", "colonySettings" }) Part<ToggleButton>(buildMenu.transform, mode);
+        buildMenu.GetComponent<ToggleButtonGroup>().selectionMandatory = false;
+        buildMenu.GetComponent<ToggleButtonGroup>().clickCanSwitchOff = true;
+        buildMenu.settingsButton = Part<ToggleButton>(canvas, "settingsButton");
+        buildMenu.buildComponent = construction;
+
+        var status = Panel<FurnitureStatusPanel>(canvas);
+        status.productionPanel = Panel<ProductionPanel>(status.transform, false).gameObject;
+        status.sleepingspotPanel = Panel<SleepingspotPanel>(status.transform, false).gameObject;
+        status.equipmentStoragePanel = Panel<EquipmentStoragePanel>(status.transform, false).gameObject;
+        status.partyPanel = Panel<PartyPanel>(status.transform, false).gameObject;
+        status.customTextPanel = Wiring.Add<RectTransform>(status.transform, "customTextPanel").gameObject;
+        Wiring.Add<Text>(status.customTextPanel.transform, "Text");
+        var colony = Panel<ColonySettingsPanel>(canvas);
+        colony.designationButtonGroup = Wiring.Add<ToggleButtonGroup>(colony.transform, "designationButtonGroup");
+        colony.designationButtonGroup.selectionMandatory = false;
+        colony.designationButtonGroup.clickCanSwitchOff = true;
+        foreach (string f in new[] { "addCutTree", "removeCutTree", "addMine", "removeMine", "addGatherPlant", "removeGatherPlant" })
+        {
+            typeof(ColonySettingsPanel).GetField(f + "DesignationButton").SetValue(colony, Part<ToggleButton>(colony.designationButtonGroup.transform, f));
+        }
+        var research = Panel<ResearchPanel>(canvas);
+        research.templatePanel = Part<TechPanel>(research.transform, "templatePanel");
+        research.templatePanel.gameObject.AddComponent<TooltipHoverable>();
+        research.templateLinePanel = Part<LinePanel>(research.transform, "templateLinePanel");
+
+        // The message box shows and hides with its background.
+        var messageBackground = Wiring.Add<Image>(canvas, "messageBackground");
+        var message = Panel<MessagePanel>(messageBackground.transform);
+        message.backgroundPanel = messageBackground.gameObject;
+        Panel<NotificationPanel>(canvas);
+        Panel<SmallMessagePanel>(canvas);
+        var floating = Panel<FloatingTextManager>(canvas);
+        floating.colonistNameTemplate = Part<Text>(floating.transform, "colonistNameTemplate").gameObject;
+        floating.thoughtBubbleTemplate = Part<ThoughtBubble>(floating.transform, "thoughtBubbleTemplate").gameObject;
+        floating.staticTemplate = FloatingTextTemplate(floating.transform, "staticTemplate");
+        floating.ascendingTemplate = FloatingTextTemplate(floating.transform, "ascendingTemplate");
+        var highlights = world.GetComponent<HighlightManager>();
+        highlights.highlightArrow = Wiring.Add<RectTransform>(canvas, "highlightArrow").gameObject;
+        Wiring.Add<Image>(highlights.highlightArrow.transform, "arrow");
+
+        var help = Panel<HelpMenu>(canvas);
+        help.pageInfos = Enum.GetValues(typeof(HelpMenu.Page)).Cast<HelpMenu.Page>().Skip(1)
+            .Select(p => new HelpMenu.PageInfo { page = p, contentObject = Wiring.Add<RectTransform>(help.transform, p.ToString()).gameObject }).ToArray();
+        help.categoryButtonGroup = Wiring.Group(help.transform, "categories", new string[help.pageInfos.Length]);
+        help.scrollRect = Wiring.Add<ScrollRect>(help.transform, "scrollRect");
+        help.scrollRect.content = Wiring.Add<RectTransform>(help.scrollRect.transform, "content");
+        Panel<TopRightPanel>(canvas);
+        Panel<ScienceSummary>(canvas).researchPanel = research.gameObject;
+        Panel<ResourcesPanel>(canvas);
+        Panel<SeasonDisplay>(canvas);
+        Panel<FpsDisplay>(canvas);
+        Panel<CombatModeToggler>(canvas);
+        TimeManager time = world.GetComponent<TimeManager>();
+        time.timeToggleButtonGroup = Wiring.Group(canvas, "timeControls", "pause", "normal", "fast", "veryFast");
+        time.fastButton = time.timeToggleButtonGroup.transform.GetChild(2).GetComponent<ToggleButton>();
+        time.veryFastButton = time.timeToggleButtonGroup.transform.GetChild(3).GetComponent<ToggleButton>();
+
+        var debugger = Panel<IngameDebugger>(canvas);
+        debugger.cheatMenu = Panel<CheatMenu>(canvas).gameObject;
+        debugger.cheatMenu.GetComponent<CheatMenu>().loggerPanel = Panel<LoggerPanel>(canvas).gameObject;
+        Panel<TradePanel>(canvas);
+        singles.Add(MainMenuScene.BuildMenu(canvas));
+        GameObject gameOver = Root("GameOverCanvas", typeof(RectTransform), typeof(GameOverCanvas));
+
+        // The HUD's sub-panels, then the parts of them the code looks up.
+        Fill(canvas.gameObject);
+        foreach (MonoBehaviour panel in new MonoBehaviour[] { character.effectPanel, character.thoughtPanel, character.traitPanel })
+        {
+            // The item rows these lists clone sit in their content.
+            var content = Wiring.Add<RectTransform>(panel.transform, "content");
+            panel.GetType().GetField("content").SetValue(panel, content.gameObject);
+            var row = (GameObject)panel.GetType().GetField("templateTextPanel").GetValue(panel);
+            row.transform.SetParent(content, false);
+            Wiring.Add<Text>(row.transform, "templateText");
+        }
+        CustomSelectionButton choice = character.professionPanel.professionSelectionPanel.templateButton;
+        choice.gameObject.AddComponent<Button>();
+        choice.gameObject.AddComponent<TooltipHoverable>();
+        CustomTogglePanel toggles = character.professionPanel.specializationTogglePanel;
+        toggles.templateToggle = Wiring.Add<Toggle>(toggles.transform, "templateToggle");
+        Wiring.Add<Text>(toggles.templateToggle.transform, "Label");
+        // What the tutorial's arrow points at.
+        highlights.furnitureMenuButton = buildMenu.transform.GetChild(0).gameObject.AddComponent<Highlightable>();
+        highlights.happinessPanelButton = character.infoSelectionPanel.happinessButton;
+        foreach (Component target in character.expectationPanel.GetIcons().Cast<Component>().Append(portrait).Append(highlights.happinessPanelButton))
+        {
+            target.gameObject.AddComponent<Highlightable>();
+        }
+        foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Fill(root);
+        foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
+
+        help.gameObject.SetActive(false);
+        messageBackground.gameObject.SetActive(false);
+        character.characterInfoPanel.gameObject.SetActive(false);
+    }
+
+    // A root object with the components (each after the ones it requires), all one-of-a-kind.
+    private static GameObject Root(string name, params Type[] types)
+    {
+        var go = new GameObject(name);
+        foreach (Type t in types) go.AddComponent(t);
+        singles.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
+        return go;
+    }
+
+    // A child with T and, under the canvas, an Image as panels have.
+    private static T Part<T>(Transform parent, string name) where T : Component
+    {
+        T part = Wiring.Add<T>(parent, name);
+        if (part.transform is RectTransform && part.GetComponent<Graphic>() == null) part.gameObject.AddComponent<Image>();
+        return part;
+    }
+
+    private static T Panel<T>(Transform parent, bool single = true) where T : Component
+    {
+        T panel = Part<T>(parent, typeof(T).Name);
+        if (single) singles.Add(panel);
+        return panel;
+    }
+
+    private static FloatingText FloatingTextTemplate(Transform parent, string name)
+    {
+        FloatingText template = Part<FloatingText>(parent, name);
+        template.text = Wiring.Add<Text>(template.transform, "text");
+        template.text.gameObject.AddComponent<Animation>();
+        return template;
+    }
+
+    private static ResourcesPopup Popup(Transform parent, string name)
+    {
+        ResourcesPopup popup = Wiring.Add<ResourcesPopup>(parent, name);
+        popup.text = popup.gameObject.AddComponent<TextMesh>();
+        popup.background = Wiring.Add<SpriteRenderer>(popup.transform, "background");
+        return popup;
+    }
+
+    // An object whose first child is a rendered model.
+    private static GameObject Model(Transform parent, string name)
+    {
+        GameObject go = Wiring.Add<Transform>(parent, name).gameObject;
+        Wiring.Add<MeshRenderer>(go.transform, "model");
+        return go;
+    }
+
+    // HumanMonoBehaviour brings its NavMeshAgent, NavMeshObstacle and AudioSource.
+    private static GameObject HumanPrefab(string name)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<HumanMonoBehaviour>();
+        go.AddComponent<RagdollWilhelm>();
+        return go;
+    }
+
+    // For the null component fields under root, as the scene would have them: a link to the
+    // one-of-a-kind object of that type, else a new child with a game component of that type
+    // (filled in turn; a template named *template* too, a bare one for a GameObject template).
+    private static void Fill(GameObject root)
+    {
+        var queue = new Queue<MonoBehaviour>(root.GetComponentsInChildren<MonoBehaviour>(true));
+        while (queue.Count > 0)
+        {
+            MonoBehaviour mb = queue.Dequeue();
+            for (Type t = mb.GetType(); t.Assembly == typeof(HumanManager).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type type = f.FieldType;
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(mb) as UnityEngine.Object != null) continue;
+                    if (type == typeof(GameObject) && f.Name.Contains("emplate"))
+                    {
+                        f.SetValue(mb, Wiring.Add<RectTransform>(mb.transform, f.Name).gameObject);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(type))
+                    {
+                        List<Component> links = singles.Where(type.IsInstanceOfType).ToList();
+                        if (links.Count == 1) f.SetValue(mb, links[0]);
+                        if (links.Count > 0 || type.Assembly != t.Assembly || type.IsAbstract || Inside(mb.transform, type)) continue;
+                        Component part = Part<RectTransform>(mb.transform, f.Name).gameObject.AddComponent(type);
+                        foreach (MonoBehaviour inner in part.GetComponents<MonoBehaviour>()) queue.Enqueue(inner);
+                        f.SetValue(mb, part);
+                    }
+                }
+            }
+        }
+    }
+
+    // Whether t or one of its parents has a component of that type.
+    private static bool Inside(Transform t, Type type)
+    {
+        for (; t != null; t = t.parent)
+        {
+            if (t.GetComponents<Component>().Any(type.IsInstanceOfType)) return true;
+        }
+        return false;
+    }
+}
