@@ -22,6 +22,12 @@ public static class Program
         Engine.RegisterScene("scene", GameScene.Build);
         Engine.RegisterScene("errorScreen", SmallScenes.ErrorScreen);
         Engine.RegisterScene("skeletonExporter", ToolScenes.SkeletonExporter);
+        Engine.RegisterScene("godMode", ToolScenes.GodMode);
+        Engine.RegisterScene("furnitureEditor", ToolScenes.FurnitureEditor);
+        Engine.RegisterScene("photoStudio", ToolScenes.PhotoStudio);
+        Engine.RegisterScene("cinematicCamera", ToolScenes.CinematicCamera);
+        Engine.RegisterScene("reflectionBaker", ToolScenes.ReflectionBaker);
+        Engine.RegisterScene("roofPrototype", ToolScenes.RoofPrototype);
         // The scene switches at the end of the first frame; Start runs in the second.
         SceneManager.LoadScene(firstScene);
         Engine.RunFrames(2);
@@ -38,12 +44,15 @@ public static class Program
                 case "--script": input = File.OpenText(args[++i]); break;
                 case "--data": Engine.persistentDataPath = Path.GetFullPath(args[++i]); break;
                 case "--editor": Engine.isEditor = true; break;
-                case "--tests": MainMenuScene.runTests = true; break;
+                // The test runner's hyperspeed (30x) needs frames under 0.8 game seconds, as at 60 fps.
+                case "--tests": MainMenuScene.runTests = true; Engine.step = 1f / 60f; break;
                 case "--scene": firstScene = args[++i]; break;
                 default: Console.Error.WriteLine("usage: Host [--script FILE] [--data DIR] [--editor] [--tests] [--scene TOOLSCENE]"); return 2;
             }
         }
         Start(firstScene);
+        // The test runner plays unattended until it quits the program.
+        while (MainMenuScene.runTests && !Engine.quitRequested) Engine.RunFrame();
 
         int failed = 0;
         string line;

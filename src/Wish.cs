@@ -104,8 +104,10 @@ public abstract class Wish {
         public bool fulfilled;
         public int satisfactionPoints;
         /// <summary>
-        /// Records the concrete wish type alongside the flags for the save file.
+        /// Records the concrete wish type alongside the flags. Not written into the save file: .NET
+        /// cannot serialize a Type, and nothing reads it back.
         /// </summary>
+        [NonSerialized]
         public Type wishType;
 
         public Serializable(Wish wish) {

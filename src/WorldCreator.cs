@@ -14,6 +14,7 @@ public class WorldCreator : MonoBehaviour
 {
     private const int pieceSize = 32;
     private const float resourceNoisePeriod = 16f;
+    private const int foliageSpacing = 4;
 
     /// <summary>
     /// World pieces are the files Resources/worldPieces/*.bytes; the start of a file's name says
@@ -313,15 +314,49 @@ public class WorldCreator : MonoBehaviour
     }
 
     /// <summary>
-    /// Trees in forests (one per treeDistance² cells in deep forest, half that at its border),
-    /// resources in their patches (one per crystalDistance² cells), and on other free land at most
-    /// one foliage per cell, where that foliage's noise is over its threshold, with its density as
-    /// the chance. Foliage missing from foliage.json is left out.
+    /// Trees in forests (one per treeDistance² cells in deep forest, half that at its border) and
+    /// resources in their patches (one per crystalDistance² cells). Then foliage, at most one per
+    /// foliageSpacing² block, on a random free cell of the block: the first foliage of the cell's
+    /// kind of land (open or forest) whose noise is over its threshold, with its density as the
+    /// chance. Foliage missing from foliage.json is left out.
     /// </summary>
     private void PlaceNature(FoliageManager foliageManager, bool createFurniture)
     {
-        var foliageIds = new HashSet<string>(foliageManager.GetFoliageIds());
         WorldCreationSettings s = settings;
+        float treeChance = 1f / (s.treeDistance * s.treeDistance);
+        float resourceChance = 1f / (s.crystalDistance * s.crystalDistance);
+        for (int x = 0; x < size; x++)
+        {
+            for (int z = 0; z < size; z++)
+            {
+                string[] names = null;
+                float chance = resourceChance;
+                switch (biomes[x, z])
+                {
+                    case Biome.DeepForest: names = treeNames; chance = treeChance; break;
+                    case Biome.BorderForest: names = treeNames; chance = treeChance / 2f; break;
+                    case Biome.Crystal: names = new[] { "crystal" }; break;
+                    case Biome.Iron: names = new[] { "ironOre" }; break;
+                    case Biome.Stone: names = rockNames; break;
+                    case Biome.Cotton: names = new[] { "plantCotton" }; break;
+                }
+                if (names == null || blocked[x, z] || random.NextDouble() >= chance)
+                {
+                    continue;
+                }
+                string name = names[random.Next(names.Length)];
+                Quaternion rotation = Quaternion.Euler(0f, random.Next(360), 0f);
+                blocked[x, z] = true;
+                if (createFurniture)
+                {
+                    Furniture furniture = FurnitureFactory.GetFurniture(name, new TransformClass(new Vector3(x + 0.5f, 0f, z + 0.5f), rotation));
+                    furniture.SetIsPlaced(true);
+                    furniture.SetIsBuilt(true);
+                }
+            }
+        }
+
+        var foliageIds = new HashSet<string>(foliageManager.GetFoliageIds());
         var foliageRules = new (string name, float period, float threshold, float density, bool forest)[]
         {
             ("grass", s.grassNoisePeriod, s.grassThreshold, s.grassDensity, false),
@@ -331,43 +366,17 @@ public class WorldCreator : MonoBehaviour
             ("mushroom", s.mushroomFoliageNoisePeriod, s.mushroomFoliageThreshold, s.mushroomFoliageDensity, true),
             ("farn", s.farnFoliageNoisePeriod, s.farnFoliageThreshold, s.farnFoliageDensity, true),
         };
-        float treeChance = 1f / (s.treeDistance * s.treeDistance);
-        float resourceChance = 1f / (s.crystalDistance * s.crystalDistance);
-
-        for (int x = 0; x < size; x++)
+        for (int bx = 0; bx < size; bx += foliageSpacing)
         {
-            for (int z = 0; z < size; z++)
+            for (int bz = 0; bz < size; bz += foliageSpacing)
             {
+                int x = bx + random.Next(foliageSpacing);
+                int z = bz + random.Next(foliageSpacing);
                 Biome biome = biomes[x, z];
                 if (biome == Biome.Water || blocked[x, z])
                 {
                     continue;
                 }
-
-                string[] names = null;
-                float chance = resourceChance;
-                switch (biome)
-                {
-                    case Biome.DeepForest: names = treeNames; chance = treeChance; break;
-                    case Biome.BorderForest: names = treeNames; chance = treeChance / 2f; break;
-                    case Biome.Crystal: names = new[] { "crystal" }; break;
-                    case Biome.Iron: names = new[] { "ironOre" }; break;
-                    case Biome.Stone: names = rockNames; break;
-                    case Biome.Cotton: names = new[] { "plantCotton" }; break;
-                }
-                if (names != null && random.NextDouble() < chance)
-                {
-                    string name = names[random.Next(names.Length)];
-                    Quaternion rotation = Quaternion.Euler(0f, random.Next(360), 0f);
-                    if (createFurniture)
-                    {
-                        Furniture furniture = FurnitureFactory.GetFurniture(name, new TransformClass(new Vector3(x + 0.5f, 0f, z + 0.5f), rotation));
-                        furniture.SetIsPlaced(true);
-                        furniture.SetIsBuilt(true);
-                    }
-                    continue;
-                }
-
                 bool forest = biome == Biome.DeepForest || biome == Biome.BorderForest || biome == Biome.Iron || biome == Biome.Crystal;
                 for (int i = 0; i < foliageRules.Length; i++)
                 {

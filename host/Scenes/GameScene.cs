@@ -39,7 +39,7 @@ static class GameScene
         GameObject world = Root("WorldScripts", typeof(SaveLoadController), typeof(FurnitureFactory), typeof(EquipmentManager),
             typeof(ForumMessageSender), typeof(SaveLoadWorldPieceController), typeof(HighlightManager), typeof(IngameMainMenuHandler));
         world.tag = "WorldScripts";
-        Root("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraMovement)).tag = "MainCamera";
+        Root("MainCamera", typeof(Camera), typeof(AudioListener), typeof(CameraMovement)).tag = "MainCamera";
 
         // Input and build tools; ClickHandler gives build clicks to the first BuildComponent.
         GameObject tools = Root("ClickHandler", typeof(ConstructionBuildComponent), typeof(FurnitureBuildComponent), typeof(ClickHandler),
@@ -59,18 +59,52 @@ static class GameScene
         humans.humanPrefab = Engine.CreateAsset(() => HumanPrefab("Colonist"));
         humans.goblinAvatar = Engine.CreateAsset(Placeholders.Wilhelm);
         humans.goblinPrefab = Engine.CreateAsset(() => HumanPrefab("Goblin"));
+        // The animator's default state tells the code that a task's closing animation is over.
+        humans.humanAnimatorController = new RuntimeAnimatorController { name = "humanAnimatorController", layerCount = 2 };
+        humans.humanAnimatorController.stateBehaviours["Default"] = new StateMachineBehaviour[] { new AnimationStateInfo { defaultState = true } };
         humans.assetReferences = new AssetReferences { name = "AssetReferences" };
         foreach (FieldInfo f in typeof(AssetReferences).GetFields()) f.SetValue(humans.assetReferences, Engine.CreateAsset(() => new GameObject(f.Name)));
 
         // The HUD.
         Transform canvas = Wiring.Canvas();
         canvas.gameObject.AddComponent<CanvasHandler>();
-        singles.AddRange(canvas.GetComponents<Component>());
+        singles.AddRange(canvas.GetComponents<Behaviour>());
         Wiring.Add<RectTransform>(canvas, "progressbars");
         Wiring.Add<RectTransform>(canvas, "smileys");
         tools.GetComponent<ClickHandler>().draggingGameObject = Wiring.Add<Image>(canvas, "draggingGameObject").gameObject;
         var character = Panel<CharacterPanel>(canvas);
-        Panel<ExpectationsPanel>(character.transform).buildComponent = construction;
+        character.moodBloomImage = Wiring.Add<Image>(character.transform, "moodBloomImage").gameObject;
+        // Its sub-panels in the four groups the info buttons switch between.
+        var info = Panel<InfoSelectionPanel>(character.transform);
+        Transform happiness = (info.hapinessGroup = Wiring.Add<RectTransform>(character.transform, "happiness").gameObject).transform;
+        Transform health = (info.statusGroup = Wiring.Add<RectTransform>(character.transform, "status").gameObject).transform;
+        Transform job = (info.professionGroup = Wiring.Add<RectTransform>(character.transform, "profession").gameObject).transform;
+        Transform things = (info.equipmentGroup = Wiring.Add<RectTransform>(character.transform, "equipment").gameObject).transform;
+        var thoughts = Panel<ThoughtPanel>(happiness);
+        thoughts.templateTextPanel = Rows(thoughts.content = Content(thoughts), "templateText", "templateImpact");
+        Panel<WishPanel>(happiness);
+        var expectations = Panel<ExpectationsPanel>(happiness);
+        expectations.buildComponent = construction;
+        var effects = Panel<HealthPanel>(health);
+        effects.templateTextPanel = Rows(effects.content = Content(effects), "templateText", "templateSeverity", "templateDuration");
+        var traits = Panel<TraitPanel>(health);
+        traits.templateTextPanel = Rows(traits.content = Content(traits), "templateText");
+        var profession = Panel<ProfessionPanel>(job);
+        profession.promoteButton = (Button)Wiring.Widget(Wiring.Add<Button>(profession.transform, "promoteButton"));
+        profession.promoteButton.transform.GetChild(0).gameObject.AddComponent<ButtonTextStyle>();
+        var choices = profession.professionSelectionPanel = Part<CustomSelectionPanel>(profession.transform, "professionSelectionPanel");
+        choices.templateButton = Part<CustomSelectionButton>(choices.transform, "templateButton");
+        choices.templateButton.gameObject.AddComponent<Button>();
+        choices.templateButton.gameObject.AddComponent<TooltipHoverable>();
+        var toggles = profession.specializationTogglePanel = Part<CustomTogglePanel>(profession.transform, "specializationTogglePanel");
+        toggles.templateToggle = Wiring.Add<Toggle>(toggles.transform, "templateToggle");
+        Wiring.Add<Text>(toggles.templateToggle.transform, "Label");
+        Panel<CombatSkillPanel>(job);
+        var equipment = Panel<CharacterEquipmentPanel>(things);
+        equipment.equippedWeaponToolImage = Part<TooltipHoverable>(equipment.transform, "equippedWeaponToolImage").GetComponent<Image>();
+        equipment.equippedClothingArmorImage = Part<TooltipHoverable>(equipment.transform, "equippedClothingArmorImage").GetComponent<Image>();
+        var possession = Panel<PossessionPanel>(things);
+        possession.gridPanel = Grid(possession.transform);
         var group = Panel<HumanGroupPanel>(canvas);
         group.detailPanelTemplate = Part<HumanGroupDetailPanel>(group.transform, "detailPanelTemplate").gameObject;
         canvas.GetComponent<CanvasHandler>().humanGroupPanel = group.gameObject;
@@ -89,11 +123,7 @@ static class GameScene
         Wiring.Add<Text>(category.transform, "Text");
         category.gameObject.AddComponent<Highlightable>();
         buildSelect.sectionTemplate = Part<BuildPanelSection>(buildSelect.transform, "sectionTemplate");
-        GridPanel grid = buildSelect.sectionTemplate.gridPanel = Part<GridPanel>(buildSelect.sectionTemplate.transform, "gridPanel");
-        grid.templateIcon = Part<GridIcon>(grid.transform, "templateIcon");
-        Wiring.Add<Image>(Wiring.Add<Image>(grid.templateIcon.transform, "frame").transform, "image");
-        grid.templateIcon.gameObject.AddComponent<Highlightable>();
-        grid.templateIcon.gameObject.AddComponent<GreyablePanel>();
+        buildSelect.sectionTemplate.gridPanel = Grid(buildSelect.sectionTemplate.transform);
         var buildMenu = Panel<BuildMenuPanel>(canvas);
         foreach (string mode in new[] { "household", "construction", "colonySettings" }) Part<ToggleButton>(buildMenu.transform, mode);
         buildMenu.GetComponent<ToggleButtonGroup>().selectionMandatory = false;
@@ -102,10 +132,10 @@ static class GameScene
         buildMenu.buildComponent = construction;
 
         var status = Panel<FurnitureStatusPanel>(canvas);
-        status.productionPanel = Panel<ProductionPanel>(status.transform, false).gameObject;
-        status.sleepingspotPanel = Panel<SleepingspotPanel>(status.transform, false).gameObject;
-        status.equipmentStoragePanel = Panel<EquipmentStoragePanel>(status.transform, false).gameObject;
-        status.partyPanel = Panel<PartyPanel>(status.transform, false).gameObject;
+        status.productionPanel = Part<ProductionPanel>(status.transform, "productionPanel").gameObject;
+        status.sleepingspotPanel = Part<SleepingspotPanel>(status.transform, "sleepingspotPanel").gameObject;
+        status.equipmentStoragePanel = Part<EquipmentStoragePanel>(status.transform, "equipmentStoragePanel").gameObject;
+        status.partyPanel = Part<PartyPanel>(status.transform, "partyPanel").gameObject;
         status.customTextPanel = Wiring.Add<RectTransform>(status.transform, "customTextPanel").gameObject;
         Wiring.Add<Text>(status.customTextPanel.transform, "Text");
         var colony = Panel<ColonySettingsPanel>(canvas);
@@ -135,6 +165,7 @@ static class GameScene
         var highlights = world.GetComponent<HighlightManager>();
         highlights.highlightArrow = Wiring.Add<RectTransform>(canvas, "highlightArrow").gameObject;
         Wiring.Add<Image>(highlights.highlightArrow.transform, "arrow");
+        highlights.furnitureMenuButton = buildMenu.transform.GetChild(0).gameObject.AddComponent<Highlightable>();
 
         var help = Panel<HelpMenu>(canvas);
         help.pageInfos = Enum.GetValues(typeof(HelpMenu.Page)).Cast<HelpMenu.Page>().Skip(1)
@@ -142,8 +173,13 @@ static class GameScene
         help.categoryButtonGroup = Wiring.Group(help.transform, "categories", new string[help.pageInfos.Length]);
         help.scrollRect = Wiring.Add<ScrollRect>(help.transform, "scrollRect");
         help.scrollRect.content = Wiring.Add<RectTransform>(help.scrollRect.transform, "content");
-        Panel<TopRightPanel>(canvas);
-        Panel<ScienceSummary>(canvas).researchPanel = research.gameObject;
+        var topRight = Panel<TopRightPanel>(canvas);
+        help.helpMenuOpenButton = topRight.helpButton = Part<ToggleButton>(topRight.transform, "helpButton");
+        var science = Panel<ScienceSummary>(canvas);
+        science.researchPanel = research.gameObject;
+        var researchButton = Part<ToggleButtonPanelOpener>(science.transform, "researchButton");
+        researchButton.panelToOpen = research.gameObject;
+        tools.GetComponent<ClickHandler>().researchButton = researchButton.GetComponent<ToggleButton>();
         Panel<ResourcesPanel>(canvas);
         Panel<SeasonDisplay>(canvas);
         Panel<FpsDisplay>(canvas);
@@ -154,42 +190,28 @@ static class GameScene
         time.veryFastButton = time.timeToggleButtonGroup.transform.GetChild(3).GetComponent<ToggleButton>();
 
         var debugger = Panel<IngameDebugger>(canvas);
-        debugger.cheatMenu = Panel<CheatMenu>(canvas).gameObject;
-        debugger.cheatMenu.GetComponent<CheatMenu>().loggerPanel = Panel<LoggerPanel>(canvas).gameObject;
+        var cheats = Panel<CheatMenu>(canvas);
+        debugger.cheatMenu = cheats.gameObject;
+        cheats.loggerPanel = Panel<LoggerPanel>(canvas).gameObject;
         Panel<TradePanel>(canvas);
         singles.Add(MainMenuScene.BuildMenu(canvas));
         GameObject gameOver = Root("GameOverCanvas", typeof(RectTransform), typeof(GameOverCanvas));
 
-        // The HUD's sub-panels, then the parts of them the code looks up.
+        // The HUD's sub-panels first: the tutorial's arrow points at some of them.
         Fill(canvas.gameObject);
-        foreach (MonoBehaviour panel in new MonoBehaviour[] { character.effectPanel, character.thoughtPanel, character.traitPanel })
-        {
-            // The item rows these lists clone sit in their content.
-            var content = Wiring.Add<RectTransform>(panel.transform, "content");
-            panel.GetType().GetField("content").SetValue(panel, content.gameObject);
-            var row = (GameObject)panel.GetType().GetField("templateTextPanel").GetValue(panel);
-            row.transform.SetParent(content, false);
-            Wiring.Add<Text>(row.transform, "templateText");
-        }
-        CustomSelectionButton choice = character.professionPanel.professionSelectionPanel.templateButton;
-        choice.gameObject.AddComponent<Button>();
-        choice.gameObject.AddComponent<TooltipHoverable>();
-        CustomTogglePanel toggles = character.professionPanel.specializationTogglePanel;
-        toggles.templateToggle = Wiring.Add<Toggle>(toggles.transform, "templateToggle");
-        Wiring.Add<Text>(toggles.templateToggle.transform, "Label");
-        // What the tutorial's arrow points at.
-        highlights.furnitureMenuButton = buildMenu.transform.GetChild(0).gameObject.AddComponent<Highlightable>();
-        highlights.happinessPanelButton = character.infoSelectionPanel.happinessButton;
-        foreach (Component target in character.expectationPanel.GetIcons().Cast<Component>().Append(portrait).Append(highlights.happinessPanelButton))
+        highlights.happinessPanelButton = info.happinessButton;
+        foreach (Component target in expectations.GetIcons().Cast<Component>().Append(portrait).Append(info.happinessButton))
         {
             target.gameObject.AddComponent<Highlightable>();
         }
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Fill(root);
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
 
-        help.gameObject.SetActive(false);
-        messageBackground.gameObject.SetActive(false);
-        character.characterInfoPanel.gameObject.SetActive(false);
+        // The panels the scene starts with hidden.
+        foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel })
+        {
+            hidden.gameObject.SetActive(false);
+        }
     }
 
     // A root object with the components (each after the ones it requires), all one-of-a-kind.
@@ -197,7 +219,7 @@ static class GameScene
     {
         var go = new GameObject(name);
         foreach (Type t in types) go.AddComponent(t);
-        singles.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
+        singles.AddRange(go.GetComponents<Behaviour>());
         return go;
     }
 
@@ -209,11 +231,32 @@ static class GameScene
         return part;
     }
 
-    private static T Panel<T>(Transform parent, bool single = true) where T : Component
+    private static T Panel<T>(Transform parent) where T : Component
     {
         T panel = Part<T>(parent, typeof(T).Name);
-        if (single) singles.Add(panel);
+        singles.Add(panel);
         return panel;
+    }
+
+    private static GameObject Content(Component list) => Wiring.Add<RectTransform>(list.transform, "content").gameObject;
+
+    // The hidden item row a list clones, with its texts.
+    private static GameObject Rows(GameObject content, params string[] texts)
+    {
+        var row = Wiring.Add<RectTransform>(content.transform, "templateTextPanel");
+        foreach (string text in texts) Wiring.Add<Text>(row, text);
+        return row.gameObject;
+    }
+
+    // A grid of icons; GridPanel colours an icon's first child (a frame) and the frame's child.
+    private static GridPanel Grid(Transform parent)
+    {
+        GridPanel grid = Part<GridPanel>(parent, "gridPanel");
+        grid.templateIcon = Part<GridIcon>(grid.transform, "templateIcon");
+        Wiring.Add<Image>(Wiring.Add<Image>(grid.templateIcon.transform, "frame").transform, "image");
+        grid.templateIcon.gameObject.AddComponent<Highlightable>();
+        grid.templateIcon.gameObject.AddComponent<GreyablePanel>();
+        return grid;
     }
 
     private static FloatingText FloatingTextTemplate(Transform parent, string name)

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-static class MainMenuScene
+public static class MainMenuScene
 {
     // Set by the start program's --tests option.
     public static bool runTests;

@@ -63,7 +63,7 @@ static class Wiring
     {
         if (type == typeof(string)) return "";
         if (typeof(UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract) return Activator.CreateInstance(type, true);
-        if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+        if (type.IsArray) return type.GetArrayRank() == 1 ? Array.CreateInstance(type.GetElementType(), 0) : null; // Unity keeps no multidimensional arrays
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return (IList)Activator.CreateInstance(type);
         if (type == typeof(GameObject)) return Add<Transform>(parent, name).gameObject;
         if (type == typeof(Transform) || type == typeof(RectTransform)) return Add<RectTransform>(parent, name);

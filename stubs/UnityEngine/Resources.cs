@@ -1,12 +1,16 @@
 // Stand-in for the Unity engine: Resources, TextAsset and AssetBundle. Text files under
 // Engine.resourcesPath are TextAssets; art is a blank placeholder named after its path (a prefab
 // the start program registered with Engine.RegisterPlaceholder where the code needs its parts).
+// An AssetBundle is a zip file whose entries are its assets.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -120,21 +124,42 @@ namespace UnityEngine
         public string[] GetAllAssetNames() => this.entries.Keys.Select(k => k.ToLowerInvariant()).ToArray();
 
         // By entry path or by file name without extension, ignoring case.
-        public T LoadAsset<T>(string name) where T : Object
+        public T LoadAsset<T>(string name) where T : Object => (T)this.LoadAsset(typeof(T), name);
+
+        // A ScriptableObject entry is JSON: its fields by name, a list of assets as entry names.
+        private Object LoadAsset(Type type, string name)
         {
             string key = this.entries.Keys.FirstOrDefault(k => k.Equals(name, StringComparison.OrdinalIgnoreCase)
                 || Path.GetFileNameWithoutExtension(k).Equals(name, StringComparison.OrdinalIgnoreCase));
             if (key == null) return null;
-            string cacheKey = typeof(T).FullName + ":" + key;
+            string cacheKey = type.FullName + ":" + key;
             if (!this.loaded.TryGetValue(cacheKey, out Object asset))
             {
                 string shortName = Path.GetFileNameWithoutExtension(key);
-                if (typeof(T).IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(this.entries[key]) { name = shortName };
-                else if (typeof(T) == typeof(GameObject)) asset = Resources.BuildPrefab(shortName);
-                else asset = Resources.Blank(typeof(T), shortName);
+                if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(this.entries[key]) { name = shortName };
+                else if (type == typeof(GameObject)) asset = Resources.BuildPrefab(shortName);
+                else asset = Resources.Blank(type, shortName);
                 this.loaded[cacheKey] = asset;
+                if (asset is ScriptableObject) this.Fill(asset, this.entries[key]);
             }
-            return asset as T;
+            return type.IsInstanceOfType(asset) ? asset : null;
+        }
+
+        private void Fill(Object asset, byte[] json)
+        {
+            using JsonDocument doc = JsonDocument.Parse(json);
+            foreach (JsonProperty p in doc.RootElement.EnumerateObject())
+            {
+                FieldInfo f = asset.GetType().GetField(p.Name, BindingFlags.Public | BindingFlags.Instance);
+                if (f == null) continue;
+                if (f.FieldType == typeof(string)) f.SetValue(asset, p.Value.GetString());
+                else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    var list = (IList)Activator.CreateInstance(f.FieldType);
+                    foreach (JsonElement item in p.Value.EnumerateArray()) list.Add(this.LoadAsset(f.FieldType.GetGenericArguments()[0], item.GetString()));
+                    f.SetValue(asset, list);
+                }
+            }
         }
     }
 }
