@@ -260,6 +260,7 @@ public class SaveLoadController : MonoBehaviour
         try
         {
             InteractableBookkeeper.Reset();
+            ModalManager.GameStarted();
 
             GameState.Instance.gameMode = GameMode.None;
             if (!GameState.Instance.creatingNewWorld)

@@ -11,8 +11,12 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 
-static class GameScene
+static partial class GameScene
 {
+    // Wiring kept beside this file for the building and colonist jobs (GameScene.*.cs), if any.
+    static partial void WireBuilding();
+    static partial void WireColonists();
+
     // The scene's one-of-a-kind objects: a field of their type links to them, a field of another
     // game component type gets a new child of its own (Fill).
     private static readonly List<Component> singles = new List<Component>();
@@ -20,6 +24,8 @@ static class GameScene
     public static void Build()
     {
         GamePlaceholders.Register();
+        // The flies over infested fields.
+        Engine.RegisterPlaceholder("VFX/flyParticles", () => new GameObject("flyParticles").AddComponent<ParticleSystem>().gameObject);
         singles.Clear();
 
         // Environment: the terrain is the ground plane y = 0, the sea a plane just below it.
@@ -60,7 +66,7 @@ static class GameScene
         humans.goblinAvatar = Engine.CreateAsset(Placeholders.Wilhelm);
         humans.goblinPrefab = Engine.CreateAsset(() => HumanPrefab("Goblin"));
         // The animator's default state tells the code that a task's closing animation is over.
-        humans.humanAnimatorController = new RuntimeAnimatorController { name = "humanAnimatorController", layerCount = 2 };
+        humans.humanAnimatorController = new RuntimeAnimatorController { name = "humanAnimatorController", layerCount = 2, defaultState = "Default" };
         humans.humanAnimatorController.stateBehaviours["Default"] = new StateMachineBehaviour[] { new AnimationStateInfo { defaultState = true } };
         humans.assetReferences = new AssetReferences { name = "AssetReferences" };
         foreach (FieldInfo f in typeof(AssetReferences).GetFields()) f.SetValue(humans.assetReferences, Engine.CreateAsset(() => new GameObject(f.Name)));
@@ -194,6 +200,10 @@ static class GameScene
         debugger.cheatMenu = cheats.gameObject;
         cheats.loggerPanel = Panel<LoggerPanel>(canvas).gameObject;
         Panel<TradePanel>(canvas);
+        // Spending lifetime satisfaction points; it reads its colonist when shown, so it starts hidden.
+        GameObject satisfaction = Wiring.Add<RectTransform>(canvas, "SatisfactionPanel").gameObject;
+        satisfaction.SetActive(false);
+        singles.Add(satisfaction.AddComponent<SatisfactionPanel>());
         singles.Add(MainMenuScene.BuildMenu(canvas));
         GameObject gameOver = Root("GameOverCanvas", typeof(RectTransform), typeof(GameOverCanvas));
 
@@ -206,6 +216,10 @@ static class GameScene
         }
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Fill(root);
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
+        var spend = satisfaction.GetComponent<SatisfactionPanel>();
+        foreach (ToggleButton b in new[] { spend.maxHealthButton, spend.cureIllnessButton, spend.motivationBoostButton, spend.forgetBadThoughtsButton }) Wiring.Add<Text>(b.transform, "Text");
+        WireBuilding();
+        WireColonists();
 
         // The panels the scene starts with hidden.
         foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel })

@@ -17,6 +17,10 @@ namespace UnityEngine
         // count and the behaviours placed on each state, by state name.
         public int layerCount = 1;
         public Dictionary<string, StateMachineBehaviour[]> stateBehaviours = new Dictionary<string, StateMachineBehaviour[]>();
+        // The base layer's default state, entered at start; a state played on the base layer goes
+        // back to it after clipLength seconds, as a one-shot clip's exit transition does.
+        public string defaultState;
+        public float clipLength = 1f;
     }
 
     public struct AnimatorStateInfo
@@ -42,6 +46,7 @@ namespace UnityEngine
         // (a copied animator makes its own), and its current state on each layer.
         [NonSerialized] private Dictionary<string, StateMachineBehaviour[]> behaviours;
         [NonSerialized] private Dictionary<int, string> states = new Dictionary<int, string>();
+        [NonSerialized] private float baseStateEnd = float.PositiveInfinity;
         private Dictionary<string, bool> bools = new Dictionary<string, bool>();
         private Dictionary<string, float> floats = new Dictionary<string, float>();
         private Dictionary<int, float> layerWeights = new Dictionary<int, float>();
@@ -80,6 +85,8 @@ namespace UnityEngine
         // Each frame the behaviours of the current states get OnStateUpdate.
         private void Update()
         {
+            string start = this.controller?.defaultState;
+            if (start != null && (!this.states.ContainsKey(0) || Time.time >= this.baseStateEnd)) this.SwitchState(start, 0);
             foreach (KeyValuePair<int, string> state in this.states.ToArray())
             {
                 if (this.Behaviours.TryGetValue(state.Value, out StateMachineBehaviour[] list))
@@ -102,6 +109,7 @@ namespace UnityEngine
                 }
             }
             this.states[layer] = stateName;
+            if (layer == 0) this.baseStateEnd = this.controller == null || stateName == this.controller.defaultState ? float.PositiveInfinity : Time.time + this.controller.clipLength;
             if (this.Behaviours.TryGetValue(stateName, out StateMachineBehaviour[] entering))
             {
                 foreach (StateMachineBehaviour b in entering)

@@ -24,5 +24,36 @@ static class Play
 
     public static string Scene => SceneManager.GetActiveScene().name;
 
+    // New game through the menus as a player clicks it, on the given difficulty.
+    public static void NewGame(int difficulty = 1)
+    {
+        Start();
+        Do("click Canvas/MainMenuCanvas/leftPanel/newGameButton",
+            "click Canvas/worldSettingsPanel/difficultyButtonGroup/button" + difficulty,
+            "click Canvas/continueButton", "click Canvas/continueButton", "wait 3");
+    }
+
+    // Places furniture next to the landing spot as the player does with the build menu.
+    public static void Build(string furniture, int dx, int dz)
+    {
+        Vector3 spawn = World<WorldCreator>().spawnPoint;
+        float x = Mathf.Floor(spawn.x) + dx + 0.5f, z = Mathf.Floor(spawn.z) + dz + 0.5f;
+        Do("click Canvas/BuildMenuPanel/household", "call ClickHandler SetBuildingFurniture " + furniture, $"mouse {x} {z} left down", $"mouse {x} {z} left up");
+    }
+
+    // Runs game time at very fast speed in long frames, dismissing the messages that pause it.
+    public static void PassGameSeconds(float seconds)
+    {
+        float step = Engine.step, end = Time.time + seconds;
+        Engine.step = 1f;
+        Do("click Canvas/timeControls/button3");
+        for (int i = 0; i < 10000 && Time.time < end && GameState.Instance.gameMode != GameMode.GameOver; i++)
+        {
+            Engine.RunFrame();
+            if (ModalManager.IsModal()) Do("click Canvas/messageBackground/MessagePanel/dismissButton");
+        }
+        Engine.step = step;
+    }
+
     public static T World<T>() where T : Component => GameObject.FindWithTag("WorldScripts").GetComponent<T>();
 }

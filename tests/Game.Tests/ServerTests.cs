@@ -114,10 +114,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     {
         StartNewGame();
         long gameId = Play.World<GameStatsCollector>().gameId;
-        var el = typeof(ModalManager).GetField("currentModalElement", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        System.IO.File.AppendAllText("/tmp/o4dbg.txt", "ELEMENT " + el?.GetType() + " " + (el as Component)?.gameObject?.name + " destroyed=" + ((el as Component) == null) + "\n");
         Play.Do("wait 11");
-        System.IO.File.AppendAllText("/tmp/o4dbg.txt", "DBG time=" + Time.time + " scale=" + Time.timeScale + " state=" + Play.World<TimeManager>().timeState + " modal=" + ModalManager.IsModal() + " mode=" + GameState.Instance.gameMode + " lines=" + string.Join(" || ", server.Lines().Skip(seen)) + "\n");
         string request = Received("game_id=" + gameId);
         Assert.Contains("messageType=ingameStats deviceId=" + StatsCollector.GetId(), request);
         Assert.Contains("events=[game_started, difficulty_exciting", request);
