@@ -28,7 +28,7 @@ public class MigrantEvent : GameEvent
 
     public override GameEventType GetEventType()
     {
-        return GameEventType.Trader;
+        return GameEventType.Migrant;
     }
 
     public override string GetHumanReadableEventName() { return "incident_migrant"; }

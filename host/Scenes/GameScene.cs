@@ -93,6 +93,7 @@ static partial class GameScene
         expectations.buildComponent = construction;
         var effects = Panel<HealthPanel>(health);
         effects.templateTextPanel = Rows(effects.content = Content(effects), "templateText", "templateSeverity", "templateDuration");
+        effects.foodRationButtons = Wiring.Group(effects.transform, "foodRationButtons", new string[Enum.GetValues(typeof(FoodRation)).Length]);
         var traits = Panel<TraitPanel>(health);
         traits.templateTextPanel = Rows(traits.content = Content(traits), "templateText");
         var profession = Panel<ProfessionPanel>(job);

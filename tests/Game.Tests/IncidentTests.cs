@@ -1,0 +1,391 @@
+// Incidents, mood, wishes, trading, tutorial and the HUD's helpers in a running game (jobs H, I4-I7,
+// J, K, Q, T): the cheat menu of the editor (--editor) starts what a timer would start later.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class IncidentTests : IDisposable
+{
+    const string Cheat = "click Canvas/CheatMenu/";
+
+    public void Dispose()
+    {
+        Engine.isEditor = false;
+        if (IngameDebugger.IsDebuggingEnabled()) typeof(IngameDebugger).GetField("debuggingEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        NextRun.Forget();
+    }
+
+    // A new game at very fast speed; in the editor the cheat menu is switched on.
+    static void NewGame(bool cheats = false)
+    {
+        Engine.isEditor = cheats;
+        NextRun.NewGame();
+        Play.Do("click Canvas/timeControls/button3");
+        if (cheats) Play.Do("click Canvas/IngameDebugger/debugSwitchButton");
+    }
+
+    // The active texts, as the start's "screen" command prints them.
+    static string Screen()
+    {
+        TextWriter console = Console.Out;
+        var screen = new StringWriter();
+        Console.SetOut(screen);
+        try { Play.Do("screen"); } finally { Console.SetOut(console); }
+        return screen.ToString();
+    }
+
+    static HumanManager Humans => Play.World<HumanManager>();
+    static IncidentManager Incidents => Play.World<IncidentManager>();
+    static bool Running(GameEventType type) => Incidents.currentEvents.Any(e => e.GetEventType() == type);
+
+    // Two built bonfires of the colony, lit beside it: they draw traders, migrants and raiders (a
+    // raid needs two pieces of colony furniture close together to aim at).
+    static void LightBonfire()
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            Furniture bonfire = FurnitureFactory.GetFurniture("bonfire");
+            bonfire.SetPosition(Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
+            bonfire.SetIsPlaced(true);
+            bonfire.SetIsBuilt(true);
+            bonfire.SetOwner(Humans.colonyFaction);
+            bonfire.GetModule<AttentionModule>().Interact(Interaction.LightBonfire, null);
+        }
+    }
+
+    static HumanAI Active => Humans.GetActiveHuman();
+
+    // Ten sown tomato fields: a bug infestation needs growing plants.
+    static void SowTomatoes()
+    {
+        Vector3 at = Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(-12.5f, 0f, -12.5f);
+        for (int i = 0; i < 10; i++)
+        {
+            Furniture soil = FurnitureFactory.GetFurniture("farmTomatoSoil");
+            soil.SetPosition(at + new Vector3(i, 0f, 0f));
+            soil.SetIsPlaced(true);
+            soil.SetIsBuilt(true);
+            soil.GetModule<SoilModule>().Interact(Interaction.Sow, null);
+        }
+    }
+
+    // A material's colour as the renderer would draw it (the stand-in keeps no getter).
+    static Color Colour(Material m, string name) => Private<Dictionary<string, Color>>(m, "colors")[name];
+
+    // A field the code keeps to itself (a sound's last frame, the track, the arrow's target, ...).
+    static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+
+    // J5, J6, J1, J4, J12, T8, I7: with bonfires lit, the cheats bring a trader, migrants, bugs and a
+    // raid; each shows its message with its sound, a blocking one pauses the game until dismissed;
+    // the raid brings the fight music.
+    [Fact]
+    public void CheatsBringTraderMigrantsRaidAndBugs()
+    {
+        NewGame(true);
+        Play.Do(Cheat + "traderSpawnButton");
+        Assert.False(Running(GameEventType.Trader));
+        LightBonfire();
+        SowTomatoes();
+        Play.Do(Cheat + "traderSpawnButton");
+        Assert.Contains("MessagePanel/titleText: Trader arrived", Screen());
+        Assert.Contains(UISound.MigrantsArrived, Private<Dictionary<UISound, int>>(GameObject.Find("Environment").GetComponent<UIAudioSource>(), "lastPlayFrame").Keys);
+        Assert.Equal(TimeState.Paused, Play.World<TimeManager>().timeState);
+        Assert.Single(Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans());
+        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton");
+        Assert.Equal(TimeState.Normal, Play.World<TimeManager>().timeState);
+        Play.Do(Cheat + "migrantsSpawnButton");
+        Assert.Contains("MessagePanel/titleText: Migrants arrived", Screen());
+        Assert.True(Running(GameEventType.Migrant));
+        // A blocking message closes the open one (ModalManager), so each is dismissed first.
+        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "infestationButton");
+        Assert.Contains("MessagePanel/titleText: Bugs!", Screen());
+        Assert.Equal(2, FurnitureFactory.GetModules<SoilModule>().Count(x => x.IsInfested()));
+        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "goblinAttackButton", "wait 3");
+        Assert.True(Running(GameEventType.GoblinRaid));
+        Assert.Contains("MessagePanel/titleText: Goblins attack!", Screen());
+        Assert.Contains(Humans.GetHumans(), h => h.faction is GoblinFaction && h.alive);
+        Play.Do("wait 3");
+        Assert.StartsWith("fight/", Private<string>(MusicManager.Instance, "currentTrackName"));
+    }
+
+    // K1: the trader's goods are bought and the colony's sold at the code's prices.
+    [Fact]
+    public void TradingChangesStockAndCoinsAtTheCodesPrices()
+    {
+        NewGame(true);
+        LightBonfire();
+        Play.Do(Cheat + "resourcesButton", Cheat + "traderSpawnButton", "click Canvas/messageBackground/MessagePanel/dismissButton");
+        TraderFaction trader = Humans.GetFactions().OfType<TraderFaction>().Single();
+        Assert.True(trader.Interact(Interaction.Trade, trader.GetLivingHumans().First()));
+        Play.Do("frames 1");
+        var buy = GameObject.Find("Canvas/TradePanel/buyPanel").GetComponentsInChildren<ProductPanel>().First(p => Private<int>(p, "storage") >= 2);
+        var sell = GameObject.Find("Canvas/TradePanel/sellPanel").GetComponentsInChildren<ProductPanel>().First(p => GameState.Instance.GetItem(p.item) > 0 && p.item.GetDisplayName() != buy.item.GetDisplayName());
+        Assert.Equal(GameState.GetTradePriceOfItem(buy.item, true).ToString(), buy.price.text);
+        int coins = GameState.Instance.GetResource(Resource.Coins), bought = GameState.Instance.GetItem(buy.item), sold = GameState.Instance.GetItem(sell.item);
+        buy.numberPanel.plusButton.onClick.Invoke();
+        buy.numberPanel.plusButton.onClick.Invoke();
+        sell.numberPanel.plusButton.onClick.Invoke();
+        Play.Do("click Canvas/TradePanel/tradeButton");
+        Assert.Equal(coins - 2 * GameState.GetTradePriceOfItem(buy.item, true) + GameState.GetTradePriceOfItem(sell.item, false), GameState.Instance.GetResource(Resource.Coins));
+        Assert.Equal(bought + 2, GameState.Instance.GetItem(buy.item));
+        Assert.Equal(sold - 1, GameState.Instance.GetItem(sell.item));
+        Assert.Null(GameObject.Find("Canvas/TradePanel"));
+    }
+
+    // J6: accepted migrants join the colony.
+    [Fact]
+    public void AcceptedMigrantsJoinTheColony()
+    {
+        NewGame(true);
+        LightBonfire();
+        int colonists = Humans.GetColonistCount();
+        Play.Do(Cheat + "migrantsSpawnButton", "click Canvas/messageBackground/MessagePanel/dismissButton");
+        var migrants = Humans.GetFactions().OfType<MigrantFaction>().Single();
+        Assert.True(migrants.Interact(Interaction.AcceptMigrants, migrants.GetLivingHumans().First()));
+        Play.Do("wait 1");
+        Assert.Equal(colonists + 1, Humans.GetColonistCount());
+    }
+
+    // J3, J7, J8, H3, H4, J12, T6: the colonist cheats: flu and a hurt leg (notified), a good thought
+    // (shown with its impact), a tantrum (a blocking message).
+    [Fact]
+    public void ColonistCheatsInfectHurtCheerAndBreakDown()
+    {
+        NewGame(true);
+        HumanAI human = Active;
+        int mood = human.thoughtSet.GetMood(human);
+        Play.Do(Cheat + "infectWithFluButton", Cheat + "hurtLegButton", Cheat + "positiveThoughtButton", "wait 1");
+        Assert.True(human.effectSet.HasEffect(Effect.Type.Flu));
+        Assert.True(human.effectSet.HasEffect(Effect.Type.LegHurt));
+        Assert.True(human.thoughtSet.GetMood(human) > mood);
+        string screen = Screen();
+        Assert.Contains("notificationText: " + human.firstName + " is ill", screen);
+        Assert.Contains("ThoughtPanel/content/templateTextPanel(Clone)/templateText: Debug good", screen);
+        Play.Do(Cheat + "trantrumButton");
+        Assert.True(Running(GameEventType.CrazyColonist));
+        Assert.Contains("MessagePanel/titleText: Breakdown", Screen());
+    }
+
+    // H1: the wish panel shows two wishes; declining one replaces it and saddens the colonist;
+    // fulfilling raises the satisfaction level.
+    [Fact]
+    public void WishesAreDeclinedAndFulfilled()
+    {
+        NewGame(true);
+        HumanAI human = Active;
+        Wish first = human.wishManager.GetCurrentFirstWish();
+        Assert.Contains("WishPanel/firstWishText: " + first.GetDisplayText(), Screen());
+        Play.Do("click Canvas/CharacterPanel/happiness/WishPanel/declineFirstWishButton");
+        Assert.NotSame(first, human.wishManager.GetCurrentFirstWish());
+        Assert.Contains(human.thoughtSet.thoughts, t => t.type == Thought.Type.WishDenied);
+        Assert.Contains("ascendingTemplate(Clone)/text: Wish denied", Screen());
+        Play.Do(Cheat + "fulfillWishButton", Cheat + "fulfillWishButton", Cheat + "fulfillWishButton");
+        Assert.Contains("WishPanel/satisfactionLevelText: 1", Screen());
+    }
+
+    // J10, H2: five good thoughts bring a legendary mood; a level of satisfaction buys forgetting
+    // the bad thoughts.
+    [Fact]
+    public void LegendaryMoodAndSpendingSatisfaction()
+    {
+        NewGame(true);
+        HumanAI human = Active;
+        Play.Do("click Canvas/CharacterPanel/happiness/WishPanel/declineSecondWishButton");
+        for (int i = 0; i < 8; i++) Play.Do(Cheat + "positiveThoughtButton");
+        Play.Do("wait 5");
+        Assert.True(human.thoughtSet.legendaryMoodEvent);
+        for (int i = 0; i < 3; i++) Play.Do(Cheat + "fulfillWishButton");
+        Assert.Equal(1, human.wishManager.lifetimeSatisfactionPoints);
+        GameObject.Find("Canvas").transform.Find("SatisfactionPanel").GetComponent<SatisfactionPanel>().SetHuman(human);
+        GameObject.Find("Canvas").transform.Find("SatisfactionPanel").gameObject.SetActive(true);
+        Assert.Contains("SatisfactionPanel/pointsText: 1 ", Screen());
+        Play.Do("click Canvas/SatisfactionPanel/forgetBadThoughtsButton", "click Canvas/SatisfactionPanel/confirmButton");
+        Assert.Equal(0, human.wishManager.lifetimeSatisfactionPoints);
+        Assert.DoesNotContain(human.thoughtSet.thoughts, t => t.type == Thought.Type.WishDenied);
+        Assert.Null(GameObject.Find("Canvas/SatisfactionPanel"));
+    }
+
+    // H6, J11: the pay level set in the possessions panel is paid at the day's change.
+    [Fact]
+    public void PayLevelIsPaidAtTheDaysChange()
+    {
+        NewGame(true);
+        HumanAI human = Active;
+        Play.Do(Cheat + "resourcesButton", "click Canvas/CharacterPanel/InfoSelectionPanel/equipmentButton", "click Canvas/CharacterPanel/equipment/PossessionPanel/paymentPanel/plusButton");
+        Assert.Equal(1, human.paymentLevel);
+        int coins = GameState.Instance.GetResource(Resource.Coins);
+        int paid = -1;
+        human.onSalaryPaid.AddListener(c => paid = c);
+        Play.World<DayTimeController>().ForceDayTime(DayTime.Night);
+        Engine.step = 2f;
+        try { Play.Do("wait 40"); } finally { Engine.step = 0.05f; }
+        Assert.Equal(HumanAI.paymentLevelCoins[1], paid);
+        Assert.True(GameState.Instance.GetResource(Resource.Coins) <= coins - paid * Humans.colonyFaction.GetLivingHumans().Count(h => h.paymentLevel > 0));
+    }
+
+    // H8, H9: the food ration buttons, renaming, the info tabs and the control mode.
+    [Fact]
+    public void ColonistPanelsSetRationNameAndControlMode()
+    {
+        NewGame();
+        HumanAI human = Active;
+        Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/statusButton");
+        Assert.Contains("TraitPanel/content/templateTextPanel(Clone)/templateText: ", Screen());
+        Play.Do("click Canvas/CharacterPanel/characterInfoButton", "set Canvas/CharacterPanel/characterInfoPanel/nameInput Ada Byron",
+            "click Canvas/CharacterPanel/characterInfoPanel/saveChangesButton");
+        Assert.Equal("Ada", human.firstName);
+        Assert.Contains("CharacterPanel/nameText: Ada Byron", Screen());
+        Play.Do("click Canvas/CharacterPanel/controlModeButton");
+        Assert.Equal(ControlMode.Combat, human.controlMode);
+    }
+
+    // I4-I7: at night the water takes its night colours and the night music plays; in winter the
+    // weather rolls snow and storms, and the reflection follows season, time and weather.
+    [Fact]
+    public void NightAndWinterChangeWaterMusicWeatherAndReflection()
+    {
+        NewGame();
+        Play.World<DayTimeController>().ForceDayTime(DayTime.Night);
+        Play.Do("wait 8");
+        GameObject water = GameObject.Find("Water");
+        Assert.Equal(water.GetComponent<WaterColorManager>().shallowColorNight, Colour(water.GetComponent<Renderer>().material, "_DepthGradientShallow"));
+        string track = Private<string>(MusicManager.Instance, "currentTrackName");
+        Assert.StartsWith("night/", track);
+        Assert.Equal(track.Substring(6), GameObject.Find("MusicManager").GetComponent<AudioSource>().clip.name);
+        for (int i = 0; i < 15; i++) Play.Do("call WorldScripts NextDay");
+        Assert.Equal(Season.Winter, SeasonManager.GetCurrentSeason());
+        var weather = Play.World<WeatherManager>();
+        var seen = new HashSet<Weather>();
+        for (int i = 0; i < 20; i++)
+        {
+            weather.timeToNextWeatherChange = 0f;
+            Play.Do("frames 1");
+            seen.Add(weather.currentWeather);
+        }
+        Assert.Subset(new HashSet<Weather> { Weather.Sunny, Weather.Snowing, Weather.SnowStorm }, seen);
+        Assert.True(seen.Count > 1);
+        Assert.Equal("Winter_Night_" + weather.currentWeather, Private<Cubemap>(GameObject.Find("Environment").GetComponent<ReflectionMixer>(), "nextCubemap").name);
+    }
+
+    // H5, H7, H8: a colonist takes a bed, which its panel shows; the ration buttons set the ration;
+    // migrants come by their timer only while every colonist's expectations are met.
+    [Fact]
+    public void OwnedBedRationAndExpectationsGateMigrants()
+    {
+        NewGame();
+        HumanAI human = Active;
+        Furniture bed = FurnitureFactory.GetFurniture("sleepingBag");
+        bed.SetPosition(human.GetPosition() + new Vector3(3f, 0f, 3f));
+        bed.SetIsPlaced(true);
+        bed.SetIsBuilt(true);
+        bed.SetOwner(Humans.colonyFaction);
+        Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/statusButton", "click Canvas/CharacterPanel/status/HealthPanel/foodRationButtons/button2");
+        Assert.Equal(FoodRation.Large, human.foodRation);
+        Assert.True(bed.GetModule<OwnershipModule>().Interact(Interaction.TakeOwnership, human));
+        Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/happinessButton", "click Canvas/CharacterPanel/happiness/ExpectationsPanel/livingButton");
+        Assert.Contains("sleepingspotPanel/ownerText: " + human.GetFullName(), Screen());
+        Play.Do("click Canvas/FurnitureStatusPanel/sleepingspotPanel/goToOwnerButton");
+        Assert.Same(human, Active);
+        LightBonfire();
+        Incidents.timeToNextMigrant = 0f;
+        Play.Do("frames 1");
+        Assert.Equal(MigrantEvent.AreExpectationsMet(Humans), Running(GameEventType.Migrant));
+        Assert.InRange(Incidents.timeToNextMigrant, 590f, 600f);
+    }
+
+    // J2, T4, T9: the spawn key brings a goblin; the resource bar describes a resource under the
+    // pointer; new furniture joins the navigation mesh.
+    [Fact]
+    public void GoblinKeyResourceDescriptionAndNavigationRebuild()
+    {
+        NewGame();
+        int goblins = Humans.GetHumans().Count(h => h.faction is GoblinFaction);
+        Play.Do("key SpawnGoblin");
+        Assert.Equal(goblins + 1, Humans.GetHumans().Count(h => h.faction is GoblinFaction));
+        var entry = GameObject.Find("Canvas/ResourcesPanel").GetComponentsInChildren<ResourcesPanelEntry>().First();
+        entry.OnPointerEnter(null);
+        Assert.Contains("resourceDescriptionPanel/titleText: " + GameState.GetDisplayNameOfResource(entry.resource), Screen());
+        var handler = GameObject.Find("NavMesh").GetComponent<NavMeshHandler>();
+        int sources = Private<System.Collections.IList>(handler, "sources").Count;
+        LightBonfire();
+        Play.Do("frames 2");
+        Assert.True(Private<System.Collections.IList>(handler, "sources").Count > sources);
+    }
+
+    // Q1-Q3, T3: a hint comes after three minutes; the help button opens the help menu, which
+    // pauses the game, and Escape closes it; the tutorial arrow leads to the bonfire.
+    [Fact]
+    public void HintsHelpMenuAndTutorialArrow()
+    {
+        NewGame();
+        Engine.step = 1f;
+        try { Play.Do("wait 200"); } finally { Engine.step = 0.05f; }
+        Assert.Contains("MessagePanel/titleText: Orders", Screen());
+        Play.Do("click Canvas/TopRightPanel/helpButton");
+        Assert.NotNull(GameObject.Find("Canvas/HelpMenu"));
+        Assert.Equal(TimeState.Paused, Play.World<TimeManager>().timeState);
+        Play.Do("key Cancel");
+        Assert.Null(GameObject.Find("Canvas/HelpMenu"));
+        // The bonfire notification's arrow points at the furniture menu, then into it.
+        var arrows = Play.World<HighlightManager>();
+        Assert.Contains("notificationText: Build a bonfire", Screen());
+        Assert.NotNull(GameObject.Find("Canvas/highlightArrow"));
+        Assert.Same(arrows.furnitureMenuButton, Private<Highlightable>(arrows, "currentHighlight"));
+        Play.Do("click Canvas/BuildMenuPanel/household");
+        Assert.NotSame(arrows.furnitureMenuButton, Private<Highlightable>(arrows, "currentHighlight"));
+    }
+
+    // T10: the combat toggle switches every colonist.
+    [Fact]
+    public void CombatToggleSwitchesEveryColonist()
+    {
+        NewGame();
+        Play.Do("click Canvas/CombatModeToggler");
+        Assert.All(Humans.colonyFaction.GetLivingHumans(), h => Assert.Equal(ControlMode.Combat, h.controlMode));
+    }
+
+    // The rules: bad events are tried by weight (raid 0.5, flu and bugs 0.25) and wait while
+    // blocked; flu needs six colonists; injuries and mood events; buying costs 1.5 times the base price; a wish cheat gives 80 points, 180 make a level.
+    [Fact]
+    public void EventWeightsGatesTradePricesAndWishPoints()
+    {
+        NewGame();
+        var weights = new List<Pair<GameEventType, float>> { new(GameEventType.GoblinRaid, 0.5f), new(GameEventType.Flu, 0.25f), new(GameEventType.BugInfestation, 0.25f) };
+        int raidsFirst = Enumerable.Range(0, 2000).Count(_ => Helper.ShuffleWithProbability(weights).First() == GameEventType.GoblinRaid);
+        Assert.InRange(raidsFirst, 900, 1100);
+        IncidentManager incidents = Incidents;
+        incidents.timeToBadEvent = 0f;
+        incidents.BlockBadEvents(100f);
+        Play.Do("wait 1");
+        Assert.True(incidents.timeToBadEvent < 0f);
+        // Two colonists: no flu (needs six), no fields, the raid starts or the timer waits 400 s.
+        incidents.badEventsBlockedTime = 0f;
+        Play.Do("frames 1");
+        Assert.True(incidents.timeToBadEvent >= 400f);
+        Assert.False(Running(GameEventType.Flu));
+        Assert.False(new FluEvent().TryStartEvent(incidents.gameObject, true));
+        // An injury by its timer hurts at most one colonist; a bad mood stops work or makes a lazy day.
+        incidents.timeToHurtEvent = 0f;
+        Play.Do("frames 1");
+        var hurts = new[] { Effect.Type.LegHurt, Effect.Type.LegBroken, Effect.Type.ArmHurt, Effect.Type.ArmBroken };
+        // (Only a colonist at work can be hurt; with nobody, the timer retries in 150 s.)
+        int hurt = Humans.colonyFaction.GetLivingHumans().Count(h => hurts.Any(h.effectSet.HasEffect));
+        Assert.Equal(hurt == 0, incidents.shouldHurtSoon);
+        Assert.True(hurt == 1 || incidents.timeToHurtEvent > 149f);
+        incidents.ColonistHasBadMood(Active);
+        Assert.True(Running(GameEventType.NotWorkingColonist) || Running(GameEventType.LazyDay));
+        var apple = new CloudItem(Resource.Apple);
+        Assert.Equal((3, 2), (GameState.GetTradePriceOfItem(apple, true), GameState.GetTradePriceOfItem(apple, false)));
+        WishManager wishes = Active.wishManager;
+        wishes.FulfillWish();
+        wishes.FulfillWish();
+        Assert.Equal((0, 160), (wishes.satisfactionLevel, wishes.satisfactionPoints));
+        wishes.FulfillWish();
+        Assert.Equal((1, 60, 1), (wishes.satisfactionLevel, wishes.satisfactionPoints, wishes.lifetimeSatisfactionPoints));
+    }
+}
