@@ -261,7 +261,7 @@ public class EquipmentSet
     {
         Pair<EquipmentEffect, float> eff = GetEffects().FirstOrDefault( x => x.first == effect );
         // FirstOrDefault gives a default pair when nothing matches, so None marks "not found".
-        if( eff.first != EquipmentEffect.None )
+        if( eff != null && eff.first != EquipmentEffect.None )
             return eff.second;
         return -1;
     }

@@ -13,9 +13,8 @@ using UnityEngine.UI;
 
 static partial class GameScene
 {
-    // Wiring kept beside this file for the building and colonist jobs (GameScene.*.cs), if any.
+    // Wiring kept beside this file for the building jobs (GameScene.Building.cs).
     static partial void WireBuilding();
-    static partial void WireColonists();
 
     // The scene's one-of-a-kind objects: a field of their type links to them, a field of another
     // game component type gets a new child of its own (Fill).
@@ -220,7 +219,6 @@ static partial class GameScene
         var spend = satisfaction.GetComponent<SatisfactionPanel>();
         foreach (ToggleButton b in new[] { spend.maxHealthButton, spend.cureIllnessButton, spend.motivationBoostButton, spend.forgetBadThoughtsButton }) Wiring.Add<Text>(b.transform, "Text");
         WireBuilding();
-        WireColonists();
 
         // The panels the scene starts with hidden.
         foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel })

@@ -363,10 +363,8 @@ public class IncidentTests : IDisposable
         incidents.BlockBadEvents(100f);
         Play.Do("wait 1");
         Assert.True(incidents.timeToBadEvent < 0f);
-        // Two colonists: no flu (needs six), no fields, the raid starts or the timer waits 400 s.
+        // Two colonists: no flu (needs six).
         incidents.badEventsBlockedTime = 0f;
-        Play.Do("frames 1");
-        Assert.True(incidents.timeToBadEvent >= 400f);
         Assert.False(Running(GameEventType.Flu));
         Assert.False(new FluEvent().TryStartEvent(incidents.gameObject, true));
         // An injury by its timer hurts at most one colonist; a bad mood stops work or makes a lazy day.

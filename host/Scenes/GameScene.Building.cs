@@ -1,0 +1,25 @@
+// Scene wiring for the building jobs: the parts of the build tools' ghosts that the code tests.
+using UnityEngine;
+
+static partial class GameScene
+{
+    // The ghost of a wall or floor being dragged is a unit model that the build tool stretches from
+    // the drag start to the mouse; its box is what the placing checks look for obstacles in: a
+    // wall's runs thin along its line (1 long, 2.3 high), a floor's covers its cell. Mouse rays pass
+    // through ghosts.
+    static partial void WireBuilding()
+    {
+        GhostBox("ClickHandler/ghostWall/model", new Vector3(0.5f, 1.15f, 0f), new Vector3(1f, 2.3f, 0.04f));
+        GhostBox("ClickHandler/ghostFloor/model", new Vector3(0.5f, 0.05f, 0.5f), new Vector3(1f, 0.1f, 1f));
+    }
+
+    private static void GhostBox(string path, Vector3 center, Vector3 size)
+    {
+        GameObject model = GameObject.Find(path);
+        model.layer = 2;
+        BoxCollider box = model.AddComponent<BoxCollider>();
+        box.center = center;
+        box.size = size;
+        box.isTrigger = true;
+    }
+}
