@@ -245,7 +245,9 @@ public class ColonistTests : IDisposable
     public void ColonistLearnsAtTheBookshelf()
     {
         Furniture shelf = Build("bookshelf", 4.5f, 0.5f);
-        HumanAI h = Colonists.First(c => c.traitSet.GetLearningFactor() > 0.001f);
+        // Traits are random; a dumb colonist can't learn.
+        HumanAI h = Colonists[0];
+        h.traitSet.traits.Remove(TraitType.Dumb);
         Select(h);
         Order(4.5f, 0.5f, "Learn mining");
         int xp = h.profession.GetExperiencePoints(ProfessionType.Miner);
