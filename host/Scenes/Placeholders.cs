@@ -11,6 +11,16 @@ static class Placeholders
         for (int i = 0; i < 8; i++) Engine.RegisterPlaceholder("Characters/Wilhelm/Variations/WilhelmFace" + i, () => Variation("face"));
         for (int i = 0; i < 6; i++) Engine.RegisterPlaceholder("Characters/Wilhelm/Variations/WilhelmHair" + i, () => Variation("hair"));
         for (int i = 0; i < 4; i++) Engine.RegisterPlaceholder("Characters/Wilhelm/Variations/WilhelmHat" + i, () => Variation("hat", "hat", "hatDark"));
+        // A roof ridge piece one unit long: roofs are covered with copies stretched to fit, so a
+        // blank piece of no length would never cover a ridge.
+        Engine.RegisterPlaceholder("Construction/roofRidges/roof0Ridge", () =>
+        {
+            var ridge = new GameObject("roof0Ridge");
+            var filter = Wiring.Add<MeshFilter>(ridge.transform, "ridge");
+            filter.gameObject.AddComponent<MeshRenderer>();
+            filter.sharedMesh = new Mesh { vertices = new[] { new Vector3(-0.5f, 0f, -0.1f), new Vector3(0.5f, 0.1f, 0.1f) } };
+            return ridge;
+        });
     }
 
     // The colonist model: an Animator, the skinned parts hat, hair, torso and face, and the

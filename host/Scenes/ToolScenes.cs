@@ -99,17 +99,9 @@ static class ToolScenes
     }
 
     // The roof prototype: a hipped roof with its ridges over a 6 x 4 footprint, as the straight
-    // skeleton test spawns it (the ridge piece is one unit long).
+    // skeleton test spawns it.
     public static void RoofPrototype()
     {
-        Engine.RegisterPlaceholder("Construction/roofRidges/roof0Ridge", () =>
-        {
-            var ridge = new GameObject("roof0Ridge");
-            var filter = Wiring.Add<MeshFilter>(ridge.transform, "ridge");
-            filter.gameObject.AddComponent<MeshRenderer>();
-            filter.sharedMesh = new Mesh { vertices = new[] { new Vector3(-0.5f, 0f, -0.1f), new Vector3(0.5f, 0.1f, 0.1f) } };
-            return ridge;
-        });
         Camera("MainCamera", new Vector3(3f, 20f, 3f), "MainCamera");
         new GameObject("StraightSkeletonTest").AddComponent<StraightSkeletonTest>();
         StraightSkeletonTest.SpawnRoof(new List<Vector2> { new Vector2(0, 0), new Vector2(0, 4), new Vector2(6, 4), new Vector2(6, 0) });

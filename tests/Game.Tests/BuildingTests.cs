@@ -24,7 +24,12 @@ public class BuildingTests : IDisposable
         z0 = (int)spawn.z - 7;
     }
 
-    public void Dispose() => NextRun.Forget();
+    public void Dispose()
+    {
+        Engine.isEditor = false;
+        if (IngameDebugger.IsDebuggingEnabled()) typeof(IngameDebugger).GetField("debuggingEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        NextRun.Forget();
+    }
 
     static ConstructionManager Constructions => Play.World<ConstructionManager>();
     static int Wood => GameState.Instance.GetResource(Resource.Wood);
@@ -287,5 +292,57 @@ public class BuildingTests : IDisposable
         Assert.Empty(Constructions.GetWalls());
         Assert.Equal(5, Wood);
         Assert.Contains("Not enough resources", Screen());
+    }
+
+    // B6: a closed ring of walls makes a room, and its house a hipped roof with ridges, shown only
+    // with the camera zoomed out.
+    [Fact]
+    public void AClosedHouseGetsARoofShownFromAfar()
+    {
+        Play.Do("click Canvas/BuildMenuPanel/construction");
+        House(3);
+        Assert.Equal(9, Constructions.GetRoomOfPoint(At(1, 1)).gridPoints.Count);
+        GameObject roof = Assert.Single(Objects("proceduralRoof"));
+        Assert.NotEmpty(Objects("roofRidge"));
+        Assert.False(roof.activeSelf);
+        Input.SetAxis("MouseScrollWheel", -5f);
+        Play.Do("frames 20");
+        Assert.True(roof.activeSelf);
+    }
+
+    // P1, P3-P6, in the editor: the debug key opens the popup, whose switch turns debugging and the
+    // cheat menu on; a click on the workbench marks its interaction point and the logger names it;
+    // room-info mode describes the room clicked; a goblin can be selected.
+    [Fact]
+    public void DebugPopupMarkersLoggerRoomInfoAndSelectingAGoblin()
+    {
+        Play.Do("key debugMenu", "frames 1");
+        Assert.DoesNotContain("Debug mode is", Screen());
+        Engine.isEditor = true;
+        Play.Do("key debugMenu", "frames 1", "click Canvas/IngameDebugger/debugSwitchButton");
+        Assert.Contains("Debug mode is ON", Screen());
+        Play.Do("click Canvas/CheatMenu/resourcesButton", "click Canvas/BuildMenuPanel/construction");
+        House(3);
+        Play.Do("click Canvas/BuildMenuPanel/household");
+        Furniture bench = Place("workbench", 6f, 1.5f);
+        Play.Do("key Cancel", "key Cancel");
+        Assert.True(WaitFor(() => bench.IsBuilt() && Constructions.GetWalls().All(w => w.IsBuilt()), 400));
+
+        // A colonist standing at the bench takes the click; then it is clicked elsewhere on it.
+        var debugger = GameObject.Find("Canvas/IngameDebugger").GetComponent<IngameDebugger>();
+        for (int i = 0; i < 9 && debugger.interactionTransformMarkers.Count == 0; i++) Mouse(5.3f + i % 3 * 0.7f, 1.2f + i / 3 * 0.3f, "left click");
+        Assert.Equal(bench.GetPosition() + new Vector3(0, 0.06f, -1f), Assert.Single(debugger.interactionTransformMarkers).transform.position);
+        Play.Do("click Canvas/CheatMenu/loggerToggleButton", "frames 1");
+        Assert.Contains("Logger: " + bench.GetDescription().GetDisplayName(), Screen());
+
+        Play.Do("click Canvas/CheatMenu/roomInfoModeButton");
+        Mouse(1.5f, 1.5f, "left click");
+        Play.Do("frames 1");
+        Assert.Contains("Furniture count: 0", Screen());
+
+        Play.Do("key SpawnGoblin");
+        HumanAI goblin = Play.World<HumanManager>().GetHumans().Last(h => h.faction is GoblinFaction);
+        Play.Do(FormattableString.Invariant($"mouse {goblin.GetPosition().x} {goblin.GetPosition().z} left click"));
+        Assert.Same(goblin, Play.World<HumanManager>().GetActiveHuman());
     }
 }

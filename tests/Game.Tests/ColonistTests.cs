@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-public class ColonistTests : IDisposable
+public partial class ColonistTests : IDisposable
 {
     readonly Vector3 spawn;
     readonly ITestOutputHelper log;
