@@ -151,6 +151,24 @@ public class IncidentTests : IDisposable
         Assert.Equal(colonists + 1, Humans.GetColonistCount());
     }
 
+    // J6: rejected migrants say so and sail off.
+    [Fact]
+    public void RejectedMigrantsLeave()
+    {
+        NewGame(true);
+        LightBonfire();
+        int colonists = Humans.GetColonistCount();
+        Play.Do(Cheat + "migrantsSpawnButton", "click Canvas/messageBackground/MessagePanel/dismissButton");
+        var migrants = Humans.GetFactions().OfType<MigrantFaction>().Single();
+        HumanAI migrant = migrants.GetLivingHumans().First();
+        Assert.True(migrants.Interact(Interaction.RejectMigrants, migrant));
+        Assert.Contains("Migrants are leaving", Screen());
+        Assert.False(migrants.Interact(Interaction.AcceptMigrants, migrant));
+        Play.Do("wait 2");
+        Assert.Equal(Interaction.LeaveIsland, migrant.GetCurrentInteraction());
+        Assert.Equal(colonists, Humans.GetColonistCount());
+    }
+
     // J3, J7, J8, H3, H4, J12, T6: the colonist cheats: flu and a hurt leg (notified), a good thought
     // (shown with its impact), a tantrum (a blocking message).
     [Fact]
