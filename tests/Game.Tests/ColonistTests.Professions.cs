@@ -1,0 +1,111 @@
+// Professions in the character panel (jobs G3-G5) and the queue of manual orders (E11).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public partial class ColonistTests
+{
+    const string ProfPanel = "Canvas/CharacterPanel/profession/ProfessionPanel/";
+
+    // The profession tab, its selection popup and the profession's button in it.
+    static void ProfTakeJob(ProfessionType type)
+    {
+        Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/professionButton", "click " + ProfPanel + "professionSelectionButton");
+        GameObject.Find(ProfPanel + "professionSelectionPanel").transform.GetChild(1 + (int)type).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Play.Do("frames 5");
+    }
+
+    // Job XP from the cheat menu until the promote button can be clicked, then the click.
+    static void ProfPromote(HumanAI h)
+    {
+        for (int i = 0; i < 30 && h.profession.GetExperienceProgress(h.profession.type) < 1; i++) Cheat("jobExperienceButton");
+        Play.Do("click " + ProfPanel + "promoteButton");
+    }
+
+    [Fact]
+    public void SpecializationSwitchedOffInTheProfessionPanel()
+    {
+        HumanAI h = Humans.GetActiveHuman();
+        ProfTakeJob(ProfessionType.Miner);
+        string toggle = ProfPanel + "specializationTogglePanel/templateToggle(Clone)";
+        Assert.Contains(toggle + "/Label: Mine stone", Screen());
+        Play.Do("click " + toggle);
+        Assert.Equal(new[] { false, true, true }, h.profession.GetSpecializationValues());
+        // Shown again as off when the colonist is selected anew.
+        Select(Colonists.First(c => c != h));
+        Select(h);
+        Assert.False(GameObject.Find(toggle).GetComponent<UnityEngine.UI.Toggle>().isOn);
+    }
+
+    [Fact]
+    public void PromotedInTheProfessionPanelOnceTheExperienceIsReached()
+    {
+        HumanAI h = Humans.GetActiveHuman();
+        h.traitSet.traits.Remove(TraitType.Dumb);
+        // Start colonists have a level in one job or a few.
+        ProfessionType job = Enum.GetValues<ProfessionType>().Skip(1).Take(6).First(p => h.profession.GetProfessionLevel(p) == 0);
+        ProfTakeJob(job);
+        Assert.Contains("experienceText: XP: 0 / 50", Screen());
+        Play.Do("click " + ProfPanel + "promoteButton");
+        Assert.Equal(0, h.profession.GetProfessionLevel(job));
+        ProfPromote(h);
+        Assert.Equal(1, h.profession.GetProfessionLevel(job));
+        Assert.Contains("experienceText: XP: " + h.profession.GetExperiencePoints(job) + " / 150", Screen());
+    }
+
+    [Fact]
+    public void JobExperienceAndPromotionUnlockTheNextSkills()
+    {
+        var (h, job, first, next, skill) = Colonists.SelectMany(c => new[] { (c, ProfessionType.Miner, "Mining stone tools", "Mining iron", Skill.MiningStoneTools),
+            (c, ProfessionType.Forester, "Woodcutting stone tools", "Forester master outfit", Skill.WoodcuttingStoneTools),
+            (c, ProfessionType.Craftsman, "Making bows", "Craftsman master outfit", Skill.MakingBows) }).First(j => j.c.profession.GetProfessionLevel(j.Item2) == 0);
+        h.traitSet.traits.Remove(TraitType.Dumb);
+        Select(h);
+        Assert.False(h.profession.HasSkill(skill));
+        ProfTakeJob(job);
+        Assert.Contains("unlockableSkill1: - " + first, Screen());
+        Cheat("jobExperienceButton");
+        Assert.True(h.profession.GetExperiencePoints(job) > 0);
+        Assert.Contains("experienceText: XP: " + h.profession.GetExperiencePoints(job) + " / 50", Screen());
+        ProfPromote(h);
+        Assert.Contains(next, Screen());
+        Assert.DoesNotContain(first, Screen());
+        Assert.True(h.profession.HasSkill(skill));
+    }
+
+    // Shift held while the option is chosen queues it behind the current order.
+    void ProfQueueOrder(float x, float z, string option)
+    {
+        Mouse(x, z, "right click");
+        Input.PressKey(KeyCode.LeftShift);
+        Play.Do("frames 1");
+        var ring = GameObject.Find("Canvas/InteractionPanel").GetComponent<InteractionPanel>();
+        GameObject choice = ring.GetComponentsInChildren<UnityEngine.UI.Text>().First(t => t.text.StartsWith(option)).transform.parent.gameObject;
+        ring.CheckMouseHitResults(new List<RaycastResult> { new RaycastResult { gameObject = choice } }, true);
+    }
+
+    [Fact]
+    public void ShiftQueuesOrdersShownInTheChainWhereOneIsCancelled()
+    {
+        HumanAI h = Colonists[0];
+        Select(h);
+        Order(-6f, -6f, "Go here");
+        ProfQueueOrder(6f, -6f, "Go here");
+        ProfQueueOrder(6f, 6f, "Relax");
+        Transform chain = GameObject.Find("Canvas/InteractionChainPanel").transform;
+        GameObject[] Icons() => chain.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.gameObject).ToArray();
+        Play.Do("frames 1");
+        Assert.Equal(3, Icons().Length);
+        chain.GetComponent<InteractionChainPanel>().CheckMouseClickHitResults(new List<RaycastResult> { new RaycastResult { gameObject = Icons()[1] } });
+        Play.Do("frames 1");
+        Assert.Equal(2, Icons().Length);
+        // The cancelled stop is skipped: first the place it was sent to, then the queued relaxing.
+        float skipped = 99;
+        Assert.True(WaitFor(() => (skipped = Mathf.Min(skipped, Vector3.Distance(h.GetPosition(), spawn + new Vector3(6f, 0, -6f)))) > 0
+            && Doing(h) == Interaction.Relax && Vector3.Distance(h.GetPosition(), spawn + new Vector3(6f, 0, 6f)) < 1.5f, 60));
+        Assert.True(skipped > 3f);
+    }
+}
