@@ -96,6 +96,7 @@ public static class Program
             case "set": Set(Find(w[1]), rest); break;
             case "call": Call(Find(w[1]), w[2], w.Skip(3).ToArray()); break;
             case "mouse": Mouse(w); break;
+            case "hover": Input.PointAt(Find(w[1])); break;
             case "screen": Walk((go, path, depth) => { foreach (Text t in go.GetComponents<Text>()) if (t.enabled && t.text != "") Console.WriteLine(path + ": " + t.text.Replace("\n", " | ")); }); return;
             case "tree": Walk((go, path, depth) => Console.WriteLine(new string(' ', 2 * depth) + go.name + " [" + string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]")); return;
             default: throw new ArgumentException("unknown command");

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input. The start program sets key, button and axis states and the
-// mouse position for the next frame (PressKey, PressButton, HoldButton, SetAxis, SetMousePosition).
+// mouse position for the next frame (PressKey, PressButton, HoldButton, SetAxis, SetMousePosition,
+// PointAt for a UI object under the pointer).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -57,7 +58,13 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => keys.Down(key);
 
-        public static void SetMousePosition(Vector3 position) { mousePosition = position; }
+        public static void SetMousePosition(Vector3 position) { mousePosition = position; pointedUI = null; }
+
+        // The UI object the pointer rests on (no layout is computed, so the start names it), until
+        // the mouse moves.
+        internal static GameObject pointedUI { get; private set; }
+
+        public static void PointAt(GameObject ui) { pointedUI = ui; }
 
         // Down and held in the next frame, up in the one after.
         public static void PressKey(KeyCode key) { keys.Press(key); }
@@ -86,6 +93,7 @@ namespace UnityEngine
             nextAxes.Clear();
             axes.Clear();
             mousePosition = Vector3.zero;
+            pointedUI = null;
         }
     }
 

@@ -219,11 +219,23 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        // Finds the UI graphics under the pointer. Nothing is drawn in the stand-in, so no graphic is
-        // ever under the pointer and the pointer never counts as over the UI; UI is used through
-        // the start program's click and set commands instead.
+        // Finds the UI graphics under the pointer, topmost first. Nothing is laid out in the stand-in:
+        // the pointer is over the UI only when the start points at an object of this canvas
+        // (Input.PointAt), and then over that object and the graphics of its parents.
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
+            GameObject pointed = Input.pointedUI;
+            if (pointed == null || !pointed.activeInHierarchy) return;
+            var hits = new List<RaycastResult>();
+            for (Transform t = pointed.transform; t != null; t = t.parent)
+            {
+                if (t == transform)
+                {
+                    resultAppendList.AddRange(hits);
+                    return;
+                }
+                if (t == pointed.transform || t.GetComponent<Graphic>() != null) hits.Add(new RaycastResult { gameObject = t.gameObject });
+            }
         }
     }
 }

@@ -151,6 +151,20 @@ public class IncidentTests : IDisposable
         Assert.Equal(colonists + 1, Humans.GetColonistCount());
     }
 
+    // T7: the pointer resting on an expectation icon shows its tooltip until the mouse moves on.
+    [Fact]
+    public void TooltipOfTheIconUnderThePointer()
+    {
+        NewGame();
+        TooltipHoverable icon = GameObject.Find("Canvas").GetComponentsInChildren<ExpectationIcon>().First().GetComponent<TooltipHoverable>();
+        string path = icon.name;
+        for (Transform t = icon.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+        Play.Do("hover " + path, "frames 1");
+        Assert.Contains("tooltipPanel/titleText: " + icon.GetTitle(), Screen());
+        Play.Do("mouse 0 0", "frames 1");
+        Assert.DoesNotContain("tooltipPanel/", Screen());
+    }
+
     // J6: rejected migrants say so and sail off.
     [Fact]
     public void RejectedMigrantsLeave()
