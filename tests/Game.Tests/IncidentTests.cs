@@ -203,6 +203,35 @@ public class IncidentTests : IDisposable
         Assert.Contains("MessagePanel/titleText: Breakdown", Screen());
     }
 
+    // J8, P2: the other breakdowns from the cheat menu, refusing work and a lazy day (each on its
+    // own colonist), then research points for the current research and the stock reset.
+    [Fact]
+    public void RefusalLazyDayResearchAndResetCheats()
+    {
+        NewGame(true);
+        HumanAI refuser = Active, lazy = Humans.colonyFaction.GetLivingHumans().First(h => h != refuser);
+        Play.Do(Cheat + "refuseWorkButton");
+        Assert.True(Running(GameEventType.NotWorkingColonist));
+        Assert.Contains(refuser.firstName + " refuses to work.", Screen());
+        Assert.False(refuser.WillWorkAutomatically());
+        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton",
+            FormattableString.Invariant($"mouse {lazy.GetPosition().x} {lazy.GetPosition().z} left click"), Cheat + "lazyDayButton");
+        Assert.True(Running(GameEventType.LazyDay));
+        Assert.Contains(lazy.firstName + " takes a lazy day.", Screen());
+        Assert.True(lazy.IsLazy());
+        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton");
+
+        Assert.True(ResearchManager.Instance.TrySetCurrentResearch("farming"));
+        Play.Do(Cheat + "researchButton");
+        Assert.True(ResearchManager.Instance.IsResearched("farming"));
+        // The reset puts back the starting stock, without equipment.
+        Play.Do(Cheat + "resourcesButton");
+        Assert.True(GameState.Instance.GetEquipment("wateringCan") > 0);
+        Play.Do(Cheat + "resourcesResetButton");
+        Assert.Equal(130, GameState.Instance.GetResource(Resource.Wood));
+        Assert.Equal(0, GameState.Instance.GetEquipment("wateringCan"));
+    }
+
     // H1: the wish panel shows two wishes; declining one replaces it and saddens the colonist;
     // fulfilling raises the satisfaction level.
     [Fact]
