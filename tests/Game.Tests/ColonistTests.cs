@@ -54,6 +54,8 @@ public partial class ColonistTests : IDisposable
     // Placed as the household menu places it, then built by the colonists.
     Furniture Build(string name, float x, float z)
     {
+        // A colonist under the pointer would take the click.
+        WaitFor(() => Colonists.All(h => Vector3.Distance(h.GetPosition(), spawn + new Vector3(x, 0, z)) > 1.5f), 30);
         Play.Do("click Canvas/BuildMenuPanel/household", "call ClickHandler SetBuildingFurniture " + name);
         Mouse(x, z, "left click");
         Play.Do("click Canvas/BuildMenuPanel/household");
