@@ -152,9 +152,9 @@ public class RaidEvent : GameEvent
         //Search faction with direct attack
         if (targetRaidDifficulty < 39)
         {
-            GoblinFaction selectedFaction = factions.Where(x => !x.HasAdvancedWeapons()).OrderBy(x => Vector3.SqrMagnitude(x.centerPosition - Helper.RandomElement(colonyFurniture.Select(f => f.GetPosition())))).First();
+            GoblinFaction selectedFaction = factions.Where(x => !x.HasAdvancedWeapons()).OrderBy(x => Vector3.SqrMagnitude(x.centerPosition - Helper.RandomElement(colonyFurniture.Select(f => f.GetPosition())))).FirstOrDefault();
 
-            if (TryStartRaidWithFaction(selectedFaction, worldScripts, colonyFurniture, clusters, targetRaidDifficulty, forceStart))
+            if (selectedFaction != null && TryStartRaidWithFaction(selectedFaction, worldScripts, colonyFurniture, clusters, targetRaidDifficulty, forceStart))
             {
                 return true;
             }

@@ -59,6 +59,19 @@ public class IncidentTests : IDisposable
 
     static HumanAI Active => Humans.GetActiveHuman();
 
+    // A goblin camp, its totem and a hut with goblins, beside the colony: worlds may have none.
+    static void GoblinCamp()
+    {
+        foreach (string piece in new[] { "enemyTotem", "enemyHouse" })
+        {
+            Furniture f = FurnitureFactory.GetFurniture(piece);
+            f.SetPosition(Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(30f, 0f, piece.Length - 10f));
+            f.SetIsPlaced(true);
+            f.SetIsBuilt(true);
+            Play.Do("frames 1");
+        }
+    }
+
     // Ten sown tomato fields: a bug infestation needs growing plants.
     static void SowTomatoes()
     {
@@ -105,6 +118,7 @@ public class IncidentTests : IDisposable
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "infestationButton");
         Assert.Contains("MessagePanel/titleText: Bugs!", Screen());
         Assert.Equal(2, FurnitureFactory.GetModules<SoilModule>().Count(x => x.IsInfested()));
+        GoblinCamp();
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "goblinAttackButton", "wait 3");
         Assert.True(Running(GameEventType.GoblinRaid));
         Assert.Contains("MessagePanel/titleText: Goblins attack!", Screen());
@@ -428,6 +442,11 @@ public class IncidentTests : IDisposable
         incidents.badEventsBlockedTime = 0f;
         Assert.False(Running(GameEventType.Flu));
         Assert.False(new FluEvent().TryStartEvent(incidents.gameObject, true));
+        // Without a goblin camp no raid comes.
+        LightBonfire();
+        incidents.enemyFactions.Clear();
+        incidents.CheatEnemyAttack();
+        Assert.False(Running(GameEventType.GoblinRaid));
         // An injury by its timer hurts at most one colonist; a bad mood stops work or makes a lazy day.
         incidents.timeToHurtEvent = 0f;
         Play.Do("frames 1");
