@@ -442,11 +442,6 @@ public class IncidentTests : IDisposable
         incidents.badEventsBlockedTime = 0f;
         Assert.False(Running(GameEventType.Flu));
         Assert.False(new FluEvent().TryStartEvent(incidents.gameObject, true));
-        // Without a goblin camp no raid comes.
-        LightBonfire();
-        incidents.enemyFactions.Clear();
-        incidents.CheatEnemyAttack();
-        Assert.False(Running(GameEventType.GoblinRaid));
         // An injury by its timer hurts at most one colonist; a bad mood stops work or makes a lazy day.
         incidents.timeToHurtEvent = 0f;
         Play.Do("frames 1");
@@ -465,5 +460,10 @@ public class IncidentTests : IDisposable
         Assert.Equal((0, 160), (wishes.satisfactionLevel, wishes.satisfactionPoints));
         wishes.FulfillWish();
         Assert.Equal((1, 60, 1), (wishes.satisfactionLevel, wishes.satisfactionPoints, wishes.lifetimeSatisfactionPoints));
+        // Without a goblin camp no raid comes.
+        LightBonfire();
+        incidents.enemyFactions.Clear();
+        incidents.CheatEnemyAttack();
+        Assert.False(Running(GameEventType.GoblinRaid));
     }
 }
