@@ -324,13 +324,13 @@ public class BuildingTests : IDisposable
         Play.Do("click Canvas/CheatMenu/resourcesButton", "click Canvas/BuildMenuPanel/construction");
         House(3);
         Play.Do("click Canvas/BuildMenuPanel/household");
-        Furniture bench = Place("workbench", 6f, 1.5f);
+        Furniture bench = Place("workbench", 1f, 5.5f);
         Play.Do("key Cancel", "key Cancel");
         Assert.True(WaitFor(() => bench.IsBuilt() && Constructions.GetWalls().All(w => w.IsBuilt()), 400));
 
         // A colonist standing at the bench takes the click; then it is clicked elsewhere on it.
         var debugger = GameObject.Find("Canvas/IngameDebugger").GetComponent<IngameDebugger>();
-        for (int i = 0; i < 9 && debugger.interactionTransformMarkers.Count == 0; i++) Mouse(5.3f + i % 3 * 0.7f, 1.2f + i / 3 * 0.3f, "left click");
+        for (int i = 0; i < 9 && debugger.interactionTransformMarkers.Count == 0; i++) Mouse(0.3f + i % 3 * 0.7f, 5.2f + i / 3 * 0.3f, "left click");
         Assert.Equal(bench.GetPosition() + new Vector3(0, 0.06f, -1f), Assert.Single(debugger.interactionTransformMarkers).transform.position);
         Play.Do("click Canvas/CheatMenu/loggerToggleButton", "frames 1");
         Assert.Contains("Logger: " + bench.GetDescription().GetDisplayName(), Screen());

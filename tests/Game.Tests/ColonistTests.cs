@@ -169,9 +169,9 @@ public partial class ColonistTests : IDisposable
         team.CheckMouseClickHitResults(new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult> { new UnityEngine.EventSystems.RaycastResult { gameObject = team.GetHumanPortraitPanel(both[0]).gameObject } });
         Assert.Same(both[0], Humans.GetActiveHuman());
         // A box dragged round both makes a group.
-        Mouse(-8, -8, "left down");
-        Mouse(8, 8);
-        Mouse(8, 8, "left up");
+        Mouse(-7, -7, "left down");
+        Mouse(7, 7);
+        Mouse(7, 7, "left up");
         Assert.Equal(2, Humans.GetActiveHumanGroup().Count);
         Assert.Equal(GameMode.PeopleGroup, GameState.Instance.gameMode);
         Assert.True(GameObject.Find("Canvas/HumanGroupPanel").activeInHierarchy);
