@@ -21,12 +21,22 @@ public partial class ColonistTests
         return h;
     }
 
+    // The other colonist knocked out: a relaxing colonist whom chats keep interrupting never
+    // gets to work.
+    static void KnockOutTheOther(HumanAI worker)
+    {
+        Select(Colonists.First(c => c != worker));
+        Cheat("loseConsciousnessButton");
+        Select(worker);
+    }
+
     static bool Plant(Furniture soil, string model) => soil.GetTransform().Cast<Transform>().Any(c => c.name.Contains(model));
 
     [Fact]
     public void FarmerSowsAndHarvestsTomatoesAndWinterKillsThem()
     {
         Cheat("resourcesButton", "unlockEverythingButton");
+        KnockOutTheOther(Humans.GetActiveHuman());
         Become(ProfessionType.Farmer, 0);
         Furniture soil = Build("farmTomatoSoil", 4.5f, 0.5f);
         // A quick crop: the field's own growth time, shortened.
@@ -61,6 +71,7 @@ public partial class ColonistTests
     public void FarmerCooksAtTheCampfireWithoutEnd()
     {
         Cheat("resourcesButton");
+        KnockOutTheOther(Humans.GetActiveHuman());
         Become(ProfessionType.Farmer, 1);
         Furniture fire = Build("campfire", 4.5f, 0.5f);
         SelectFurniture(fire);
