@@ -105,7 +105,7 @@ public class BugInfestationEvent : GameEvent {
 
         System.Random rand = new System.Random ();
         // Adds 0–9 random points so crops with similar tile counts are picked by chance.
-        var mostGrownResource = contentOfResources.MaxBy(x => x.Value.Count + UnityEngine.Random.Range (0, 10));
+        var mostGrownResource = Extensions.MaxBy(contentOfResources, x => x.Value.Count + UnityEngine.Random.Range (0, 10));
 
         if(mostGrownResource.Value == null)
         {

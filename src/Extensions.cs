@@ -18,12 +18,13 @@ public static class Extensions
     }
 
     /// <summary>
-    /// The first element with the largest key. Deliberately not an extension method, so that
-    /// x.MaxBy(...) keeps binding to System.Linq without ambiguity.
+    /// The first element with the largest key, or the default for an empty source (callers test
+    /// the result for that). Deliberately not an extension method, so that x.MaxBy(...) keeps
+    /// binding to System.Linq without ambiguity.
     /// </summary>
     public static TSource MaxBy<TSource, TKey>( IEnumerable<TSource> source, Func<TSource, TKey> selector )
     {
-        return Enumerable.MaxBy( source, selector );
+        return source.Any() ? Enumerable.MaxBy( source, selector ) : default;
     }
 
     public static float DistanceSquared( Vector3 a, Vector3 b )

@@ -54,7 +54,7 @@ public class TranslatorsDashboard : MonoBehaviour
 
 			missingTranslationsTitle.text = "Infos about missing translations for " + Localization.customLanguageId;
 
-			var mostMissingTranslations = Localization.customMissingCountsPerFile.MaxBy(x => x.Value);
+			var mostMissingTranslations = Extensions.MaxBy(Localization.customMissingCountsPerFile, x => x.Value);
 			// A null Key means nothing is missing, or at least the result is treated that way,
 			// because the code reads MaxBy as giving a default pair.
 			if (mostMissingTranslations.Key != null)

@@ -442,6 +442,14 @@ public class IncidentTests : IDisposable
         incidents.badEventsBlockedTime = 0f;
         Assert.False(Running(GameEventType.Flu));
         Assert.False(new FluEvent().TryStartEvent(incidents.gameObject, true));
+        // No bugs without a field, also once the last field is gone.
+        Furniture soil = FurnitureFactory.GetFurniture("farmTomatoSoil");
+        soil.SetIsPlaced(true);
+        soil.SetIsBuilt(true);
+        Play.Do("frames 1");
+        soil.Destroy();
+        Play.Do("frames 1");
+        Assert.False(new BugInfestationEvent().TryStartEvent(incidents.gameObject, true));
         // An injury by its timer hurts at most one colonist; a bad mood stops work or makes a lazy day.
         incidents.timeToHurtEvent = 0f;
         Play.Do("frames 1");
