@@ -3,7 +3,6 @@
 // deleting and selecting furniture (C); designating trees and rocks (E4).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -26,8 +25,7 @@ public class BuildingTests : IDisposable
 
     public void Dispose()
     {
-        Engine.isEditor = false;
-        if (IngameDebugger.IsDebuggingEnabled()) typeof(IngameDebugger).GetField("debuggingEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        Play.LeaveEditor();
         NextRun.Forget();
     }
 
@@ -66,16 +64,6 @@ public class BuildingTests : IDisposable
     // The pieces of that name put into the world (not the one following the mouse).
     static IEnumerable<Furniture> Placed(string name) => FurnitureFactory.GetFurnitures().Where(f => f.GetDescription().name == name && f.IsValid() && f.IsPlaced());
 
-    // The screen as the player reads it (the start's "screen" command).
-    static string Screen()
-    {
-        var screen = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(screen);
-        try { Play.Do("screen"); } finally { Console.SetOut(console); }
-        return screen.ToString();
-    }
-
     // Live objects of that name, shown or hidden.
     static List<GameObject> Objects(string name) =>
         ((List<GameObject>)typeof(Engine).GetField("objects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Where(g => g != null && g.name == name).ToList();
@@ -94,14 +82,14 @@ public class BuildingTests : IDisposable
     {
         Play.Do("click Canvas/BuildMenuPanel/construction");
         Assert.Equal(GameMode.Build, GameState.Instance.gameMode);
-        Assert.Contains("Walls", Screen());
-        Assert.Contains("Pillars", Screen());
+        Assert.Contains("Walls", Play.Screen());
+        Assert.Contains("Pillars", Play.Screen());
 
         int wood = Wood;
         Play.Do("call ClickHandler SetConstruction woodWall");
         Drag(0, 0, 4, 0);
         Assert.Equal(wood - 4, Wood);
-        Assert.Contains("-4 Wood", Screen());
+        Assert.Contains("-4 Wood", Play.Screen());
         Wall[] walls = Enumerable.Range(0, 4).Select(i => Constructions.GetWallAt(At(i, 0), true)).ToArray();
         Assert.All(walls, w => Assert.False(w.IsBuilt()));
         Assert.True(WaitFor(() => walls.All(w => w.IsBuilt()), 300));
@@ -166,7 +154,7 @@ public class BuildingTests : IDisposable
         Assert.Same(door, Place("doorWood0", 0.5f, 0f));
         Assert.Single(Placed("doorWood0"));
         Assert.Null(Place("windowWood0", 0.5f, 2.5f));
-        Assert.Contains("Can't place here", Screen());
+        Assert.Contains("Can't place here", Play.Screen());
         Furniture window = Place("windowWood0", 1.5f, 0f);
         Assert.Same(Constructions.GetWallAt(At(1, 0), true), window.GetModule<WallPartModule>().wall);
         Furniture pillar = Place("woodPillar2", 3f, 0f);
@@ -195,12 +183,12 @@ public class BuildingTests : IDisposable
     {
         Play.Do("click Canvas/BuildMenuPanel/household");
         Assert.Equal(GameMode.Build, GameState.Instance.gameMode);
-        Assert.DoesNotContain("Walls", Screen());
+        Assert.DoesNotContain("Walls", Play.Screen());
         int wood = Wood, wealth = Furniture.totalWealth;
         Furniture basket = Place("appleBasket", 0.5f, 0.5f);
         Assert.Equal(new Vector3(x0 + 0.5f, 0, z0 + 0.5f), basket.GetPosition());
         Assert.Equal(wood - 5, Wood);
-        Assert.Contains("-5 Wood", Screen());
+        Assert.Contains("-5 Wood", Play.Screen());
         Assert.False(basket.IsBuilt());
         Assert.True(WaitFor(() => basket.IsBuilt(), 300));
         Assert.Equal(wealth + 5, Furniture.totalWealth);
@@ -233,7 +221,7 @@ public class BuildingTests : IDisposable
         Play.Do("click Canvas/BuildMenuPanel/household");
         Mouse(0.5f, 0.5f, "left click");
         Assert.Equal(GameMode.FurnitureStatus, GameState.Instance.gameMode);
-        Assert.Contains("Canvas/FurnitureStatusPanel/title: " + basket.GetDisplayName(), Screen());
+        Assert.Contains("Canvas/FurnitureStatusPanel/title: " + basket.GetDisplayName(), Play.Screen());
         Play.Do("click Canvas/FurnitureStatusPanel/destroyFurnitureButton");
         Assert.False(basket.IsValid());
         Assert.Equal(wealth - 5, Furniture.totalWealth);
@@ -275,7 +263,7 @@ public class BuildingTests : IDisposable
         Furniture basket = Place("appleBasket", 0.5f, 0.5f);
         int wood = Wood;
         Assert.Same(basket, Place("appleBasket", 0.5f, 0.5f));
-        Assert.Contains("Can't place here", Screen());
+        Assert.Contains("Can't place here", Play.Screen());
         Assert.Equal(wood, Wood);
 
         // A wall through a piece (on the half grid, over a cell edge) is refused; so is a wall
@@ -291,7 +279,7 @@ public class BuildingTests : IDisposable
         Drag(4, 0, 4, 6);
         Assert.Empty(Constructions.GetWalls());
         Assert.Equal(5, Wood);
-        Assert.Contains("Not enough resources", Screen());
+        Assert.Contains("Not enough resources", Play.Screen());
     }
 
     // B6: a closed ring of walls makes a room, and its house a hipped roof with ridges, shown only
@@ -317,10 +305,10 @@ public class BuildingTests : IDisposable
     public void DebugPopupMarkersLoggerRoomInfoAndSelectingAGoblin()
     {
         Play.Do("key debugMenu", "frames 1");
-        Assert.DoesNotContain("Debug mode is", Screen());
+        Assert.DoesNotContain("Debug mode is", Play.Screen());
         Engine.isEditor = true;
         Play.Do("key debugMenu", "frames 1", "click Canvas/IngameDebugger/debugSwitchButton");
-        Assert.Contains("Debug mode is ON", Screen());
+        Assert.Contains("Debug mode is ON", Play.Screen());
         Play.Do("click Canvas/CheatMenu/resourcesButton", "click Canvas/BuildMenuPanel/construction");
         House(3);
         Play.Do("click Canvas/BuildMenuPanel/household");
@@ -333,12 +321,12 @@ public class BuildingTests : IDisposable
         for (int i = 0; i < 9 && debugger.interactionTransformMarkers.Count == 0; i++) Mouse(0.3f + i % 3 * 0.7f, 5.2f + i / 3 * 0.3f, "left click");
         Assert.Equal(bench.GetPosition() + new Vector3(0, 0.06f, -1f), Assert.Single(debugger.interactionTransformMarkers).transform.position);
         Play.Do("click Canvas/CheatMenu/loggerToggleButton", "frames 1");
-        Assert.Contains("Logger: " + bench.GetDescription().GetDisplayName(), Screen());
+        Assert.Contains("Logger: " + bench.GetDescription().GetDisplayName(), Play.Screen());
 
         Play.Do("click Canvas/CheatMenu/roomInfoModeButton");
         Mouse(1.5f, 1.5f, "left click");
         Play.Do("frames 1");
-        Assert.Contains("Furniture count: 0", Screen());
+        Assert.Contains("Furniture count: 0", Play.Screen());
 
         Play.Do("key SpawnGoblin");
         HumanAI goblin = Play.World<HumanManager>().GetHumans().Last(h => h.faction is GoblinFaction);

@@ -20,10 +20,7 @@ public partial class ColonistTests
         Assert.Equal(tower.GetPosition().y + 3f, guard.GetPosition().y, 1);
 
         // A camp's cage beside the colony with a colonist the goblins locked up in it.
-        Furniture cage = FurnitureFactory.GetFurniture("tikiCage0");
-        cage.SetPosition(spawn + new Vector3(-5f, 0f, -5f));
-        cage.SetIsPlaced(true);
-        cage.SetIsBuilt(true);
+        Furniture cage = Play.PutDown("tikiCage0", spawn + new Vector3(-5f, 0f, -5f));
         Play.Do("frames 1");
         cage.GetModule<PositionControlModule>().SetOccupant(prisoner);
         Assert.True(prisoner.IsLockedUp());

@@ -13,7 +13,7 @@ public partial class ColonistTests
         Order(rack.GetPosition().x - spawn.x, rack.GetPosition().z - spawn.z, "Take ownership");
         Assert.True(WaitFor(() => rack.GetModule<OwnershipModule>().owner == owner, 30));
         SelectFurniture(rack);
-        Assert.Contains("equipmentStoragePanel/ownerNameText: " + owner.GetFullName(), Screen());
+        Assert.Contains("equipmentStoragePanel/ownerNameText: " + owner.GetFullName(), Play.Screen());
         GameObject.Find("Canvas/FurnitureStatusPanel/equipmentStoragePanel/equipmentOverview").GetComponentsInChildren<EquipmentDetailPanel>().First(p => p.title.text == equipment).button.onClick.Invoke();
     }
 
@@ -30,7 +30,7 @@ public partial class ColonistTests
         Assert.True(WaitFor(() => h.equipmentSet.actionEquipment?.equipmentName == "wateringCan", 60));
         Select(h);
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/equipmentButton", "frames 1");
-        Assert.Contains("CharacterEquipmentPanel/weaponNameText: Watering can", Screen());
+        Assert.Contains("CharacterEquipmentPanel/weaponNameText: Watering can", Play.Screen());
         // Cleared, the rack no longer holds it; the can stays worn.
         SelectFurniture(rack);
         Play.Do("click Canvas/FurnitureStatusPanel/equipmentStoragePanel/equipmentClearButton");

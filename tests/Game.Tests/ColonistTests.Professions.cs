@@ -31,7 +31,7 @@ public partial class ColonistTests
         HumanAI h = Humans.GetActiveHuman();
         ProfTakeJob(ProfessionType.Miner);
         string toggle = ProfPanel + "specializationTogglePanel/templateToggle(Clone)";
-        Assert.Contains(toggle + "/Label: Mine stone", Screen());
+        Assert.Contains(toggle + "/Label: Mine stone", Play.Screen());
         Play.Do("click " + toggle);
         Assert.Equal(new[] { false, true, true }, h.profession.GetSpecializationValues());
         // Shown again as off when the colonist is selected anew.
@@ -48,12 +48,12 @@ public partial class ColonistTests
         // Start colonists have a level in one job or a few.
         ProfessionType job = Enum.GetValues<ProfessionType>().Skip(1).Take(6).First(p => h.profession.GetProfessionLevel(p) == 0);
         ProfTakeJob(job);
-        Assert.Contains("experienceText: XP: 0 / 50", Screen());
+        Assert.Contains("experienceText: XP: 0 / 50", Play.Screen());
         Play.Do("click " + ProfPanel + "promoteButton");
         Assert.Equal(0, h.profession.GetProfessionLevel(job));
         ProfPromote(h);
         Assert.Equal(1, h.profession.GetProfessionLevel(job));
-        Assert.Contains("experienceText: XP: " + h.profession.GetExperiencePoints(job) + " / 150", Screen());
+        Assert.Contains("experienceText: XP: " + h.profession.GetExperiencePoints(job) + " / 150", Play.Screen());
     }
 
     [Fact]
@@ -66,13 +66,13 @@ public partial class ColonistTests
         Select(h);
         Assert.False(h.profession.HasSkill(skill));
         ProfTakeJob(job);
-        Assert.Contains("unlockableSkill1: - " + first, Screen());
+        Assert.Contains("unlockableSkill1: - " + first, Play.Screen());
         Cheat("jobExperienceButton");
         Assert.True(h.profession.GetExperiencePoints(job) > 0);
-        Assert.Contains("experienceText: XP: " + h.profession.GetExperiencePoints(job) + " / 50", Screen());
+        Assert.Contains("experienceText: XP: " + h.profession.GetExperiencePoints(job) + " / 50", Play.Screen());
         ProfPromote(h);
-        Assert.Contains(next, Screen());
-        Assert.DoesNotContain(first, Screen());
+        Assert.Contains(next, Play.Screen());
+        Assert.DoesNotContain(first, Play.Screen());
         Assert.True(h.profession.HasSkill(skill));
     }
 

@@ -1,9 +1,7 @@
 // Colonists' needs, work, equipment and professions in a new game (jobs D, E except E4, F, G):
 // orders given with the start's commands, then game time waited at very fast speed.
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -26,8 +24,7 @@ public partial class ColonistTests : IDisposable
 
     public void Dispose()
     {
-        Engine.isEditor = false;
-        if (IngameDebugger.IsDebuggingEnabled()) typeof(IngameDebugger).GetField("debuggingEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        Play.LeaveEditor();
         NextRun.Forget();
     }
 
@@ -39,15 +36,6 @@ public partial class ColonistTests : IDisposable
 
     static HumanAI[] Colonists => Play.World<HumanManager>().colonyFaction.GetLivingHumans().ToArray();
     static int Stock(Resource r) => GameState.Instance.GetResource(r);
-
-    static string Screen()
-    {
-        TextWriter console = Console.Out;
-        var screen = new StringWriter();
-        Console.SetOut(screen);
-        try { Play.Do("screen"); } finally { Console.SetOut(console); }
-        return screen.ToString();
-    }
 
     void Mouse(float x, float z, string use = "") => Play.Do(FormattableString.Invariant($"mouse {spawn.x + x} {spawn.z + z} {use}"));
 
@@ -81,7 +69,7 @@ public partial class ColonistTests : IDisposable
     void Order(float x, float z, string option)
     {
         Mouse(x, z, "right click");
-        string screen = Screen();
+        string screen = Play.Screen();
         Assert.True(screen.Contains(option), screen.Split('\n').Where(l => l.Contains("InteractionPanel")).Aggregate("", (a, b) => a + b));
         var ring = GameObject.Find("Canvas/InteractionPanel").GetComponent<InteractionPanel>();
         GameObject choice = ring.GetComponentsInChildren<UnityEngine.UI.Text>().First(t => t.text.StartsWith(option)).transform.parent.gameObject;
@@ -164,7 +152,7 @@ public partial class ColonistTests : IDisposable
         HumanAI[] both = Colonists;
         Select(both[1]);
         Assert.Same(both[1], Humans.GetActiveHuman());
-        Assert.Contains("CharacterPanel/nameText: " + both[1].GetFullName(), Screen());
+        Assert.Contains("CharacterPanel/nameText: " + both[1].GetFullName(), Play.Screen());
         var team = GameObject.Find("Canvas/TeamPanel").GetComponent<TeamPanel>();
         team.CheckMouseClickHitResults(new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult> { new UnityEngine.EventSystems.RaycastResult { gameObject = team.GetHumanPortraitPanel(both[0]).gameObject } });
         Assert.Same(both[0], Humans.GetActiveHuman());
@@ -186,7 +174,7 @@ public partial class ColonistTests : IDisposable
         Assert.True(h.effectSet.HasEffect(Effect.Type.LegHurt));
         Assert.True(h.GetWalkSpeed() < Colonists.First(o => o != h).GetWalkSpeed());
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/statusButton");
-        Assert.Contains("Hurt", Screen());
+        Assert.Contains("Hurt", Play.Screen());
         Cheat("loseConsciousnessButton");
         Assert.False(h.conscious);
         // The Survivor trait cancels one death.
@@ -219,7 +207,7 @@ public partial class ColonistTests : IDisposable
         choices.GetChild(1 + (int)ProfessionType.Forester).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal(ProfessionType.Forester, h.profession.type);
         Play.Do("frames 1");
-        Assert.Contains("Forester", Screen());
+        Assert.Contains("Forester", Play.Screen());
         int wood = Stock(Resource.Wood);
         Assert.True(WaitFor(() => Stock(Resource.Wood) > wood, 400));
     }
@@ -267,7 +255,7 @@ public partial class ColonistTests : IDisposable
         Order(bench.GetPosition().x - spawn.x, 0.5f, "Become a Craftsman");
         Assert.True(WaitFor(() => crafter.profession.type == ProfessionType.Craftsman, 30));
         SelectFurniture(bench);
-        Assert.Contains("Watering can", Screen());
+        Assert.Contains("Watering can", Play.Screen());
         int cans = GameState.Instance.GetEquipment("wateringCan"), wood = Stock(Resource.Wood);
         GameObject.Find("Canvas/FurnitureStatusPanel/productionPanel").GetComponentsInChildren<ProductionDetailPanel>().First(p => p.titleText.text.Contains("Watering")).addButton.onClick.Invoke();
         Assert.True(WaitFor(() => GameState.Instance.GetEquipment("wateringCan") > cans, 200));

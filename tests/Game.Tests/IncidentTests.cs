@@ -2,7 +2,6 @@
 // J, K, Q, T): the cheat menu of the editor (--editor) starts what a timer would start later.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -14,8 +13,7 @@ public class IncidentTests : IDisposable
 
     public void Dispose()
     {
-        Engine.isEditor = false;
-        if (IngameDebugger.IsDebuggingEnabled()) typeof(IngameDebugger).GetField("debuggingEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        Play.LeaveEditor();
         NextRun.Forget();
     }
 
@@ -28,16 +26,6 @@ public class IncidentTests : IDisposable
         if (cheats) Play.Do("click Canvas/IngameDebugger/debugSwitchButton");
     }
 
-    // The active texts, as the start's "screen" command prints them.
-    static string Screen()
-    {
-        TextWriter console = Console.Out;
-        var screen = new StringWriter();
-        Console.SetOut(screen);
-        try { Play.Do("screen"); } finally { Console.SetOut(console); }
-        return screen.ToString();
-    }
-
     static HumanManager Humans => Play.World<HumanManager>();
     static IncidentManager Incidents => Play.World<IncidentManager>();
     static bool Running(GameEventType type) => Incidents.currentEvents.Any(e => e.GetEventType() == type);
@@ -48,10 +36,7 @@ public class IncidentTests : IDisposable
     {
         for (int i = 0; i < 2; i++)
         {
-            Furniture bonfire = FurnitureFactory.GetFurniture("bonfire");
-            bonfire.SetPosition(Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
-            bonfire.SetIsPlaced(true);
-            bonfire.SetIsBuilt(true);
+            Furniture bonfire = Play.PutDown("bonfire", Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
             bonfire.SetOwner(Humans.colonyFaction);
             bonfire.GetModule<AttentionModule>().Interact(Interaction.LightBonfire, null);
         }
@@ -64,10 +49,7 @@ public class IncidentTests : IDisposable
     {
         foreach (string piece in new[] { "enemyTotem", "enemyHouse" })
         {
-            Furniture f = FurnitureFactory.GetFurniture(piece);
-            f.SetPosition(Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(30f, 0f, piece.Length - 10f));
-            f.SetIsPlaced(true);
-            f.SetIsBuilt(true);
+            Play.PutDown(piece, Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(30f, 0f, piece.Length - 10f));
             Play.Do("frames 1");
         }
     }
@@ -78,11 +60,7 @@ public class IncidentTests : IDisposable
         Vector3 at = Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(-12.5f, 0f, -12.5f);
         for (int i = 0; i < 10; i++)
         {
-            Furniture soil = FurnitureFactory.GetFurniture("farmTomatoSoil");
-            soil.SetPosition(at + new Vector3(i, 0f, 0f));
-            soil.SetIsPlaced(true);
-            soil.SetIsBuilt(true);
-            soil.GetModule<SoilModule>().Interact(Interaction.Sow, null);
+            Play.PutDown("farmTomatoSoil", at + new Vector3(i, 0f, 0f)).GetModule<SoilModule>().Interact(Interaction.Sow, null);
         }
     }
 
@@ -105,23 +83,23 @@ public class IncidentTests : IDisposable
         LightBonfire();
         SowTomatoes();
         Play.Do(Cheat + "traderSpawnButton");
-        Assert.Contains("MessagePanel/titleText: Trader arrived", Screen());
+        Assert.Contains("MessagePanel/titleText: Trader arrived", Play.Screen());
         Assert.Contains(UISound.MigrantsArrived, Private<Dictionary<UISound, int>>(GameObject.Find("Environment").GetComponent<UIAudioSource>(), "lastPlayFrame").Keys);
         Assert.Equal(TimeState.Paused, Play.World<TimeManager>().timeState);
         Assert.Single(Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans());
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton");
         Assert.Equal(TimeState.Normal, Play.World<TimeManager>().timeState);
         Play.Do(Cheat + "migrantsSpawnButton");
-        Assert.Contains("MessagePanel/titleText: Migrants arrived", Screen());
+        Assert.Contains("MessagePanel/titleText: Migrants arrived", Play.Screen());
         Assert.True(Running(GameEventType.Migrant));
         // A blocking message closes the open one (ModalManager), so each is dismissed first.
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "infestationButton");
-        Assert.Contains("MessagePanel/titleText: Bugs!", Screen());
+        Assert.Contains("MessagePanel/titleText: Bugs!", Play.Screen());
         Assert.Equal(2, FurnitureFactory.GetModules<SoilModule>().Count(x => x.IsInfested()));
         GoblinCamp();
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "goblinAttackButton", "wait 3");
         Assert.True(Running(GameEventType.GoblinRaid));
-        Assert.Contains("MessagePanel/titleText: Goblins attack!", Screen());
+        Assert.Contains("MessagePanel/titleText: Goblins attack!", Play.Screen());
         Assert.Contains(Humans.GetHumans(), h => h.faction is GoblinFaction && h.alive);
         Play.Do("wait 3");
         Assert.StartsWith("fight/", Private<string>(MusicManager.Instance, "currentTrackName"));
@@ -151,15 +129,21 @@ public class IncidentTests : IDisposable
         Assert.Null(GameObject.Find("Canvas/TradePanel"));
     }
 
+    // A new game whose lit bonfires draw the migrants the cheat menu calls; their message dismissed.
+    static MigrantFaction MigrantsArrive()
+    {
+        NewGame(true);
+        LightBonfire();
+        Play.Do(Cheat + "migrantsSpawnButton", "click Canvas/messageBackground/MessagePanel/dismissButton");
+        return Humans.GetFactions().OfType<MigrantFaction>().Single();
+    }
+
     // J6: accepted migrants join the colony.
     [Fact]
     public void AcceptedMigrantsJoinTheColony()
     {
-        NewGame(true);
-        LightBonfire();
+        MigrantFaction migrants = MigrantsArrive();
         int colonists = Humans.GetColonistCount();
-        Play.Do(Cheat + "migrantsSpawnButton", "click Canvas/messageBackground/MessagePanel/dismissButton");
-        var migrants = Humans.GetFactions().OfType<MigrantFaction>().Single();
         Assert.True(migrants.Interact(Interaction.AcceptMigrants, migrants.GetLivingHumans().First()));
         Play.Do("wait 1");
         Assert.Equal(colonists + 1, Humans.GetColonistCount());
@@ -174,23 +158,20 @@ public class IncidentTests : IDisposable
         string path = icon.name;
         for (Transform t = icon.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
         Play.Do("hover " + path, "frames 1");
-        Assert.Contains("tooltipPanel/titleText: " + icon.GetTitle(), Screen());
+        Assert.Contains("tooltipPanel/titleText: " + icon.GetTitle(), Play.Screen());
         Play.Do("mouse 0 0", "frames 1");
-        Assert.DoesNotContain("tooltipPanel/", Screen());
+        Assert.DoesNotContain("tooltipPanel/", Play.Screen());
     }
 
     // J6: rejected migrants say so and sail off.
     [Fact]
     public void RejectedMigrantsLeave()
     {
-        NewGame(true);
-        LightBonfire();
+        MigrantFaction migrants = MigrantsArrive();
         int colonists = Humans.GetColonistCount();
-        Play.Do(Cheat + "migrantsSpawnButton", "click Canvas/messageBackground/MessagePanel/dismissButton");
-        var migrants = Humans.GetFactions().OfType<MigrantFaction>().Single();
         HumanAI migrant = migrants.GetLivingHumans().First();
         Assert.True(migrants.Interact(Interaction.RejectMigrants, migrant));
-        Assert.Contains("Migrants are leaving", Screen());
+        Assert.Contains("Migrants are leaving", Play.Screen());
         Assert.False(migrants.Interact(Interaction.AcceptMigrants, migrant));
         Play.Do("wait 2");
         Assert.Equal(Interaction.LeaveIsland, migrant.GetCurrentInteraction());
@@ -209,12 +190,12 @@ public class IncidentTests : IDisposable
         Assert.True(human.effectSet.HasEffect(Effect.Type.Flu));
         Assert.True(human.effectSet.HasEffect(Effect.Type.LegHurt));
         Assert.True(human.thoughtSet.GetMood(human) > mood);
-        string screen = Screen();
+        string screen = Play.Screen();
         Assert.Contains("notificationText: " + human.firstName + " is ill", screen);
         Assert.Contains("ThoughtPanel/content/templateTextPanel(Clone)/templateText: Debug good", screen);
         Play.Do(Cheat + "trantrumButton");
         Assert.True(Running(GameEventType.CrazyColonist));
-        Assert.Contains("MessagePanel/titleText: Breakdown", Screen());
+        Assert.Contains("MessagePanel/titleText: Breakdown", Play.Screen());
     }
 
     // J8, P2: the other breakdowns from the cheat menu, refusing work and a lazy day (each on its
@@ -226,12 +207,12 @@ public class IncidentTests : IDisposable
         HumanAI refuser = Active, lazy = Humans.colonyFaction.GetLivingHumans().First(h => h != refuser);
         Play.Do(Cheat + "refuseWorkButton");
         Assert.True(Running(GameEventType.NotWorkingColonist));
-        Assert.Contains(refuser.firstName + " refuses to work.", Screen());
+        Assert.Contains(refuser.firstName + " refuses to work.", Play.Screen());
         Assert.False(refuser.WillWorkAutomatically());
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton",
             FormattableString.Invariant($"mouse {lazy.GetPosition().x} {lazy.GetPosition().z} left click"), Cheat + "lazyDayButton");
         Assert.True(Running(GameEventType.LazyDay));
-        Assert.Contains(lazy.firstName + " takes a lazy day.", Screen());
+        Assert.Contains(lazy.firstName + " takes a lazy day.", Play.Screen());
         Assert.True(lazy.IsLazy());
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton");
 
@@ -254,13 +235,13 @@ public class IncidentTests : IDisposable
         NewGame(true);
         HumanAI human = Active;
         Wish first = human.wishManager.GetCurrentFirstWish();
-        Assert.Contains("WishPanel/firstWishText: " + first.GetDisplayText(), Screen());
+        Assert.Contains("WishPanel/firstWishText: " + first.GetDisplayText(), Play.Screen());
         Play.Do("click Canvas/CharacterPanel/happiness/WishPanel/declineFirstWishButton");
         Assert.NotSame(first, human.wishManager.GetCurrentFirstWish());
         Assert.Contains(human.thoughtSet.thoughts, t => t.type == Thought.Type.WishDenied);
-        Assert.Contains("ascendingTemplate(Clone)/text: Wish denied", Screen());
+        Assert.Contains("ascendingTemplate(Clone)/text: Wish denied", Play.Screen());
         Play.Do(Cheat + "fulfillWishButton", Cheat + "fulfillWishButton", Cheat + "fulfillWishButton");
-        Assert.Contains("WishPanel/satisfactionLevelText: 1", Screen());
+        Assert.Contains("WishPanel/satisfactionLevelText: 1", Play.Screen());
     }
 
     // J10, H2: five good thoughts bring a legendary mood; a level of satisfaction buys forgetting
@@ -278,7 +259,7 @@ public class IncidentTests : IDisposable
         Assert.Equal(1, human.wishManager.lifetimeSatisfactionPoints);
         GameObject.Find("Canvas").transform.Find("SatisfactionPanel").GetComponent<SatisfactionPanel>().SetHuman(human);
         GameObject.Find("Canvas").transform.Find("SatisfactionPanel").gameObject.SetActive(true);
-        Assert.Contains("SatisfactionPanel/pointsText: 1 ", Screen());
+        Assert.Contains("SatisfactionPanel/pointsText: 1 ", Play.Screen());
         Play.Do("click Canvas/SatisfactionPanel/forgetBadThoughtsButton", "click Canvas/SatisfactionPanel/confirmButton");
         Assert.Equal(0, human.wishManager.lifetimeSatisfactionPoints);
         Assert.DoesNotContain(human.thoughtSet.thoughts, t => t.type == Thought.Type.WishDenied);
@@ -310,11 +291,11 @@ public class IncidentTests : IDisposable
         NewGame();
         HumanAI human = Active;
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/statusButton");
-        Assert.Contains("TraitPanel/content/templateTextPanel(Clone)/templateText: ", Screen());
+        Assert.Contains("TraitPanel/content/templateTextPanel(Clone)/templateText: ", Play.Screen());
         Play.Do("click Canvas/CharacterPanel/characterInfoButton", "set Canvas/CharacterPanel/characterInfoPanel/nameInput Ada Byron",
             "click Canvas/CharacterPanel/characterInfoPanel/saveChangesButton");
         Assert.Equal("Ada", human.firstName);
-        Assert.Contains("CharacterPanel/nameText: Ada Byron", Screen());
+        Assert.Contains("CharacterPanel/nameText: Ada Byron", Play.Screen());
         Play.Do("click Canvas/CharacterPanel/controlModeButton");
         Assert.Equal(ControlMode.Combat, human.controlMode);
     }
@@ -354,16 +335,13 @@ public class IncidentTests : IDisposable
     {
         NewGame();
         HumanAI human = Active;
-        Furniture bed = FurnitureFactory.GetFurniture("sleepingBag");
-        bed.SetPosition(human.GetPosition() + new Vector3(3f, 0f, 3f));
-        bed.SetIsPlaced(true);
-        bed.SetIsBuilt(true);
+        Furniture bed = Play.PutDown("sleepingBag", human.GetPosition() + new Vector3(3f, 0f, 3f));
         bed.SetOwner(Humans.colonyFaction);
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/statusButton", "click Canvas/CharacterPanel/status/HealthPanel/foodRationButtons/button2");
         Assert.Equal(FoodRation.Large, human.foodRation);
         Assert.True(bed.GetModule<OwnershipModule>().Interact(Interaction.TakeOwnership, human));
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/happinessButton", "click Canvas/CharacterPanel/happiness/ExpectationsPanel/livingButton");
-        Assert.Contains("sleepingspotPanel/ownerText: " + human.GetFullName(), Screen());
+        Assert.Contains("sleepingspotPanel/ownerText: " + human.GetFullName(), Play.Screen());
         Play.Do("click Canvas/FurnitureStatusPanel/sleepingspotPanel/goToOwnerButton");
         Assert.Same(human, Active);
         LightBonfire();
@@ -384,7 +362,7 @@ public class IncidentTests : IDisposable
         Assert.Equal(goblins + 1, Humans.GetHumans().Count(h => h.faction is GoblinFaction));
         var entry = GameObject.Find("Canvas/ResourcesPanel").GetComponentsInChildren<ResourcesPanelEntry>().First();
         entry.OnPointerEnter(null);
-        Assert.Contains("resourceDescriptionPanel/titleText: " + GameState.GetDisplayNameOfResource(entry.resource), Screen());
+        Assert.Contains("resourceDescriptionPanel/titleText: " + GameState.GetDisplayNameOfResource(entry.resource), Play.Screen());
         var handler = GameObject.Find("NavMesh").GetComponent<NavMeshHandler>();
         int sources = Private<System.Collections.IList>(handler, "sources").Count;
         LightBonfire();
@@ -400,7 +378,7 @@ public class IncidentTests : IDisposable
         NewGame();
         Engine.step = 1f;
         try { Play.Do("wait 200"); } finally { Engine.step = 0.05f; }
-        Assert.Contains("MessagePanel/titleText: Orders", Screen());
+        Assert.Contains("MessagePanel/titleText: Orders", Play.Screen());
         Play.Do("click Canvas/TopRightPanel/helpButton");
         Assert.NotNull(GameObject.Find("Canvas/HelpMenu"));
         Assert.Equal(TimeState.Paused, Play.World<TimeManager>().timeState);
@@ -408,7 +386,7 @@ public class IncidentTests : IDisposable
         Assert.Null(GameObject.Find("Canvas/HelpMenu"));
         // The bonfire notification's arrow points at the furniture menu, then into it.
         var arrows = Play.World<HighlightManager>();
-        Assert.Contains("notificationText: Build a bonfire", Screen());
+        Assert.Contains("notificationText: Build a bonfire", Play.Screen());
         Assert.NotNull(GameObject.Find("Canvas/highlightArrow"));
         Assert.Same(arrows.furnitureMenuButton, Private<Highlightable>(arrows, "currentHighlight"));
         Play.Do("click Canvas/BuildMenuPanel/household");
@@ -443,9 +421,7 @@ public class IncidentTests : IDisposable
         Assert.False(Running(GameEventType.Flu));
         Assert.False(new FluEvent().TryStartEvent(incidents.gameObject, true));
         // No bugs without a field, also once the last field is gone.
-        Furniture soil = FurnitureFactory.GetFurniture("farmTomatoSoil");
-        soil.SetIsPlaced(true);
-        soil.SetIsBuilt(true);
+        Furniture soil = Play.PutDown("farmTomatoSoil", Vector3.zero);
         Play.Do("frames 1");
         soil.Destroy();
         Play.Do("frames 1");

@@ -1,6 +1,8 @@
 // Drives the game as the start does: the start's scene builders, the stand-in engine, frames and
 // the player's commands.
+using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -56,4 +58,31 @@ static class Play
     }
 
     public static T World<T>() where T : Component => GameObject.FindWithTag("WorldScripts").GetComponent<T>();
+
+    // The screen as the player reads it (the start's "screen" command).
+    public static string Screen()
+    {
+        var screen = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(screen);
+        try { Do("screen"); } finally { Console.SetOut(console); }
+        return screen.ToString();
+    }
+
+    // Out of the editor, with debugging off again (a static flag that outlives the game).
+    public static void LeaveEditor()
+    {
+        Engine.isEditor = false;
+        if (IngameDebugger.IsDebuggingEnabled()) typeof(IngameDebugger).GetField("debuggingEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+    }
+
+    // A piece put into the world at that point, placed and built, as a world piece or an event brings it.
+    public static Furniture PutDown(string name, Vector3 at)
+    {
+        Furniture furniture = FurnitureFactory.GetFurniture(name);
+        furniture.SetPosition(at);
+        furniture.SetIsPlaced(true);
+        furniture.SetIsBuilt(true);
+        return furniture;
+    }
 }
