@@ -1,6 +1,7 @@
 // The start program: plays the engine's player. It registers the scene builders, loads the main
 // menu and then runs the player's commands, one a line, from standard input or a script file.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -78,8 +79,8 @@ public static class Program
         return failed == 0 ? 0 : 1;
     }
 
-    // One player command, as typed.
-    public static void Command(string line) => Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+    // One player command, as typed: words split at spaces, a name that holds spaces "in quotes".
+    public static void Command(string line) => Run(line.Split('"').SelectMany((part, i) => i % 2 == 1 ? new[] { part } : part.Split(' ', StringSplitOptions.RemoveEmptyEntries)).ToArray());
 
     private static void Run(string[] w)
     {
@@ -89,15 +90,21 @@ public static class Program
             case "wait": Engine.RunSeconds(Number(w[1])); return;
             case "frames": Engine.RunFrames(int.Parse(w[1])); return;
             case "key":
-                if (Enum.TryParse(w[1], out KeyCode key) && Enum.IsDefined(key) && !char.IsDigit(w[1][0])) Input.PressKey(key);
+                if (IsKey(w[1], out KeyCode key)) Input.PressKey(key);
                 else Input.PressButton(w[1]);
                 break;
+            case "hold":
+            case "release":
+                if (IsKey(w[1], out key)) Input.HoldKey(key, w[0] == "hold");
+                else Input.HoldButton(w[1], w[0] == "hold");
+                break;
+            case "axis": Input.HoldAxis(w[1], Number(w[2])); break;
             case "click": Click(Find(w[1])); break;
             case "set": Set(Find(w[1]), rest); break;
             case "call": Call(Find(w[1]), w[2], w.Skip(3).ToArray()); break;
             case "mouse": Mouse(w); break;
             case "hover": Input.PointAt(Find(w[1])); break;
-            case "screen": Walk((go, path, depth) => { foreach (Text t in go.GetComponents<Text>()) if (t.enabled && t.text != "") Console.WriteLine(path + ": " + t.text.Replace("\n", " | ")); }); return;
+            case "screen": Walk((go, path, depth) => { foreach (Text t in go.GetComponents<Text>()) if (t.enabled && t.text != "") Console.WriteLine((path.Contains(' ') ? '"' + path + '"' : path) + ": " + t.text.Replace("\n", " | ")); }); return;
             case "tree": Walk((go, path, depth) => Console.WriteLine(new string(' ', 2 * depth) + go.name + " [" + string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]")); return;
             default: throw new ArgumentException("unknown command");
         }
@@ -108,12 +115,37 @@ public static class Program
 
     private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    // An active object by its path from a scene root ("Canvas/panel/button").
-    private static GameObject Find(string path) => GameObject.Find(path.Contains('/') ? path : "/" + path) ?? throw new ArgumentException("no active object " + path);
+    private static bool IsKey(string name, out KeyCode key) => Enum.TryParse(name, out key) && Enum.IsDefined(key) && !char.IsDigit(name[0]);
+
+    // An active object by its path from a scene root ("Canvas/panel/button"); a step "name#n" is
+    // the n-th active object of that name among its siblings, as `screen` and `tree` show it.
+    private static GameObject Find(string path)
+    {
+        Transform match = null;
+        IEnumerable<Transform> siblings = Wiring.SceneObjects().Where(g => g.transform.parent == null).Select(g => g.transform);
+        foreach (string step in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] nameAndIndex = step.Split('#');
+            int n = nameAndIndex.Length > 1 ? int.Parse(nameAndIndex[1]) : 1;
+            match = siblings.Where(t => t.gameObject.activeSelf && t.name == nameAndIndex[0]).Skip(n - 1).FirstOrDefault()
+                ?? throw new ArgumentException("no active object " + path);
+            siblings = match.Cast<Transform>();
+        }
+        return match.gameObject;
+    }
 
     // A click: a button fires if interactable, a toggle flips, pointer handlers get down and up.
+    // What handles no click itself is clicked with the mouse resting on it: the game's panels find it
+    // by a raycast of the UI under the pointer.
     private static void Click(GameObject go)
     {
+        if (go.GetComponent<Button>() == null && go.GetComponent<Toggle>() == null && go.GetComponent<IPointerDownHandler>() == null && go.GetComponent<IPointerUpHandler>() == null)
+        {
+            Input.PointAt(go);
+            Input.PressKey(KeyCode.Mouse0);
+            Input.PressButton("Fire1");
+            return;
+        }
         Button button = go.GetComponent<Button>();
         if (button != null && button.interactable) button.onClick.Invoke();
         Toggle toggle = go.GetComponent<Toggle>();
@@ -179,15 +211,19 @@ public static class Program
     // Every active object under the scene roots, with its path and depth.
     private static void Walk(Action<GameObject, string, int> visit)
     {
-        foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null && g.activeSelf)) Walk(root, root.name, 0, visit);
+        Walk(Wiring.SceneObjects().Where(g => g.transform.parent == null).Select(g => g.transform), "", 0, visit);
     }
 
-    private static void Walk(GameObject go, string path, int depth, Action<GameObject, string, int> visit)
+    // Paths as Find takes them: "#n" after the n-th (n > 1) active object of a name among its siblings.
+    private static void Walk(IEnumerable<Transform> siblings, string parentPath, int depth, Action<GameObject, string, int> visit)
     {
-        visit(go, path, depth);
-        foreach (Transform child in go.transform)
+        var seen = new Dictionary<string, int>();
+        foreach (Transform t in siblings.Where(t => t.gameObject.activeSelf).ToList())
         {
-            if (child.gameObject.activeSelf) Walk(child.gameObject, path + "/" + child.name, depth + 1, visit);
+            seen[t.name] = seen.GetValueOrDefault(t.name) + 1;
+            string path = parentPath + t.name + (seen[t.name] > 1 ? "#" + seen[t.name] : "");
+            visit(t.gameObject, path, depth);
+            Walk(t.Cast<Transform>(), path + "/", depth + 1, visit);
         }
     }
 }

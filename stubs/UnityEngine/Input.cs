@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: Input. The start program sets key, button and axis states and the
-// mouse position for the next frame (PressKey, PressButton, HoldButton, SetAxis, SetMousePosition,
-// PointAt for a UI object under the pointer).
+// mouse position for the next frame (PressKey, PressButton, HoldKey, HoldButton, SetAxis, HoldAxis,
+// SetMousePosition, PointAt for a UI object under the pointer).
 using System.Collections.Generic;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
@@ -41,6 +42,7 @@ namespace UnityEngine
         private static States<string> buttons = new States<string>();
         private static readonly Dictionary<string, float> nextAxes = new Dictionary<string, float>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        private static readonly Dictionary<string, float> heldAxes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; private set; }
 
@@ -58,13 +60,30 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => keys.Down(key);
 
-        public static void SetMousePosition(Vector3 position) { mousePosition = position; pointedUI = null; }
+        public static void SetMousePosition(Vector3 position) { mousePosition = position; PointAt(null); }
 
         // The UI object the pointer rests on (no layout is computed, so the start names it), until
         // the mouse moves.
         internal static GameObject pointedUI { get; private set; }
 
-        public static void PointAt(GameObject ui) { pointedUI = ui; }
+        // As the event system does: pointer exit to the objects the pointer leaves, from the one it
+        // rested on up to the parent it shares with the new one, then pointer enter down to the new one.
+        public static void PointAt(GameObject ui)
+        {
+            var left = new List<GameObject>();
+            for (Transform t = pointedUI == null ? null : pointedUI.transform; t != null; t = t.parent) left.Add(t.gameObject);
+            var entered = new List<GameObject>();
+            for (Transform t = ui == null ? null : ui.transform; t != null && !left.Contains(t.gameObject); t = t.parent) entered.Insert(0, t.gameObject);
+            Transform shared = entered.Count > 0 ? entered[0].transform.parent : ui == null ? null : ui.transform;
+            pointedUI = ui;
+            var data = new PointerEventData(null) { position = mousePosition };
+            foreach (GameObject go in left)
+            {
+                if (shared != null && go == shared.gameObject) break;
+                if (go != null) foreach (IPointerExitHandler h in go.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+            }
+            foreach (GameObject go in entered) foreach (IPointerEnterHandler h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
+        }
 
         // Down and held in the next frame, up in the one after.
         public static void PressKey(KeyCode key) { keys.Press(key); }
@@ -73,13 +92,20 @@ namespace UnityEngine
 
         public static void HoldButton(string buttonName, bool held) { buttons.Hold(buttonName, held); }
 
+        // Held from the next frame until let go.
+        public static void HoldKey(KeyCode key, bool held) { keys.Hold(key, held); }
+
         // For the next frame only.
         public static void SetAxis(string axisName, float value) { nextAxes[axisName] = value; }
+
+        // From the next frame until it is set again.
+        public static void HoldAxis(string axisName, float value) { heldAxes[axisName] = value; }
 
         internal static void BeginFrame()
         {
             keys.Begin();
             buttons.Begin();
+            foreach (KeyValuePair<string, float> axis in heldAxes) axes[axis.Key] = axis.Value;
             foreach (KeyValuePair<string, float> axis in nextAxes) axes[axis.Key] = axis.Value;
             nextAxes.Clear();
         }
@@ -92,6 +118,7 @@ namespace UnityEngine
             buttons = new States<string>();
             nextAxes.Clear();
             axes.Clear();
+            heldAxes.Clear();
             mousePosition = Vector3.zero;
             pointedUI = null;
         }

@@ -293,8 +293,7 @@ public class BuildingTests : IDisposable
         GameObject roof = Assert.Single(Objects("proceduralRoof"));
         Assert.NotEmpty(Objects("roofRidge"));
         Assert.False(roof.activeSelf);
-        Input.SetAxis("MouseScrollWheel", -5f);
-        Play.Do("frames 20");
+        Play.Do("axis MouseScrollWheel -5", "frames 20");
         Assert.True(roof.activeSelf);
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public partial class ColonistTests
@@ -80,11 +79,7 @@ public partial class ColonistTests
     void ProfQueueOrder(float x, float z, string option)
     {
         Mouse(x, z, "right click");
-        Input.PressKey(KeyCode.LeftShift);
-        Play.Do("frames 1");
-        var ring = GameObject.Find("Canvas/InteractionPanel").GetComponent<InteractionPanel>();
-        GameObject choice = ring.GetComponentsInChildren<UnityEngine.UI.Text>().First(t => t.text.StartsWith(option)).transform.parent.gameObject;
-        ring.CheckMouseHitResults(new List<RaycastResult> { new RaycastResult { gameObject = choice } }, true);
+        Play.Do("hold LeftShift", "click " + Play.PathOf(option, "InteractionPanel"), "release LeftShift");
     }
 
     [Fact]
@@ -92,6 +87,8 @@ public partial class ColonistTests
     {
         HumanAI h = Colonists[0];
         Select(h);
+        // Paused while the orders are given.
+        Play.Do("click Canvas/timeControls/button0");
         Order(-6f, -6f, "Go here");
         ProfQueueOrder(6f, -6f, "Go here");
         ProfQueueOrder(6f, 6f, "Relax");
@@ -99,9 +96,9 @@ public partial class ColonistTests
         GameObject[] Icons() => chain.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.gameObject).ToArray();
         Play.Do("frames 1");
         Assert.Equal(3, Icons().Length);
-        chain.GetComponent<InteractionChainPanel>().CheckMouseClickHitResults(new List<RaycastResult> { new RaycastResult { gameObject = Icons()[1] } });
-        Play.Do("frames 1");
+        Play.Do("click Canvas/InteractionChainPanel/template(Clone)#2");
         Assert.Equal(2, Icons().Length);
+        Play.Do("click Canvas/timeControls/button3");
         // The cancelled stop is skipped: first the place it was sent to, then the queued relaxing.
         float skipped = 99;
         Assert.True(WaitFor(() => (skipped = Mathf.Min(skipped, Vector3.Distance(h.GetPosition(), spawn + new Vector3(6f, 0, -6f)))) > 0

@@ -69,11 +69,7 @@ public partial class ColonistTests : IDisposable
     void Order(float x, float z, string option)
     {
         Mouse(x, z, "right click");
-        string screen = Play.Screen();
-        Assert.True(screen.Contains(option), screen.Split('\n').Where(l => l.Contains("InteractionPanel")).Aggregate("", (a, b) => a + b));
-        var ring = GameObject.Find("Canvas/InteractionPanel").GetComponent<InteractionPanel>();
-        GameObject choice = ring.GetComponentsInChildren<UnityEngine.UI.Text>().First(t => t.text.StartsWith(option)).transform.parent.gameObject;
-        ring.CheckMouseHitResults(new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult> { new UnityEngine.EventSystems.RaycastResult { gameObject = choice } }, true);
+        Play.Do("click " + Play.PathOf(option, "InteractionPanel"));
     }
 
     // Clicks a piece of furniture in the household menu: its status panel opens.
@@ -153,9 +149,11 @@ public partial class ColonistTests : IDisposable
         Select(both[1]);
         Assert.Same(both[1], Humans.GetActiveHuman());
         Assert.Contains("CharacterPanel/nameText: " + both[1].GetFullName(), Play.Screen());
-        var team = GameObject.Find("Canvas/TeamPanel").GetComponent<TeamPanel>();
-        team.CheckMouseClickHitResults(new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult> { new UnityEngine.EventSystems.RaycastResult { gameObject = team.GetHumanPortraitPanel(both[0]).gameObject } });
-        Assert.Same(both[0], Humans.GetActiveHuman());
+        // The portraits: the second, then the first.
+        Play.Do("click Canvas/TeamPanel/template(Clone)#2");
+        HumanAI second = Humans.GetActiveHuman();
+        Play.Do("click Canvas/TeamPanel/template(Clone)");
+        Assert.NotSame(second, Humans.GetActiveHuman());
         // A box dragged round both makes a group.
         Mouse(-7, -7, "left down");
         Mouse(7, 7);
@@ -203,8 +201,7 @@ public partial class ColonistTests : IDisposable
         HumanAI h = Humans.GetActiveHuman();
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/professionButton",
             "click Canvas/CharacterPanel/profession/ProfessionPanel/professionSelectionButton");
-        Transform choices = GameObject.Find("Canvas/CharacterPanel/profession/ProfessionPanel/professionSelectionPanel").transform;
-        choices.GetChild(1 + (int)ProfessionType.Forester).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Play.Do("click Canvas/CharacterPanel/profession/ProfessionPanel/professionSelectionPanel/templateButton(Clone)#" + (1 + (int)ProfessionType.Forester));
         Assert.Equal(ProfessionType.Forester, h.profession.type);
         Play.Do("frames 1");
         Assert.Contains("Forester", Play.Screen());
@@ -217,9 +214,7 @@ public partial class ColonistTests : IDisposable
     {
         Cheat("resourcesButton");
         Play.Do("click Canvas/ScienceSummary/researchButton");
-        var research = GameObject.Find("Canvas/ResearchPanel").GetComponent<ResearchPanel>();
-        TechPanel farming = research.GetComponentsInChildren<TechPanel>().First(t => t.techDescription?.name == "farming");
-        research.CheckMouseClickHitResults(new System.Collections.Generic.List<UnityEngine.EventSystems.RaycastResult> { new UnityEngine.EventSystems.RaycastResult { gameObject = farming.gameObject } });
+        Play.Do("click " + Play.PathOf("Farming", "ResearchPanel"));
         Assert.Equal("farming", ResearchManager.Instance.GetCurrentResearch());
         Build("bookStand", 4.5f, 0.5f);
         HumanAI scholar = Colonists[0];

@@ -339,7 +339,10 @@ public class IncidentTests : IDisposable
         bed.SetOwner(Humans.colonyFaction);
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/statusButton", "click Canvas/CharacterPanel/status/HealthPanel/foodRationButtons/button2");
         Assert.Equal(FoodRation.Large, human.foodRation);
-        Assert.True(bed.GetModule<OwnershipModule>().Interact(Interaction.TakeOwnership, human));
+        Play.Do(FormattableString.Invariant($"mouse {bed.GetPosition().x} {bed.GetPosition().z} right click"));
+        Play.Do("click " + Play.PathOf("Take ownership", "InteractionPanel"));
+        for (int i = 0; i < 60 && bed.GetModule<OwnershipModule>().owner != human; i++) Play.Do("wait 0.5");
+        Assert.Same(human, bed.GetModule<OwnershipModule>().owner);
         Play.Do("click Canvas/CharacterPanel/InfoSelectionPanel/happinessButton", "click Canvas/CharacterPanel/happiness/ExpectationsPanel/livingButton");
         Assert.Contains("sleepingspotPanel/ownerText: " + human.GetFullName(), Play.Screen());
         Play.Do("click Canvas/FurnitureStatusPanel/sleepingspotPanel/goToOwnerButton");
@@ -360,9 +363,11 @@ public class IncidentTests : IDisposable
         int goblins = Humans.GetHumans().Count(h => h.faction is GoblinFaction);
         Play.Do("key SpawnGoblin");
         Assert.Equal(goblins + 1, Humans.GetHumans().Count(h => h.faction is GoblinFaction));
-        var entry = GameObject.Find("Canvas/ResourcesPanel").GetComponentsInChildren<ResourcesPanelEntry>().First();
-        entry.OnPointerEnter(null);
+        var entry = GameObject.Find("Canvas/ResourcesPanel").GetComponentsInChildren<ResourcesPanelEntry>()[1];
+        Play.Do("hover Canvas/ResourcesPanel/template(Clone)#2");
         Assert.Contains("resourceDescriptionPanel/titleText: " + GameState.GetDisplayNameOfResource(entry.resource), Play.Screen());
+        Play.Do("mouse 0 0");
+        Assert.DoesNotContain("resourceDescriptionPanel/titleText", Play.Screen());
         var handler = GameObject.Find("NavMesh").GetComponent<NavMeshHandler>();
         int sources = Private<System.Collections.IList>(handler, "sources").Count;
         LightBonfire();

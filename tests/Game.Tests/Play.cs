@@ -2,6 +2,7 @@
 // the player's commands.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -67,6 +68,15 @@ static class Play
         Console.SetOut(screen);
         try { Do("screen"); } finally { Console.SetOut(console); }
         return screen.ToString();
+    }
+
+    // The path of the first text on screen that starts with text under a path holding inside, as
+    // `screen` prints it, for a command to point at it.
+    public static string PathOf(string text, string inside = "")
+    {
+        string screen = Screen();
+        return screen.Split('\n').Select(l => l.Split(": ", 2)).FirstOrDefault(p => p.Length == 2 && p[0].Contains(inside) && p[1].StartsWith(text))?[0]
+            ?? throw new Xunit.Sdk.XunitException("no " + text + " under " + inside + " on screen:\n" + screen);
     }
 
     // Out of the editor, with debugging off again (a static flag that outlives the game).

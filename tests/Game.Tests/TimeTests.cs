@@ -50,6 +50,15 @@ public class TimeTests
         Vector3 before = camera.GetCameraPos();
         Play.Do("key W");
         Assert.NotEqual(before, camera.GetCameraPos());
+        // Turned while the rotate key is held and the mouse moves; zoomed by the wheel.
+        Quaternion turned = camera.transform.rotation;
+        Play.Do("axis \"Mouse X\" 1", "frames 2");
+        Assert.Equal(turned, camera.transform.rotation);
+        Play.Do("hold Mouse2", "frames 2", "release Mouse2", "axis \"Mouse X\" 0");
+        Assert.NotEqual(turned.eulerAngles.y, camera.transform.rotation.eulerAngles.y);
+        float height = camera.transform.position.y;
+        Play.Do("axis MouseScrollWheel 1", "frames 2", "axis MouseScrollWheel 0");
+        Assert.True(camera.transform.position.y < height);
     }
 
     [Fact]
