@@ -105,7 +105,7 @@ public static class Program
             case "mouse": Mouse(w); break;
             case "hover": Input.PointAt(Find(w[1])); break;
             case "screen": Walk((go, path, depth) => { foreach (Text t in go.GetComponents<Text>()) if (t.enabled && t.text != "") Console.WriteLine((path.Contains(' ') ? '"' + path + '"' : path) + ": " + t.text.Replace("\n", " | ")); }); return;
-            case "tree": Walk((go, path, depth) => Console.WriteLine(new string(' ', 2 * depth) + go.name + " [" + string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]")); return;
+            case "tree": Walk((go, path, depth) => Console.WriteLine(new string(' ', 2 * depth) + path.Substring(path.LastIndexOf('/') + 1) + " [" + string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]")); return;
             default: throw new ArgumentException("unknown command");
         }
         // Two frames: the action, then the Start of anything it opened (a scene switches at the end
