@@ -45,6 +45,10 @@ public static class MainMenuScene
         left.saveRowTemplate.buttonText = left.saveRowTemplate.rightButton.transform.Find("Text").GetComponent<Text>();
 
         left.settingsPanel = Wiring.Add<SettingsPanel>(left.transform, "settingsPanel");
+        var keys = Wiring.Add<KeybindingsPanel>(left.transform, "keybindingsPanel");
+        left.keybindingsPanel = keys.gameObject;
+        keys.rowTemplate = (Button)Wiring.Widget(Wiring.Add<Button>(Wiring.Add<RectTransform>(keys.transform, "keyList"), "rowTemplate"));
+        Wiring.Add<Text>(keys.rowTemplate.transform, "keyText");
         var mods = left.modOverviewPanel = Wiring.Add<ModOverviewPanel>(left.transform, "modOverviewPanel");
         mods.modPanelParent = Wiring.Add<RectTransform>(mods.transform, "modList");
         mods.modPanelTemplate = Wiring.Add<ModDetailPanel>(mods.modPanelParent, "modPanelTemplate").gameObject;
@@ -71,6 +75,7 @@ public static class MainMenuScene
         Wiring.Label(left.settingsPanel.keybindingsButton, "keybindings");
         Wiring.Label(left.settingsPanel.cancelButton, "cancel");
         Wiring.Label(left.settingsPanel.applyButton, "apply");
+        Wiring.Label(keys.applyButton, "apply");
         Wiring.Label(mods.cancelButton, "cancel");
         Wiring.Label(mods.applyButton, "apply");
         // The sub-panels open from the button column.

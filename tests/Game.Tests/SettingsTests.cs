@@ -108,8 +108,8 @@ public class SettingsTests : IDisposable
         Assert.Equal(1, NextRun.Get<Dropdown>(Panel + "graphicsQualityDropdown").value);
     }
 
-    // No class in src changes a binding (the Keybindings state opens an empty panel); a binding the
-    // settings API stores is read back by the next run and is the key CustomInput asks for.
+    // A binding the settings API stores is read back by the next run and is the key CustomInput
+    // asks for.
     [Fact]
     public void KeybindingIsKeptForTheNextRun()
     {
