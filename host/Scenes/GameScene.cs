@@ -44,7 +44,7 @@ static partial class GameScene
         GameObject world = Root("WorldScripts", typeof(SaveLoadController), typeof(FurnitureFactory), typeof(EquipmentManager),
             typeof(ForumMessageSender), typeof(SaveLoadWorldPieceController), typeof(HighlightManager), typeof(IngameMainMenuHandler));
         world.tag = "WorldScripts";
-        Root("MainCamera", typeof(Camera), typeof(AudioListener), typeof(CameraMovement)).tag = "MainCamera";
+        Root("MainCamera", typeof(Camera), typeof(AudioListener), typeof(CameraMovement), typeof(ScreenshotTaker)).tag = "MainCamera";
 
         // Input and build tools; ClickHandler gives build clicks to the first BuildComponent.
         GameObject tools = Root("ClickHandler", typeof(ConstructionBuildComponent), typeof(FurnitureBuildComponent), typeof(ClickHandler),

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Application, PlayerPrefs, Screen, QualitySettings and Cursor.
+// Stand-in for the Unity engine: Application, PlayerPrefs, Screen, ScreenCapture, QualitySettings
+// and Cursor.
 // Paths, version and the editor flag come from the Engine settings.
 using System;
 using System.Collections.Generic;
@@ -159,6 +160,15 @@ namespace UnityEngine
         }
 
         internal static void Reset() { SetResolution(1920, 1080, true); }
+    }
+
+    public static class ScreenCapture
+    {
+        // Nothing is drawn, so the picture is a blank PNG of the screen's size.
+        public static void CaptureScreenshot(string filename)
+        {
+            File.WriteAllBytes(filename, new Texture2D(Screen.width, Screen.height).EncodeToPNG());
+        }
     }
 
     public static class QualitySettings

@@ -1,5 +1,8 @@
 // The keybindings screen, the screenshot key and the language switch (issue 17: jobs M3, T2, M4).
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -24,5 +27,15 @@ public class KeysScreenshotLanguageTests : IDisposable
         Assert.Equal(before, camera.GetCameraPos());
         Play.Do("key I");
         Assert.NotEqual(before, camera.GetCameraPos());
+    }
+
+    [Fact]
+    public void ScreenshotKeyWritesAPictureWithItsSound()
+    {
+        NextRun.NewGame();
+        Play.Do("key F12");
+        Assert.Single(Directory.GetFiles(Path.Combine(Engine.persistentDataPath, "screenshots"), "*.png"));
+        var played = (Dictionary<UISound, int>)typeof(UIAudioSource).GetField("lastPlayFrame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameObject.Find("Environment").GetComponent<UIAudioSource>());
+        Assert.Contains(UISound.Screenshot, played.Keys);
     }
 }
