@@ -141,10 +141,11 @@ public class SettingsPanel : MonoBehaviour
 		ApplyMenuToSettings(SettingsHandler.GetNewSettings());
 		SettingsHandler.ApplyNewToCurrentSettings(false);
 		SettingsHandler.Save();
-		// In the main menu, a change that needs a reload restarts the background scene. In game,
-		// the panel just closes.
+		// In the main menu, a change that needs a reload restarts the background scene in the new
+		// language. In game, the panel just closes.
 		if (SettingsHandler.ShouldReloadScene() && !this.mainMenuLeftPanel.IsIngame())
 		{
+			SettingsHandler.ApplyNewToCurrentSettings(true);
 			SceneManager.LoadScene("mainMenuBackground");
 		}
 		else

@@ -38,4 +38,18 @@ public class KeysScreenshotLanguageTests : IDisposable
         var played = (Dictionary<UISound, int>)typeof(UIAudioSource).GetField("lastPlayFrame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameObject.Find("Environment").GetComponent<UIAudioSource>());
         Assert.Contains(UISound.Screenshot, played.Keys);
     }
+
+    // Each colonist's name is a German first name and surname, not the fallback "Wilhelm Wilhelm".
+    [Fact]
+    public void GermanIsShownAtOnceAndAfterARestartWithColonistsNames()
+    {
+        string data = NextRun.Start();
+        Play.Do("click " + Menu + "settingsButton", "set " + Menu + "settingsPanel/languageDropdown 1", "click " + Menu + "settingsPanel/applyButton");
+        Assert.Equal("Neues Spiel", NextRun.Text(Menu + "newGameButton"));
+
+        NextRun.Start(data);
+        Assert.Equal("Einstellungen", NextRun.Text(Menu + "settingsButton"));
+        Play.Do("click " + Menu + "newGameButton", "click Canvas/continueButton");
+        Assert.Matches(" (Becker|Wagner|Fischer|Jäger|Müller|Töpfer|Schmidt|Weber)$", NextRun.Get<UnityEngine.UI.Text>("Canvas/crewSelectPanel/nameText").text);
+    }
 }

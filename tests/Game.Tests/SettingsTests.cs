@@ -162,21 +162,6 @@ public class SettingsTests : IDisposable
         Assert.Equal("English", Localization.GetText("English"));
     }
 
-    // Only English texts exist: another language is stored, the menu reloads still in English, and
-    // the next run has no texts at all (every lookup throws).
-    [Fact]
-    public void LanguageWithoutTextsBreaksTheNextRun()
-    {
-        string data = NextRun.Start();
-        Play.Do("click " + Menu + "settingsButton", "set " + Panel + "languageDropdown 1", "click " + Panel + "applyButton");
-        Assert.Equal("German", PlayerPrefs.GetString("language"));
-        Assert.Equal("New game", NextRun.Text(Menu + "newGameButton"));
-
-        NextRun.Start(data);
-        Assert.Equal("", NextRun.Text(Menu + "newGameButton"));
-        Assert.Throws<Exception>(() => Localization.GetText("newGame"));
-    }
-
     // A translator's files beside the game folder: localization/custom.txt (line 2 the game
     // version, line 4 the language id) and the text files with that id added.
     static void WriteCustomTranslation(string version)
