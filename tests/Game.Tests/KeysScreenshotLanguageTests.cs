@@ -39,7 +39,7 @@ public class KeysScreenshotLanguageTests : IDisposable
         Assert.Contains(UISound.Screenshot, played.Keys);
     }
 
-    // Each colonist's name is a German first name and surname, not the fallback "Wilhelm Wilhelm".
+    // The crew screen's colonist has a German surname, not the fallback "Wilhelm Wilhelm".
     [Fact]
     public void GermanIsShownAtOnceAndAfterARestartWithColonistsNames()
     {
