@@ -178,6 +178,7 @@ public class ClickHandler : MonoBehaviour
                 case GameMode.FurnitureStatus:
                 case GameMode.Build:
                     GetComponent<BuildComponent>().HandleRightMouseDown();
+                    GetComponent<FurnitureBuildComponent>().HandleRightMouseDown();
                     break;
 
                 case GameMode.ColonySettings:

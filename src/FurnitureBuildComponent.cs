@@ -204,7 +204,10 @@ public class FurnitureBuildComponent : BuildComponent, EscapableMenu
     /// </summary>
     public override void HandleRightMouseDown()
     {
-        SetNotBuildingOrDeletingFurniture();
+        if (buildMode == FurnitureBuildMode.Build || buildMode == FurnitureBuildMode.Delete)
+        {
+            SetNotBuildingOrDeletingFurniture();
+        }
     }
 
     private void UpdatePlacement()
