@@ -3,9 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// Strategy camera on the main camera: it looks down at a focus point on the ground, which moves
-/// with the camera keys (WASD or arrows), turns around it while the rotate key (middle mouse) is
-/// held and the mouse moves, and zooms with the scroll wheel. Runs on unscaled time, so it also
-/// moves while the game is paused.
+/// with the camera keys (WASD or arrows) or, with edge scrolling on, the mouse at a screen edge,
+/// turns around it while the rotate key (middle mouse) is held and the mouse moves, and zooms with
+/// the scroll wheel. Runs on unscaled time, so it also moves while the game is paused.
 /// </summary>
 public class CameraMovement : MonoBehaviour
 {
@@ -13,6 +13,8 @@ public class CameraMovement : MonoBehaviour
     public float rotateSpeed = 300f;
     public float minDistance = 6f;
     public float maxDistance = 60f;
+    public float edgeScrollBorder = 10f;
+    public TutorialManager tutorialManager;
 
     /// <summary>
     /// 0 is closest, 1 farthest.
@@ -48,6 +50,14 @@ public class CameraMovement : MonoBehaviour
         if (CustomInput.GetButton(Keybinding.CameraMoveBack)) input += Vector3.back;
         if (CustomInput.GetButton(Keybinding.CameraMoveLeft)) input += Vector3.left;
         if (CustomInput.GetButton(Keybinding.CameraMoveRight)) input += Vector3.right;
+        if (SettingsHandler.GetCurrentSettings().edgeScrolling == 1)
+        {
+            Vector3 mouse = Input.mousePosition;
+            if (mouse.x <= edgeScrollBorder) input += Vector3.left;
+            if (mouse.x >= Screen.width - edgeScrollBorder) input += Vector3.right;
+            if (mouse.y <= edgeScrollBorder) input += Vector3.back;
+            if (mouse.y >= Screen.height - edgeScrollBorder) input += Vector3.forward;
+        }
         if (input.sqrMagnitude > 0f)
         {
             // Moving by hand stops a pan; farther views move faster over the ground.
@@ -55,9 +65,10 @@ public class CameraMovement : MonoBehaviour
             focus += Quaternion.Euler(0f, yaw, 0f) * input.normalized * moveSpeed * (0.5f + zoom) * deltaTime;
         }
 
-        if (CustomInput.GetButton(Keybinding.CameraRotate))
+        if (CustomInput.GetButton(Keybinding.CameraRotate) && Input.GetAxis("Mouse X") != 0f)
         {
             yaw += Input.GetAxis("Mouse X") * rotateSpeed * deltaTime;
+            tutorialManager.RotatedCam();
         }
 
         zoom = Mathf.Clamp01(zoom - Input.GetAxis("MouseScrollWheel") * 0.2f);

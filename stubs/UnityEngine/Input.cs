@@ -44,7 +44,8 @@ namespace UnityEngine
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static readonly Dictionary<string, float> heldAxes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get; private set; }
+        // The pointer starts in the middle of the screen, away from the edges that scroll the view.
+        public static Vector3 mousePosition { get; private set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
 
@@ -119,7 +120,7 @@ namespace UnityEngine
             nextAxes.Clear();
             axes.Clear();
             heldAxes.Clear();
-            mousePosition = Vector3.zero;
+            mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
             pointedUI = null;
         }
     }
