@@ -3,7 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The selected colonist's two current wishes (the simple and the difficult one), each with a
-/// button to decline it, and the satisfaction the fulfilled wishes have brought.
+/// button to decline it, and the satisfaction the fulfilled wishes have brought, with a button that
+/// opens the SatisfactionPanel to spend the colonist's lifetime points.
 /// </summary>
 public class WishPanel : MonoBehaviour
 {
@@ -15,6 +16,8 @@ public class WishPanel : MonoBehaviour
     public Button declineSecondWishButton;
     public BarPanel satisfactionBar;
     public Text satisfactionLevelText;
+    public Button satisfactionButton;
+    public SatisfactionPanel satisfactionPanel;
 
     private HumanAI human;
 
@@ -22,6 +25,11 @@ public class WishPanel : MonoBehaviour
     {
         declineFirstWishButton.onClick.AddListener(() => human.wishManager.DeclineFirstWish());
         declineSecondWishButton.onClick.AddListener(() => human.wishManager.DeclineSecondWish());
+        satisfactionButton.onClick.AddListener(() =>
+        {
+            satisfactionPanel.SetHuman(human);
+            satisfactionPanel.gameObject.SetActive(true);
+        });
     }
 
     /// <summary>

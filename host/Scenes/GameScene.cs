@@ -87,7 +87,7 @@ static partial class GameScene
         Transform things = (info.equipmentGroup = Wiring.Add<RectTransform>(character.transform, "equipment").gameObject).transform;
         var thoughts = Panel<ThoughtPanel>(happiness);
         thoughts.templateTextPanel = Rows(thoughts.content = Content(thoughts), "templateText", "templateImpact");
-        Panel<WishPanel>(happiness);
+        var wishes = Panel<WishPanel>(happiness);
         var expectations = Panel<ExpectationsPanel>(happiness);
         expectations.buildComponent = construction;
         var effects = Panel<HealthPanel>(health);
@@ -218,6 +218,7 @@ static partial class GameScene
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
         var spend = satisfaction.GetComponent<SatisfactionPanel>();
         foreach (ToggleButton b in new[] { spend.maxHealthButton, spend.cureIllnessButton, spend.motivationBoostButton, spend.forgetBadThoughtsButton }) Wiring.Add<Text>(b.transform, "Text");
+        Wiring.Label(wishes.satisfactionButton, "useSatisfactionRewardPoints");
         WireBuilding();
 
         // The panels the scene starts with hidden.
