@@ -329,6 +329,8 @@ public class BuildingTests : IDisposable
 
         Play.Do("key SpawnGoblin");
         HumanAI goblin = Play.World<HumanManager>().GetHumans().Last(h => h.faction is GoblinFaction);
+        // It comes at the map's corner, off screen: the view goes there first.
+        Camera.main.GetComponent<CameraMovement>().SetCameraPos(goblin.GetPosition(), -1f);
         Play.Do(FormattableString.Invariant($"mouse {goblin.GetPosition().x} {goblin.GetPosition().z} left click"));
         Assert.Same(goblin, Play.World<HumanManager>().GetActiveHuman());
     }
