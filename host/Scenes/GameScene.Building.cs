@@ -1,5 +1,8 @@
-// Scene wiring for the building jobs: the parts of the build tools' ghosts that the code tests.
+// Scene wiring for the building jobs: the parts of the build tools' ghosts that the code tests,
+// and the build info panel's cost lines.
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 static partial class GameScene
 {
@@ -11,6 +14,9 @@ static partial class GameScene
     {
         GhostBox("ClickHandler/ghostWall/model", new Vector3(0.5f, 1.15f, 0f), new Vector3(1f, 2.3f, 0.04f));
         GhostBox("ClickHandler/ghostFloor/model", new Vector3(0.5f, 0.05f, 0.5f), new Vector3(1f, 0.1f, 1f));
+        // One line per cost of an item (three at most), in the cost panel.
+        BuildInfoPanel info = GameObject.Find("Canvas/BuildSelectPanel/buildInfoPanel").GetComponent<BuildInfoPanel>();
+        info.costTexts = Enumerable.Range(0, 3).Select(i => Wiring.Add<Text>(info.costPanel.transform, "costText" + i)).ToArray();
     }
 
     private static void GhostBox(string path, Vector3 center, Vector3 size)

@@ -195,7 +195,11 @@ static partial class GameScene
         time.fastButton = time.timeToggleButtonGroup.transform.GetChild(2).GetComponent<ToggleButton>();
         time.veryFastButton = time.timeToggleButtonGroup.transform.GetChild(3).GetComponent<ToggleButton>();
 
+        // The debug switch and its texts sit in the popup that the debug key opens in the editor.
         var debugger = Panel<IngameDebugger>(canvas);
+        debugger.debugPopup = Wiring.Add<RectTransform>(debugger.transform, "debugPopup").gameObject;
+        Wiring.WireInto(debugger, debugger.debugPopup.transform, "debugStatusText", "debugSwitchButton");
+        debugger.debugSwitchButtonText = debugger.debugSwitchButton.transform.Find("Text").GetComponent<Text>();
         var cheats = Panel<CheatMenu>(canvas);
         debugger.cheatMenu = cheats.gameObject;
         cheats.loggerPanel = Panel<LoggerPanel>(canvas).gameObject;

@@ -306,7 +306,7 @@ public class BuildingTests : IDisposable
         Play.Do("key debugMenu", "frames 1");
         Assert.DoesNotContain("Debug mode is", Play.Screen());
         Engine.isEditor = true;
-        Play.Do("key debugMenu", "frames 1", "click Canvas/IngameDebugger/debugSwitchButton");
+        Play.Do("key debugMenu", "frames 1", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
         Assert.Contains("Debug mode is ON", Play.Screen());
         Play.Do("click Canvas/CheatMenu/resourcesButton", "click Canvas/BuildMenuPanel/construction");
         House(3);

@@ -30,7 +30,7 @@ public partial class ColonistTests : IDisposable
 
     static void Cheat(params string[] buttons)
     {
-        if (!IngameDebugger.IsDebuggingEnabled()) Play.Do("click Canvas/IngameDebugger/debugSwitchButton");
+        if (!IngameDebugger.IsDebuggingEnabled()) Play.Do("key debugMenu", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
         foreach (string b in buttons) Play.Do("click Canvas/CheatMenu/" + b);
     }
 

@@ -23,7 +23,7 @@ public class IncidentTests : IDisposable
         Engine.isEditor = cheats;
         NextRun.NewGame();
         Play.Do("click Canvas/timeControls/button3");
-        if (cheats) Play.Do("click Canvas/IngameDebugger/debugSwitchButton");
+        if (cheats) Play.Do("key debugMenu", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
     }
 
     static HumanManager Humans => Play.World<HumanManager>();
