@@ -176,7 +176,12 @@ static partial class GameScene
         var help = Panel<HelpMenu>(canvas);
         help.pageInfos = Enum.GetValues(typeof(HelpMenu.Page)).Cast<HelpMenu.Page>().Skip(1)
             .Select(p => new HelpMenu.PageInfo { page = p, contentObject = Wiring.Add<RectTransform>(help.transform, p.ToString()).gameObject }).ToArray();
-        help.categoryButtonGroup = Wiring.Group(help.transform, "categories", new string[help.pageInfos.Length]);
+        // Each page has its title and text; its category button is captioned with the title.
+        foreach (HelpMenu.PageInfo page in help.pageInfos)
+        {
+            foreach (string part in new[] { "Title", "Text" }) Wiring.Label(Wiring.Add<Text>(page.contentObject.transform, part.ToLower()), "help" + part + "_" + page.page);
+        }
+        help.categoryButtonGroup = Wiring.Group(help.transform, "categories", help.pageInfos.Select(p => "helpTitle_" + p.page).ToArray());
         help.scrollRect = Wiring.Add<ScrollRect>(help.transform, "scrollRect");
         help.scrollRect.content = Wiring.Add<RectTransform>(help.scrollRect.transform, "content");
         var topRight = Panel<TopRightPanel>(canvas);

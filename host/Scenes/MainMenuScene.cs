@@ -1,5 +1,6 @@
 // Builder of the scene "mainMenuBackground": the persistent services and the main menu.
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -71,6 +72,11 @@ public static class MainMenuScene
         Wiring.Label(left.settingsPanel.keybindingsButton, "keybindings");
         Wiring.Label(left.settingsPanel.cancelButton, "cancel");
         Wiring.Label(left.settingsPanel.applyButton, "apply");
+        // Each setting is labelled with its field's name ("languageDropdown": "language").
+        foreach (FieldInfo f in typeof(SettingsPanel).GetFields().Where(f => f.FieldType == typeof(Dropdown) || f.FieldType == typeof(Slider)))
+        {
+            Wiring.Label((Component)f.GetValue(left.settingsPanel), f.Name.Replace("Dropdown", ""));
+        }
         Wiring.Label(mods.cancelButton, "cancel");
         Wiring.Label(mods.applyButton, "apply");
         // The sub-panels open from the button column.

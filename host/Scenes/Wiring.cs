@@ -90,11 +90,13 @@ static class Wiring
     }
 
     // A widget as Unity makes it: a button has an Image and a child Text; an input field shows
-    // its text in a child Text and has a Text placeholder.
+    // its text in a child Text and has a Text placeholder; a dropdown shows its choice in a child
+    // Text "Label".
     internal static Component Widget(Component widget)
     {
         if (widget is Button && widget.GetComponent<Image>() == null) widget.gameObject.AddComponent<Image>();
         if (widget is Button && widget.transform.Find("Text") == null) Add<Text>(widget.transform, "Text");
+        if (widget is Dropdown dropdown) dropdown.captionText ??= Add<Text>(widget.transform, "Label");
         if (widget is InputField input)
         {
             input.placeholder ??= Add<Text>(widget.transform, "Placeholder");

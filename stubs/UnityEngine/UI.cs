@@ -129,6 +129,8 @@ namespace UnityEngine.UI
 
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+        // Shows the chosen option's text.
+        public Text captionText { get; set; }
 
         // Kept within the options; fires only on a change and never while there are no options.
         public int value
@@ -140,6 +142,7 @@ namespace UnityEngine.UI
                 int index = Math.Clamp(value, 0, this.options.Count - 1);
                 if (index == this.current) return;
                 this.current = index;
+                this.RefreshShownValue();
                 this.onValueChanged.Invoke(index);
             }
         }
@@ -147,12 +150,19 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> options)
         {
             foreach (string option in options) this.options.Add(new OptionData(option));
+            this.RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             this.options.Clear();
             this.current = 0;
+            this.RefreshShownValue();
+        }
+
+        private void RefreshShownValue()
+        {
+            if (this.captionText != null) this.captionText.text = this.options.Count > 0 ? this.options[this.current].text : "";
         }
     }
 

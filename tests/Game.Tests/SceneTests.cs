@@ -30,4 +30,29 @@ public class SceneTests : IDisposable
         Play.Do("key debugMenu", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
         Assert.Contains("debugPopup/debugStatusText: Debug mode is ON", Play.Screen());
     }
+
+    // Q3: the help menu opens on its first page; a category button shows its page instead.
+    [Fact]
+    public void TheHelpMenuShowsThePageOfACategory()
+    {
+        Play.NewGame();
+        Play.Do("click Canvas/TopRightPanel/helpButton");
+        Assert.Contains("Canvas/HelpMenu/Basics/text: Left click a colonist", Play.Screen());
+        Play.Do("click Canvas/HelpMenu/categories/button1");
+        string screen = Play.Screen();
+        Assert.Contains("Canvas/HelpMenu/Research/text: Choose a technology", screen);
+        Assert.DoesNotContain("Canvas/HelpMenu/Basics/", screen);
+    }
+
+    // M1: each setting has its label and a dropdown shows the option chosen.
+    [Fact]
+    public void TheSettingsShowTheirLabelsAndChoices()
+    {
+        const string Panel = "Canvas/MainMenuCanvas/leftPanel/settingsPanel/";
+        Play.Start();
+        Play.Do("click Canvas/MainMenuCanvas/leftPanel/settingsButton", "set " + Panel + "displayModeDropdown 0");
+        string screen = Play.Screen();
+        Assert.Contains(Panel + "displayModeDropdown/Text: Display mode", screen);
+        Assert.Contains(Panel + "displayModeDropdown/Label: Windowed", screen);
+    }
 }
