@@ -227,6 +227,9 @@ static partial class GameScene
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
         var spend = satisfaction.GetComponent<SatisfactionPanel>();
         foreach (ToggleButton b in new[] { spend.maxHealthButton, spend.cureIllnessButton, spend.motivationBoostButton, spend.forgetBadThoughtsButton }) Wiring.Add<Text>(b.transform, "Text");
+        // A rack's stored-item image is the button that opens the equipment list again.
+        var rack = status.equipmentStoragePanel.GetComponent<EquipmentStoragePanel>();
+        rack.equipmentImage.gameObject.AddComponent<Button>().onClick.AddListener(() => rack.equipmentOverview.gameObject.SetActive(true));
         WireBuilding();
 
         // The panels the scene starts with hidden.

@@ -55,4 +55,20 @@ public class SceneTests : IDisposable
         Assert.Contains(Panel + "displayModeDropdown/Text: Display mode", screen);
         Assert.Contains(Panel + "displayModeDropdown/Label: Windowed", screen);
     }
+
+    // F2, E10: a pick closes the rack's equipment list; the stored item's image opens it again.
+    [Fact]
+    public void TheRackImageOpensTheEquipmentListAgain()
+    {
+        const string Panel = "Canvas/FurnitureStatusPanel/equipmentStoragePanel/";
+        Play.NewGame();
+        Vector3 at = Play.World<WorldCreator>().spawnPoint + new Vector3(6f, 0f, 0f);
+        Play.PutDown("equipmentRackTool0", at).SetOwner(Play.World<HumanManager>().colonyFaction);
+        GameState.Instance.AddEquipment("wateringCan", 2);
+        Play.Do(FormattableString.Invariant($"mouse {at.x} {at.z} left click"));
+        Play.Do("click " + Play.PathOf("Watering can", Panel + "equipmentOverview").Replace("/title", "/button"));
+        Assert.DoesNotContain(Panel + "equipmentOverview/", Play.Screen());
+        Play.Do("click " + Panel + "equipmentImage");
+        Assert.Contains(Panel + "equipmentOverview/", Play.Screen());
+    }
 }
