@@ -96,7 +96,12 @@ static partial class GameScene
         var traits = Panel<TraitPanel>(health);
         traits.templateTextPanel = Rows(traits.content = Content(traits), "templateText");
         var profession = Panel<ProfessionPanel>(job);
-        profession.promoteButton = (Button)Wiring.Widget(Wiring.Add<Button>(profession.transform, "promoteButton"));
+        // The experience, next skills and promote button show in the promotion panel, the dumb
+        // notice in its own; the panel shows one of the two.
+        profession.promotionPanel = Wiring.Add<RectTransform>(profession.transform, "promotionPanel").gameObject;
+        profession.dumbPanel = Wiring.Add<RectTransform>(profession.transform, "dumbPanel").gameObject;
+        Wiring.WireInto(profession, profession.promotionPanel.transform, "experienceText", "unlockableSkill1", "unlockableSkill2", "unlockableSkill3", "promoteButton");
+        Wiring.WireInto(profession, profession.dumbPanel.transform, "dumbPanelText");
         profession.promoteButton.transform.GetChild(0).gameObject.AddComponent<ButtonTextStyle>();
         var choices = profession.professionSelectionPanel = Part<CustomSelectionPanel>(profession.transform, "professionSelectionPanel");
         choices.templateButton = Part<CustomSelectionButton>(choices.transform, "templateButton");

@@ -21,7 +21,7 @@ public partial class ColonistTests
     static void ProfPromote(HumanAI h)
     {
         for (int i = 0; i < 30 && h.profession.GetExperienceProgress(h.profession.type) < 1; i++) Cheat("jobExperienceButton");
-        Play.Do("click " + ProfPanel + "promoteButton");
+        Play.Do("click " + ProfPanel + "promotionPanel/promoteButton");
     }
 
     [Fact]
@@ -48,7 +48,7 @@ public partial class ColonistTests
         ProfessionType job = Enum.GetValues<ProfessionType>().Skip(1).Take(6).First(p => h.profession.GetProfessionLevel(p) == 0);
         ProfTakeJob(job);
         Assert.Contains("experienceText: XP: 0 / 50", Play.Screen());
-        Play.Do("click " + ProfPanel + "promoteButton");
+        Play.Do("click " + ProfPanel + "promotionPanel/promoteButton");
         Assert.Equal(0, h.profession.GetProfessionLevel(job));
         ProfPromote(h);
         Assert.Equal(1, h.profession.GetProfessionLevel(job));
