@@ -229,6 +229,12 @@ static partial class GameScene
             target.gameObject.AddComponent<Highlightable>();
         }
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Fill(root);
+        // A number panel's input text is its field's own text.
+        foreach (NumberPanel number in canvas.GetComponentsInChildren<NumberPanel>(true))
+        {
+            Wiring.WireInto(number, number.transform, "inputField");
+            number.inputText = number.inputField.textComponent;
+        }
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
         var spend = satisfaction.GetComponent<SatisfactionPanel>();
         foreach (ToggleButton b in new[] { spend.maxHealthButton, spend.cureIllnessButton, spend.motivationBoostButton, spend.forgetBadThoughtsButton }) Wiring.Add<Text>(b.transform, "Text");
