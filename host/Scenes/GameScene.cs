@@ -158,6 +158,8 @@ static partial class GameScene
             typeof(ColonySettingsPanel).GetField(f + "DesignationButton").SetValue(colony, Part<ToggleButton>(colony.designationButtonGroup.transform, f));
         }
         var research = Panel<ResearchPanel>(canvas);
+        // The panel itself holds the cards (its Start makes them its children); Escape hides it.
+        research.panelContainer = research.gameObject;
         research.templatePanel = Part<TechPanel>(research.transform, "templatePanel");
         research.templatePanel.gameObject.AddComponent<TooltipHoverable>();
         research.templateLinePanel = Part<LinePanel>(research.transform, "templateLinePanel");
