@@ -199,6 +199,8 @@ static partial class GameScene
         researchButton.panelToOpen = research.gameObject;
         tools.GetComponent<ClickHandler>().researchButton = researchButton.GetComponent<ToggleButton>();
         Panel<ResourcesPanel>(canvas);
+        // One description panel for all resource entries, shown while one is hovered.
+        var resourceInfo = Panel<ResourceDescriptionPanel>(canvas);
         Panel<SeasonDisplay>(canvas);
         Panel<FpsDisplay>(canvas);
         Panel<CombatModeToggler>(canvas);
@@ -246,7 +248,7 @@ static partial class GameScene
         WireBuilding();
 
         // The panels the scene starts with hidden.
-        foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel })
+        foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel, resourceInfo })
         {
             hidden.gameObject.SetActive(false);
         }
