@@ -365,9 +365,9 @@ public class IncidentTests : IDisposable
         Assert.Equal(goblins + 1, Humans.GetHumans().Count(h => h.faction is GoblinFaction));
         var entry = GameObject.Find("Canvas/ResourcesPanel").GetComponentsInChildren<ResourcesPanelEntry>()[1];
         Play.Do("hover Canvas/ResourcesPanel/template(Clone)#2");
-        Assert.Contains("resourceDescriptionPanel/titleText: " + GameState.GetDisplayNameOfResource(entry.resource), Play.Screen());
+        Assert.Contains("Canvas/ResourceDescriptionPanel/titleText: " + GameState.GetDisplayNameOfResource(entry.resource), Play.Screen());
         Play.Do("mouse 0 0");
-        Assert.DoesNotContain("resourceDescriptionPanel/titleText", Play.Screen());
+        Assert.DoesNotContain("ResourceDescriptionPanel/titleText", Play.Screen());
         var handler = GameObject.Find("NavMesh").GetComponent<NavMeshHandler>();
         int sources = Private<System.Collections.IList>(handler, "sources").Count;
         LightBonfire();
