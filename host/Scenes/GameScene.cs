@@ -245,6 +245,7 @@ static partial class GameScene
         // A rack's stored-item image is the button that opens the equipment list again.
         var rack = status.equipmentStoragePanel.GetComponent<EquipmentStoragePanel>();
         rack.equipmentImage.gameObject.AddComponent<Button>().onClick.AddListener(() => rack.equipmentOverview.gameObject.SetActive(true));
+        Wiring.Captions(cheats);
         WireBuilding();
 
         // The panels the scene starts with hidden.

@@ -77,6 +77,8 @@ public static class MainMenuScene
         {
             Wiring.Label((Component)f.GetValue(left.settingsPanel), f.Name.Replace("Dropdown", ""));
         }
+        Wiring.Label(mods.openModFolderButton, "openModFolder");
+        Wiring.Label(left.updatePanel.getCurrentVersionButton, "getCurrentVersion");
         Wiring.Label(mods.cancelButton, "cancel");
         Wiring.Label(mods.applyButton, "apply");
         // The sub-panels open from the button column.

@@ -24,6 +24,7 @@ static class ToolScenes
         god.furnitureSelectPanel = PlaceableSelect(canvas, "furnitureSelectPanel");
         god.foliageSelectPanel = PlaceableSelect(canvas, "foliageSelectPanel");
         Wiring.AutoWire(canvas.gameObject);
+        Wiring.Captions(god);
     }
 
     // A list of placeables: its buttons are clones of the template, the group's first child, so

@@ -124,6 +124,19 @@ static class Wiring
         return text;
     }
 
+    // The captions of a tool's buttons, typed after their fields as the editor's tools have them
+    // unlocalized ("goblinAttackButton": "Goblin attack").
+    internal static void Captions(MonoBehaviour tool)
+    {
+        foreach (FieldInfo f in tool.GetType().GetFields().Where(f => f.FieldType == typeof(Button) || f.FieldType == typeof(ToggleButton)))
+        {
+            var widget = (Component)f.GetValue(tool);
+            Text text = widget.transform.Find("Text")?.GetComponent<Text>() ?? Add<Text>(widget.transform, "Text");
+            string words = string.Concat(f.Name.Replace("Button", "").Select(c => char.IsUpper(c) ? " " + char.ToLower(c) : c.ToString()));
+            text.text = char.ToUpper(words[0]) + words.Substring(1);
+        }
+    }
+
     // A ToggleButtonGroup with one ToggleButton child per caption key (null: no caption).
     internal static ToggleButtonGroup Group(Transform parent, string name, params string[] keys)
     {
