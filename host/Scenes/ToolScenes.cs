@@ -72,12 +72,14 @@ static class ToolScenes
     }
 
     // The gameplay scene with the free camera beside the game camera: switchCamera flies it,
-    // switchUIHidden, cinematicToggle and the camera axes steer it.
+    // switchUIHidden, cinematicToggle and the camera axes steer it. Both start over the middle of
+    // the world, where the scene holds the game camera.
     public static void CinematicCamera()
     {
         GameScene.Build();
         Camera gameCamera = GameObject.FindWithTag("MainCamera").GetComponent<Camera>();
-        Camera camera = Camera("CinematicCamera", Vector3.zero, "MainCamera");
+        gameCamera.GetComponent<CameraMovement>().SetCameraPos(new Vector3(256f, 0f, 256f), -1f);
+        Camera camera = Camera("CinematicCamera", gameCamera.transform.position, "MainCamera");
         camera.gameObject.AddComponent<AudioListener>();
         var cinematic = camera.gameObject.AddComponent<CinematicCamera>();
         cinematic.gameCamera = gameCamera;
@@ -87,10 +89,14 @@ static class ToolScenes
         cinematic.autoRotationTargetTemplate = Engine.CreateAsset(() => new GameObject("autoRotationTarget"));
     }
 
-    // The reflection baker: a test world with day time, seasons and weather; it bakes a cubemap
-    // per combination into the project's Resources/reflectionBaked folder.
+    // The reflection baker: a test world with day time, seasons and weather (the snow falls around
+    // the game camera); it bakes a cubemap per combination into the project's
+    // Resources/reflectionBaked folder.
     public static void ReflectionBaker()
     {
+        var precipitation = new GameObject("Environment").AddComponent<PrecipitationManager>();
+        precipitation.cameraMovement = new GameObject("GameCamera").AddComponent<CameraMovement>();
+        precipitation.snowflakeTemplate = Wiring.Add<Transform>(precipitation.transform, "snowflakeTemplate").gameObject;
         GameObject world = WorldScripts(typeof(DayTimeController), typeof(SeasonManager), typeof(WeatherManager), typeof(WorldCreator));
         Camera camera = Camera("ReflectionCamera", new Vector3(256f, 2f, 256f), "MainCamera");
         camera.gameObject.AddComponent<ReflectionProbeBaker>().reflectionCamera = camera;
