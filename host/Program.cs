@@ -36,6 +36,8 @@ public static class Program
 
     private static int Main(string[] args)
     {
+        // The mod menu starts explorer.exe to show the mod folder; the stand-in sits beside the start.
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "Explorer") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         TextReader input = Console.In;
         string firstScene = "mainMenuBackground";
         for (int i = 0; i < args.Length; i++)
