@@ -96,7 +96,12 @@ static partial class GameScene
         var traits = Panel<TraitPanel>(health);
         traits.templateTextPanel = Rows(traits.content = Content(traits), "templateText");
         var profession = Panel<ProfessionPanel>(job);
-        profession.promoteButton = (Button)Wiring.Widget(Wiring.Add<Button>(profession.transform, "promoteButton"));
+        // The experience, next skills and promote button show in the promotion panel, the dumb
+        // notice in its own; the panel shows one of the two.
+        profession.promotionPanel = Wiring.Add<RectTransform>(profession.transform, "promotionPanel").gameObject;
+        profession.dumbPanel = Wiring.Add<RectTransform>(profession.transform, "dumbPanel").gameObject;
+        Wiring.WireInto(profession, profession.promotionPanel.transform, "experienceText", "unlockableSkill1", "unlockableSkill2", "unlockableSkill3", "promoteButton");
+        Wiring.WireInto(profession, profession.dumbPanel.transform, "dumbPanelText");
         profession.promoteButton.transform.GetChild(0).gameObject.AddComponent<ButtonTextStyle>();
         var choices = profession.professionSelectionPanel = Part<CustomSelectionPanel>(profession.transform, "professionSelectionPanel");
         choices.templateButton = Part<CustomSelectionButton>(choices.transform, "templateButton");
@@ -153,6 +158,8 @@ static partial class GameScene
             typeof(ColonySettingsPanel).GetField(f + "DesignationButton").SetValue(colony, Part<ToggleButton>(colony.designationButtonGroup.transform, f));
         }
         var research = Panel<ResearchPanel>(canvas);
+        // The panel itself holds the cards (its Start makes them its children); Escape hides it.
+        research.panelContainer = research.gameObject;
         research.templatePanel = Part<TechPanel>(research.transform, "templatePanel");
         research.templatePanel.gameObject.AddComponent<TooltipHoverable>();
         research.templateLinePanel = Part<LinePanel>(research.transform, "templateLinePanel");
@@ -176,7 +183,12 @@ static partial class GameScene
         var help = Panel<HelpMenu>(canvas);
         help.pageInfos = Enum.GetValues(typeof(HelpMenu.Page)).Cast<HelpMenu.Page>().Skip(1)
             .Select(p => new HelpMenu.PageInfo { page = p, contentObject = Wiring.Add<RectTransform>(help.transform, p.ToString()).gameObject }).ToArray();
-        help.categoryButtonGroup = Wiring.Group(help.transform, "categories", new string[help.pageInfos.Length]);
+        // Each page has its title and text; its category button is captioned with the title.
+        foreach (HelpMenu.PageInfo page in help.pageInfos)
+        {
+            foreach (string part in new[] { "Title", "Text" }) Wiring.Label(Wiring.Add<Text>(page.contentObject.transform, part.ToLower()), "help" + part + "_" + page.page);
+        }
+        help.categoryButtonGroup = Wiring.Group(help.transform, "categories", help.pageInfos.Select(p => "helpTitle_" + p.page).ToArray());
         help.scrollRect = Wiring.Add<ScrollRect>(help.transform, "scrollRect");
         help.scrollRect.content = Wiring.Add<RectTransform>(help.scrollRect.transform, "content");
         var topRight = Panel<TopRightPanel>(canvas);
@@ -187,6 +199,8 @@ static partial class GameScene
         researchButton.panelToOpen = research.gameObject;
         tools.GetComponent<ClickHandler>().researchButton = researchButton.GetComponent<ToggleButton>();
         Panel<ResourcesPanel>(canvas);
+        // One description panel for all resource entries, shown while one is hovered.
+        var resourceInfo = Panel<ResourceDescriptionPanel>(canvas);
         Panel<SeasonDisplay>(canvas);
         Panel<FpsDisplay>(canvas);
         Panel<CombatModeToggler>(canvas);
@@ -195,7 +209,11 @@ static partial class GameScene
         time.fastButton = time.timeToggleButtonGroup.transform.GetChild(2).GetComponent<ToggleButton>();
         time.veryFastButton = time.timeToggleButtonGroup.transform.GetChild(3).GetComponent<ToggleButton>();
 
+        // The debug switch and its texts sit in the popup that the debug key opens in the editor.
         var debugger = Panel<IngameDebugger>(canvas);
+        debugger.debugPopup = Wiring.Add<RectTransform>(debugger.transform, "debugPopup").gameObject;
+        Wiring.WireInto(debugger, debugger.debugPopup.transform, "debugStatusText", "debugSwitchButton");
+        debugger.debugSwitchButtonText = debugger.debugSwitchButton.transform.Find("Text").GetComponent<Text>();
         var cheats = Panel<CheatMenu>(canvas);
         debugger.cheatMenu = cheats.gameObject;
         cheats.loggerPanel = Panel<LoggerPanel>(canvas).gameObject;
@@ -215,14 +233,24 @@ static partial class GameScene
             target.gameObject.AddComponent<Highlightable>();
         }
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Fill(root);
+        // A number panel's input text is its field's own text.
+        foreach (NumberPanel number in canvas.GetComponentsInChildren<NumberPanel>(true))
+        {
+            Wiring.WireInto(number, number.transform, "inputField");
+            number.inputText = number.inputField.textComponent;
+        }
         foreach (GameObject root in Wiring.SceneObjects().Where(g => g.transform.parent == null).ToList()) Wiring.AutoWire(root);
         var spend = satisfaction.GetComponent<SatisfactionPanel>();
         foreach (ToggleButton b in new[] { spend.maxHealthButton, spend.cureIllnessButton, spend.motivationBoostButton, spend.forgetBadThoughtsButton }) Wiring.Add<Text>(b.transform, "Text");
         Wiring.Label(wishes.satisfactionButton, "useSatisfactionRewardPoints");
+        // A rack's stored-item image is the button that opens the equipment list again.
+        var rack = status.equipmentStoragePanel.GetComponent<EquipmentStoragePanel>();
+        rack.equipmentImage.gameObject.AddComponent<Button>().onClick.AddListener(() => rack.equipmentOverview.gameObject.SetActive(true));
+        Wiring.Captions(cheats);
         WireBuilding();
 
         // The panels the scene starts with hidden.
-        foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel })
+        foreach (Component hidden in new Component[] { help, cheats, cheats.loggerPanel.transform, messageBackground, character.characterInfoPanel, resourceInfo })
         {
             hidden.gameObject.SetActive(false);
         }

@@ -90,11 +90,13 @@ static class Wiring
     }
 
     // A widget as Unity makes it: a button has an Image and a child Text; an input field shows
-    // its text in a child Text and has a Text placeholder.
+    // its text in a child Text and has a Text placeholder; a dropdown shows its choice in a child
+    // Text "Label".
     internal static Component Widget(Component widget)
     {
         if (widget is Button && widget.GetComponent<Image>() == null) widget.gameObject.AddComponent<Image>();
         if (widget is Button && widget.transform.Find("Text") == null) Add<Text>(widget.transform, "Text");
+        if (widget is Dropdown dropdown) dropdown.captionText ??= Add<Text>(widget.transform, "Label");
         if (widget is InputField input)
         {
             input.placeholder ??= Add<Text>(widget.transform, "Placeholder");
@@ -120,6 +122,19 @@ static class Wiring
         Text text = widget as Text ?? widget.transform.Find("Text")?.GetComponent<Text>() ?? Add<Text>(widget.transform, "Text");
         text.gameObject.AddComponent<TextLocalization>().key = key;
         return text;
+    }
+
+    // The captions of a tool's buttons, typed after their fields as the editor's tools have them
+    // unlocalized ("goblinAttackButton": "Goblin attack").
+    internal static void Captions(MonoBehaviour tool)
+    {
+        foreach (FieldInfo f in tool.GetType().GetFields().Where(f => f.FieldType == typeof(Button) || f.FieldType == typeof(ToggleButton)))
+        {
+            var widget = (Component)f.GetValue(tool);
+            Text text = widget.transform.Find("Text")?.GetComponent<Text>() ?? Add<Text>(widget.transform, "Text");
+            string words = string.Concat(f.Name.Replace("Button", "").Select(c => char.IsUpper(c) ? " " + char.ToLower(c) : c.ToString()));
+            text.text = char.ToUpper(words[0]) + words.Substring(1);
+        }
     }
 
     // A ToggleButtonGroup with one ToggleButton child per caption key (null: no caption).

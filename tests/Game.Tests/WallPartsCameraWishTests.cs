@@ -89,7 +89,7 @@ public class WallPartsCameraWishTests : IDisposable
     {
         Engine.isEditor = true;
         NextRun.NewGame();
-        Play.Do("click Canvas/IngameDebugger/debugSwitchButton");
+        Play.Do("key debugMenu", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
         HumanAI human = Play.World<HumanManager>().GetActiveHuman();
         for (int i = 0; i < 3; i++) Play.Do("click Canvas/CheatMenu/fulfillWishButton");
         Play.Do("click Canvas/CharacterPanel/happiness/WishPanel/satisfactionButton");
