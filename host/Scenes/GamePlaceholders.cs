@@ -1,5 +1,6 @@
-// Placeholder prefabs of the gameplay scene with the parts the code looks up in them; all other art
-// is the stand-in's blank placeholder.
+// Placeholder prefabs of the gameplay scene with the parts the code looks up in them, and the
+// characters' animator controller; all other art is the stand-in's blank placeholder.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,5 +26,29 @@ static class GamePlaceholders
         });
         // A wall's shadow-casting slab.
         Engine.RegisterPlaceholder("Construction/wallShadow", () => new GameObject("wallShadow").AddComponent<MeshRenderer>().gameObject);
+    }
+
+    // The colonists' and goblins' animator controller. Its default state is the idle one: the code
+    // waits for it when a task's closing animation is over. Each work and fight parameter has a
+    // looping state whose clip raises the event its motion makes once a second and that tells
+    // whether the motion may hurt an arm or a leg.
+    public static RuntimeAnimatorController HumanAnimator()
+    {
+        var controller = new RuntimeAnimatorController { name = "humanAnimatorController", layerCount = 2, defaultState = "Default" };
+        controller.stateBehaviours["Default"] = new StateMachineBehaviour[] { new AnimationStateInfo { defaultState = true } };
+        var states = new (string parameter, string clipEvent, bool arm, bool leg)[]
+        {
+            ("isAttacking", "Attack_Hit", true, true), ("isAttackingWeapon", "Attack_Hit", true, true), ("isAttackingBow", "BowShot", true, false),
+            ("isKicking", "Kick_Hit", false, true), ("isMining", "Mining_Hit", true, false), ("isCuttingWood", "ChoppingWood_Hit", true, false),
+            ("isWorking", "WorkOnKnees_Hit", true, false), ("isCrafting", "WorkOnKnees_Hit", true, false), ("isSmithing", "WorkOnKnees_Hit", true, false),
+            ("isPlanting", "WorkOnKnees_Hit", false, false), ("isDrumming", "sound_drum", false, false),
+        };
+        controller.boolStates = states.Select(s => s.parameter).ToArray();
+        foreach (var s in states)
+        {
+            controller.stateEvents[s.parameter] = new[] { s.clipEvent };
+            controller.stateBehaviours[s.parameter] = new StateMachineBehaviour[] { new AnimationStateInfo { canBreakArm = s.arm, canBreakLeg = s.leg } };
+        }
+        return controller;
     }
 }

@@ -64,9 +64,7 @@ static partial class GameScene
         humans.humanPrefab = Engine.CreateAsset(() => HumanPrefab("Colonist"));
         humans.goblinAvatar = Engine.CreateAsset(Placeholders.Wilhelm);
         humans.goblinPrefab = Engine.CreateAsset(() => HumanPrefab("Goblin"));
-        // The animator's default state tells the code that a task's closing animation is over.
-        humans.humanAnimatorController = new RuntimeAnimatorController { name = "humanAnimatorController", layerCount = 2, defaultState = "Default" };
-        humans.humanAnimatorController.stateBehaviours["Default"] = new StateMachineBehaviour[] { new AnimationStateInfo { defaultState = true } };
+        humans.humanAnimatorController = GamePlaceholders.HumanAnimator();
         humans.assetReferences = new AssetReferences { name = "AssetReferences" };
         foreach (FieldInfo f in typeof(AssetReferences).GetFields()) f.SetValue(humans.assetReferences, Engine.CreateAsset(() => new GameObject(f.Name)));
 

@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine: Animator, state machine behaviours and Animation. Nothing moves:
-// the animator holds its parameters and current states and tells the states' behaviours when a
-// state is entered or left.
+// the animator holds its parameters and current states, tells the states' behaviours when a
+// state is entered or left, and raises the events of the states' clips as they play.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -21,6 +22,13 @@ namespace UnityEngine
         // back to it after clipLength seconds, as a one-shot clip's exit transition does.
         public string defaultState;
         public float clipLength = 1f;
+        // States named after a bool parameter: the base layer plays the first whose parameter is
+        // true, looping, and goes back to the default state when none is, as transitions on those
+        // parameters do.
+        public string[] boolStates = new string[0];
+        // The events of each state's clip, spread evenly over clipLength, each raised once a loop:
+        // AnimationEvent(string) is called with it on the animator's object.
+        public Dictionary<string, string[]> stateEvents = new Dictionary<string, string[]>();
     }
 
     public struct AnimatorStateInfo
@@ -46,6 +54,7 @@ namespace UnityEngine
         // (a copied animator makes its own), and its current state on each layer.
         [NonSerialized] private Dictionary<string, StateMachineBehaviour[]> behaviours;
         [NonSerialized] private Dictionary<int, string> states = new Dictionary<int, string>();
+        [NonSerialized] private Dictionary<int, float> entered = new Dictionary<int, float>();
         [NonSerialized] private float baseStateEnd = float.PositiveInfinity;
         private Dictionary<string, bool> bools = new Dictionary<string, bool>();
         private Dictionary<string, float> floats = new Dictionary<string, float>();
@@ -58,6 +67,7 @@ namespace UnityEngine
             {
                 this.controller = value;
                 this.states = new Dictionary<int, string>();
+                this.entered = new Dictionary<int, float>();
                 this.behaviours = null;
             }
         }
@@ -82,11 +92,18 @@ namespace UnityEngine
         public void Play(string stateName, int layer = -1) { this.SwitchState(stateName, layer < 0 ? 0 : layer); }
         public void CrossFade(string stateName, float transitionDuration, int layer = -1) { this.Play(stateName, layer); }
 
-        // Each frame the behaviours of the current states get OnStateUpdate.
+        // Each frame the base layer follows the bool parameters (a played one-shot state first
+        // ends), then the behaviours of the current states get OnStateUpdate and the clips' events
+        // that fall in this frame are raised.
         private void Update()
         {
             string start = this.controller?.defaultState;
-            if (start != null && (!this.states.ContainsKey(0) || Time.time >= this.baseStateEnd)) this.SwitchState(start, 0);
+            if (start != null)
+            {
+                string wanted = this.controller.boolStates.FirstOrDefault(this.GetBool) ?? start;
+                bool looping = float.IsPositiveInfinity(this.baseStateEnd);
+                if (!this.states.TryGetValue(0, out string now) || Time.time >= this.baseStateEnd || (looping && now != wanted)) this.SwitchState(wanted, 0);
+            }
             foreach (KeyValuePair<int, string> state in this.states.ToArray())
             {
                 if (this.Behaviours.TryGetValue(state.Value, out StateMachineBehaviour[] list))
@@ -96,6 +113,25 @@ namespace UnityEngine
                         b.OnStateUpdate(this, new AnimatorStateInfo(state.Value), state.Key);
                     }
                 }
+                if (this.controller != null && this.controller.stateEvents.TryGetValue(state.Value, out string[] events))
+                {
+                    float from = Time.time - this.entered[state.Key], length = this.controller.clipLength;
+                    for (int i = 0; i < events.Length; i++)
+                    {
+                        float at = (i + 0.5f) * length / events.Length;
+                        int loops = Math.Max(0, Mathf.CeilToInt((from + Time.deltaTime - at) / length)) - Math.Max(0, Mathf.CeilToInt((from - at) / length));
+                        for (int n = 0; n < loops; n++) this.Raise(events[i]);
+                    }
+                }
+            }
+        }
+
+        // An animation event goes to every AnimationEvent(string) method on the object.
+        private void Raise(string name)
+        {
+            foreach (MonoBehaviour receiver in this.GetComponents<MonoBehaviour>())
+            {
+                Engine.Call(receiver, receiver.GetType().GetMethod("AnimationEvent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(string) }, null), new object[] { name });
             }
         }
 
@@ -109,7 +145,8 @@ namespace UnityEngine
                 }
             }
             this.states[layer] = stateName;
-            if (layer == 0) this.baseStateEnd = this.controller == null || stateName == this.controller.defaultState ? float.PositiveInfinity : Time.time + this.controller.clipLength;
+            this.entered[layer] = Time.time;
+            if (layer == 0) this.baseStateEnd = this.controller == null || stateName == this.controller.defaultState || this.controller.boolStates.Contains(stateName) ? float.PositiveInfinity : Time.time + this.controller.clipLength;
             if (this.Behaviours.TryGetValue(stateName, out StateMachineBehaviour[] entering))
             {
                 foreach (StateMachineBehaviour b in entering)
