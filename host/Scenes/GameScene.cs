@@ -33,6 +33,10 @@ static partial class GameScene
         GameObject water = Root("Water", typeof(WaterColorManager), typeof(BoxCollider));
         water.transform.position = new Vector3(256f, -0.5f, 256f);
         water.transform.localScale = new Vector3(2048f, 0.1f, 2048f);
+        // The sea's colours by day and by night, plain values.
+        var sea = water.GetComponent<WaterColorManager>();
+        (sea.shallowColorDay, sea.deepColorDay, sea.foamColorDay) = (new Color(0.3f, 0.75f, 0.8f), new Color(0.1f, 0.4f, 0.65f), Color.white);
+        (sea.shallowColorNight, sea.deepColorNight, sea.foamColorNight) = (new Color(0.1f, 0.2f, 0.35f), new Color(0.02f, 0.06f, 0.15f), new Color(0.5f, 0.55f, 0.65f));
         NavMeshSurface surface = Root("NavMesh", typeof(NavMeshHandler), typeof(NavMeshSurface)).GetComponent<NavMeshSurface>();
         surface.navMeshData = new NavMeshData();
         surface.center = new Vector3(256f, 0f, 256f);
@@ -44,6 +48,13 @@ static partial class GameScene
         GameObject world = Root("WorldScripts", typeof(SaveLoadController), typeof(FurnitureFactory), typeof(EquipmentManager),
             typeof(ForumMessageSender), typeof(SaveLoadWorldPieceController), typeof(HighlightManager), typeof(IngameMainMenuHandler));
         world.tag = "WorldScripts";
+        // The terrain's material and its grass and forest floor colours by season, plain values.
+        SeasonManager seasons = world.GetComponent<SeasonManager>();
+        seasons.terrainMaterial = new Material(Shader.Find("Standard")) { name = "terrain" };
+        (seasons.terrainGrassSpring, seasons.terrainGrassSummer, seasons.terrainGrassFall, seasons.terrainGrassWinter) =
+            (new Color(0.45f, 0.75f, 0.3f), new Color(0.4f, 0.65f, 0.2f), new Color(0.7f, 0.55f, 0.25f), new Color(0.9f, 0.92f, 0.95f));
+        (seasons.terrainSplatSpring, seasons.terrainSplatSummer, seasons.terrainSplatFall, seasons.terrainSplatWinter) =
+            (new Color(0.3f, 0.5f, 0.2f), new Color(0.25f, 0.45f, 0.15f), new Color(0.45f, 0.35f, 0.15f), new Color(0.75f, 0.78f, 0.8f));
         Root("MainCamera", typeof(Camera), typeof(AudioListener), typeof(CameraMovement)).tag = "MainCamera";
 
         // Input and build tools; ClickHandler gives build clicks to the first BuildComponent.
