@@ -1,0 +1,117 @@
+// Blows that land in a raid, injuries at work, a trader reached by a right click, the water at night
+// (jobs J1, J7, K1, I6): the animator's clip events and states, the navigation's obstacles and the
+// scene's colours.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class FightInjuryTradeWaterTests : IDisposable
+{
+    const string Cheat = "click Canvas/CheatMenu/";
+    const string Dismiss = "click Canvas/messageBackground/MessagePanel/dismissButton";
+
+    public void Dispose()
+    {
+        Play.LeaveEditor();
+        NextRun.Forget();
+    }
+
+    static HumanManager Humans => Play.World<HumanManager>();
+    static HumanAI[] Colonists => Humans.colonyFaction.GetLivingHumans().ToArray();
+
+    // A new game at very fast speed, in the editor with the cheat menu on.
+    static void NewGame()
+    {
+        Engine.isEditor = true;
+        NextRun.NewGame();
+        Play.Do("click Canvas/timeControls/button3", "click Canvas/IngameDebugger/debugSwitchButton");
+    }
+
+    // Two lit bonfires of the colony beside it: they draw traders and give raiders a target.
+    static void LitBonfires()
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            Furniture bonfire = Play.PutDown("bonfire", Colonists[0].GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
+            bonfire.SetOwner(Humans.colonyFaction);
+            bonfire.GetModule<AttentionModule>().Interact(Interaction.LightBonfire, null);
+        }
+    }
+
+    // Game time at very fast speed until done, at most that many steps of a second.
+    static bool WaitFor(Func<bool> done, int seconds)
+    {
+        for (int i = 0; i < seconds && !done(); i++) Play.Do("wait 1");
+        return done();
+    }
+
+    // J1: in a raid the attack clips' hits land: someone loses health.
+    [Fact]
+    public void RaidersAndColonistsHurtEachOther()
+    {
+        NewGame();
+        LitBonfires();
+        foreach (string piece in new[] { "enemyTotem", "enemyHouse" })
+        {
+            Play.PutDown(piece, Colonists[0].GetPosition() + new Vector3(30f, 0f, piece.Length - 10f));
+            Play.Do("frames 1");
+        }
+        Play.Do(Cheat + "goblinAttackButton", "wait 3", Dismiss, "click Canvas/timeControls/button3");
+        Assert.True(WaitFor(() => Humans.GetHumans().Any(h => h.health < 100f), 30));
+    }
+
+    // J7: the injury timer hurts a colonist whose work may hurt an arm or a leg.
+    [Fact]
+    public void InjuryAtWorkWhenTheTimerEnds()
+    {
+        NewGame();
+        Play.Do(Cheat + "resourcesButton");
+        Play.Build("workbench", 4, 0);
+        Assert.True(WaitFor(() => Colonists.Any(h => h.CanHurtArm() || h.CanHurtLeg()), 30));
+        Play.World<IncidentManager>().timeToHurtEvent = 0f;
+        Play.Do("frames 1");
+        var hurts = new[] { Effect.Type.ArmHurt, Effect.Type.ArmBroken, Effect.Type.LegHurt, Effect.Type.LegBroken };
+        Assert.Single(Colonists, h => hurts.Any(h.effectSet.HasEffect));
+        Assert.False(Play.World<IncidentManager>().shouldHurtSoon);
+    }
+
+    // K1, J6: the trader steps off the boat, so a right click on the trader offers trading; the
+    // colonist walks over and the trade panel opens.
+    [Fact]
+    public void RightClickOnTheTraderOpensTheOffer()
+    {
+        NewGame();
+        LitBonfires();
+        Play.Do(Cheat + "traderSpawnButton", Dismiss, "click Canvas/timeControls/button3");
+        HumanAI trader = Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans().Single();
+        Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
+        Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"));
+        Assert.True(WaitFor(() => GameObject.Find("Canvas/TradePanel") != null, 60));
+        Assert.Contains("Canvas/TradePanel/buyPanel/productList/template(Clone)/title: ", Play.Screen());
+    }
+
+    // I6: the water takes other colours at night.
+    [Fact]
+    public void WaterColourChangesAtNight()
+    {
+        NewGame();
+        Play.World<DayTimeController>().ForceDayTime(DayTime.Midday);
+        Play.Do("wait 1");
+        Color day = Shallow();
+        Play.World<DayTimeController>().ForceDayTime(DayTime.Night);
+        Play.Do("wait 1");
+        Assert.NotEqual(day, Shallow());
+    }
+
+    // The shallow water's colour in the material the water keeps for itself (reading the renderer's
+    // would copy it).
+    static Color Shallow()
+    {
+        WaterColorManager water = GameObject.Find("Water").GetComponent<WaterColorManager>();
+        var material = (Material)typeof(WaterColorManager).GetField("waterMaterial", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(water);
+        return ((Dictionary<string, Color>)typeof(Material).GetField("colors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(material))["_DepthGradientShallow"];
+    }
+}
