@@ -27,7 +27,7 @@ public class FightInjuryTradeWaterTests : IDisposable
     {
         Engine.isEditor = true;
         NextRun.NewGame();
-        Play.Do("click Canvas/timeControls/button3", "click Canvas/IngameDebugger/debugSwitchButton");
+        Play.Do("click Canvas/timeControls/button3", "key debugMenu", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
     }
 
     // Two lit bonfires of the colony beside it: they draw traders and give raiders a target.
@@ -87,6 +87,8 @@ public class FightInjuryTradeWaterTests : IDisposable
         LitBonfires();
         Play.Do(Cheat + "traderSpawnButton", Dismiss, "click Canvas/timeControls/button3");
         HumanAI trader = Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans().Single();
+        // The view goes to the trader first (a pointer off screen would scroll the view).
+        Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
         Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
         Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"));
         Assert.True(WaitFor(() => GameObject.Find("Canvas/TradePanel") != null, 60));
