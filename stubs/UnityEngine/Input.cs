@@ -2,6 +2,7 @@
 // mouse position for the next frame (PressKey, PressButton, HoldKey, HoldButton, SetAxis, HoldAxis,
 // SetMousePosition, PointAt for a UI object under the pointer).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -67,23 +68,23 @@ namespace UnityEngine
         // the mouse moves.
         internal static GameObject pointedUI { get; private set; }
 
-        // As the event system does: pointer exit to the objects the pointer leaves, from the one it
-        // rested on up to the parent it shares with the new one, then pointer enter down to the new one.
+        // As the event system does: pointer exit to the objects the pointer leaves (the one it rested
+        // on and its parents that are not the new one's), then pointer enter from the top down to the new one.
         public static void PointAt(GameObject ui)
         {
-            var left = new List<GameObject>();
-            for (Transform t = pointedUI == null ? null : pointedUI.transform; t != null; t = t.parent) left.Add(t.gameObject);
-            var entered = new List<GameObject>();
-            for (Transform t = ui == null ? null : ui.transform; t != null && !left.Contains(t.gameObject); t = t.parent) entered.Insert(0, t.gameObject);
-            Transform shared = entered.Count > 0 ? entered[0].transform.parent : ui == null ? null : ui.transform;
+            List<GameObject> left = Chain(pointedUI), entered = Chain(ui);
             pointedUI = ui;
             var data = new PointerEventData(null) { position = mousePosition };
-            foreach (GameObject go in left)
-            {
-                if (shared != null && go == shared.gameObject) break;
-                if (go != null) foreach (IPointerExitHandler h in go.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
-            }
-            foreach (GameObject go in entered) foreach (IPointerEnterHandler h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
+            foreach (GameObject go in left.Except(entered)) foreach (IPointerExitHandler h in go.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+            foreach (GameObject go in entered.Except(left).Reverse()) foreach (IPointerEnterHandler h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
+        }
+
+        // The object and its parents up to its root (none for a missing or destroyed object).
+        private static List<GameObject> Chain(GameObject go)
+        {
+            var chain = new List<GameObject>();
+            for (Transform t = go == null ? null : go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
+            return chain;
         }
 
         // Down and held in the next frame, up in the one after.
