@@ -37,12 +37,16 @@ public class KeybindingsPanel : MonoBehaviour
 
     private void Update()
     {
-        foreach (KeyCode keyCode in Enum.GetValues(typeof(KeyCode)))
+        if (waitingBinding != null)
         {
-            if (waitingBinding != null && Input.GetKeyDown(keyCode))
+            foreach (KeyCode keyCode in Enum.GetValues(typeof(KeyCode)))
             {
-                SettingsHandler.GetNewSettings().keybindings[waitingBinding.Value] = keyCode;
-                waitingBinding = null;
+                if (Input.GetKeyDown(keyCode))
+                {
+                    SettingsHandler.GetNewSettings().keybindings[waitingBinding.Value] = keyCode;
+                    waitingBinding = null;
+                    break;
+                }
             }
         }
         foreach (KeyValuePair<Keybinding, Text> row in keyTexts)
