@@ -2,9 +2,7 @@
 // (jobs J1, J7, K1, I6): the animator's clip events and states, the navigation's obstacles and the
 // scene's colours.
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -30,21 +28,15 @@ public class FightInjuryTradeWaterTests : IDisposable
         Play.Do("click Canvas/timeControls/button3", "key debugMenu", "click Canvas/IngameDebugger/debugPopup/debugSwitchButton");
     }
 
-    // Two lit bonfires of the colony beside it: they draw traders and give raiders a target.
-    static void LitBonfires()
-    {
-        for (int i = 0; i < 2; i++)
-        {
-            Furniture bonfire = Play.PutDown("bonfire", Colonists[0].GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
-            bonfire.SetOwner(Humans.colonyFaction);
-            bonfire.GetModule<AttentionModule>().Interact(Interaction.LightBonfire, null);
-        }
-    }
-
     // Game time at very fast speed until done, at most that many steps of a second.
     static bool WaitFor(Func<bool> done, int seconds)
     {
-        for (int i = 0; i < seconds && !done(); i++) Play.Do("wait 1");
+        for (int i = 0; i < seconds && !done(); i++)
+        {
+            Play.Do("wait 1");
+            // A hint that pops up (the camera's) pauses the game until the player dismisses it.
+            if (GameObject.Find("Canvas/messageBackground") != null) Play.Do(Dismiss);
+        }
         return done();
     }
 
@@ -53,7 +45,7 @@ public class FightInjuryTradeWaterTests : IDisposable
     public void RaidersAndColonistsHurtEachOther()
     {
         NewGame();
-        LitBonfires();
+        Play.LightBonfire();
         foreach (string piece in new[] { "enemyTotem", "enemyHouse" })
         {
             Play.PutDown(piece, Colonists[0].GetPosition() + new Vector3(30f, 0f, piece.Length - 10f));
@@ -70,10 +62,14 @@ public class FightInjuryTradeWaterTests : IDisposable
         NewGame();
         Play.Do(Cheat + "resourcesButton");
         Play.Build("workbench", 4, 0);
-        Assert.True(WaitFor(() => Colonists.Any(h => h.CanHurtArm() || h.CanHurtLeg()), 30));
-        Play.World<IncidentManager>().timeToHurtEvent = 0f;
-        Play.Do("frames 1");
         var hurts = new[] { Effect.Type.ArmHurt, Effect.Type.ArmBroken, Effect.Type.LegHurt, Effect.Type.LegBroken };
+        // The timer ends in each frame until it ends while such work goes on.
+        for (int i = 0; i < 3000 && !Colonists.Any(h => hurts.Any(h.effectSet.HasEffect)); i++)
+        {
+            Play.World<IncidentManager>().timeToHurtEvent = 0f;
+            Play.Do("frames 1");
+            if (ModalManager.IsModal()) Play.Do(Dismiss);
+        }
         Assert.Single(Colonists, h => hurts.Any(h.effectSet.HasEffect));
         Assert.False(Play.World<IncidentManager>().shouldHurtSoon);
     }
@@ -84,9 +80,11 @@ public class FightInjuryTradeWaterTests : IDisposable
     public void RightClickOnTheTraderOpensTheOffer()
     {
         NewGame();
-        LitBonfires();
+        Play.LightBonfire();
         Play.Do(Cheat + "traderSpawnButton", Dismiss, "click Canvas/timeControls/button3");
         HumanAI trader = Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans().Single();
+        // The colonist waits beside the landing: a long walk across the world meets wild animals.
+        Humans.GetActiveHuman().SetPosition(trader.GetPosition() + new Vector3(2f, 0f, 0f));
         // The view goes to the trader first (a pointer off screen would scroll the view).
         Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
         Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
@@ -110,10 +108,5 @@ public class FightInjuryTradeWaterTests : IDisposable
 
     // The shallow water's colour in the material the water keeps for itself (reading the renderer's
     // would copy it).
-    static Color Shallow()
-    {
-        WaterColorManager water = GameObject.Find("Water").GetComponent<WaterColorManager>();
-        var material = (Material)typeof(WaterColorManager).GetField("waterMaterial", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(water);
-        return ((Dictionary<string, Color>)typeof(Material).GetField("colors", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(material))["_DepthGradientShallow"];
-    }
+    static Color Shallow() => Play.Colour(Play.Private<Material>(GameObject.Find("Water").GetComponent<WaterColorManager>(), "waterMaterial"), "_DepthGradientShallow");
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class IncidentTests : IDisposable
 {
@@ -30,18 +31,6 @@ public class IncidentTests : IDisposable
     static IncidentManager Incidents => Play.World<IncidentManager>();
     static bool Running(GameEventType type) => Incidents.currentEvents.Any(e => e.GetEventType() == type);
 
-    // Two built bonfires of the colony, lit beside it: they draw traders, migrants and raiders (a
-    // raid needs two pieces of colony furniture close together to aim at).
-    static void LightBonfire()
-    {
-        for (int i = 0; i < 2; i++)
-        {
-            Furniture bonfire = Play.PutDown("bonfire", Humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
-            bonfire.SetOwner(Humans.colonyFaction);
-            bonfire.GetModule<AttentionModule>().Interact(Interaction.LightBonfire, null);
-        }
-    }
-
     static HumanAI Active => Humans.GetActiveHuman();
 
     // A goblin camp, its totem and a hut with goblins, beside the colony: worlds may have none.
@@ -63,12 +52,6 @@ public class IncidentTests : IDisposable
             Play.PutDown("farmTomatoSoil", at + new Vector3(i, 0f, 0f)).GetModule<SoilModule>().Interact(Interaction.Sow, null);
         }
     }
-
-    // A material's colour as the renderer would draw it (the stand-in keeps no getter).
-    static Color Colour(Material m, string name) => Private<Dictionary<string, Color>>(m, "colors")[name];
-
-    // A field the code keeps to itself (a sound's last frame, the track, the arrow's target, ...).
-    static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
 
     // J5, J6, J1, J4, J12, T8, I7: with bonfires lit, the cheats bring a trader, migrants, bugs and a
@@ -444,11 +427,13 @@ public class IncidentTests : IDisposable
         var apple = new CloudItem(Resource.Apple);
         Assert.Equal((3, 2), (GameState.GetTradePriceOfItem(apple, true), GameState.GetTradePriceOfItem(apple, false)));
         WishManager wishes = Active.wishManager;
+        // (A wish fulfilled in the first seconds, a talk, may have brought a few points.)
+        int points = wishes.satisfactionPoints;
         wishes.FulfillWish();
         wishes.FulfillWish();
-        Assert.Equal((0, 160), (wishes.satisfactionLevel, wishes.satisfactionPoints));
+        Assert.Equal((0, points + 160), (wishes.satisfactionLevel, wishes.satisfactionPoints));
         wishes.FulfillWish();
-        Assert.Equal((1, 60, 1), (wishes.satisfactionLevel, wishes.satisfactionPoints, wishes.lifetimeSatisfactionPoints));
+        Assert.Equal((1, points + 60, 1), (wishes.satisfactionLevel, wishes.satisfactionPoints, wishes.lifetimeSatisfactionPoints));
         // Without a goblin camp no raid comes.
         LightBonfire();
         incidents.enemyFactions.Clear();

@@ -95,4 +95,23 @@ static class Play
         furniture.SetIsBuilt(true);
         return furniture;
     }
+
+    // Two built bonfires of the colony, lit beside it: they draw traders, migrants and raiders (a
+    // raid needs two pieces of colony furniture close together to aim at).
+    public static void LightBonfire()
+    {
+        HumanManager humans = World<HumanManager>();
+        for (int i = 0; i < 2; i++)
+        {
+            Furniture bonfire = PutDown("bonfire", humans.colonyFaction.GetLivingHumans().First().GetPosition() + new Vector3(6f + 3f * i, 0f, 0f));
+            bonfire.SetOwner(humans.colonyFaction);
+            bonfire.GetModule<AttentionModule>().Interact(Interaction.LightBonfire, null);
+        }
+    }
+
+    // A material's colour as the renderer would draw it (the stand-in keeps no getter).
+    public static Color Colour(Material m, string name) => Private<System.Collections.Generic.Dictionary<string, Color>>(m, "colors")[name];
+
+    // A field the code keeps to itself (a sound's last frame, the track, the arrow's target, ...).
+    public static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 }
