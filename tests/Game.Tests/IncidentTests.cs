@@ -187,13 +187,15 @@ public class IncidentTests : IDisposable
     public void RefusalLazyDayResearchAndResetCheats()
     {
         NewGame(true);
-        HumanAI refuser = Active, lazy = Humans.colonyFaction.GetLivingHumans().First(h => h != refuser);
+        // Each chosen by its portrait (colonists who stand close together can't be told apart by a click).
+        Play.Do("click Canvas/TeamPanel/template(Clone)");
+        HumanAI refuser = Active;
         Play.Do(Cheat + "refuseWorkButton");
         Assert.True(Running(GameEventType.NotWorkingColonist));
         Assert.Contains(refuser.firstName + " refuses to work.", Play.Screen());
         Assert.False(refuser.WillWorkAutomatically());
-        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton",
-            FormattableString.Invariant($"mouse {lazy.GetPosition().x} {lazy.GetPosition().z} left click"), Cheat + "lazyDayButton");
+        Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", "click Canvas/TeamPanel/template(Clone)#2", Cheat + "lazyDayButton");
+        HumanAI lazy = Active;
         Assert.True(Running(GameEventType.LazyDay));
         Assert.Contains(lazy.firstName + " takes a lazy day.", Play.Screen());
         Assert.True(lazy.IsLazy());
