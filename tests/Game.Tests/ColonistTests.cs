@@ -130,7 +130,7 @@ public partial class ColonistTests : IDisposable
     {
         Build("chairStump0", 3.5f, 0.5f);
         var idle = new[] { Interaction.Relax, Interaction.Talk, Interaction.Sit, Interaction.Enjoy };
-        Assert.True(WaitFor(() => Colonists.Any(h => idle.Contains(Doing(h))), 120));
+        Assert.True(WaitFor(() => Colonists.Any(h => idle.Contains(Doing(h))), 120), string.Join(",", Colonists.Select(Doing)));
 
         // A right-click on the ground or the chair offers the orders; the chosen one runs.
         HumanAI h = Colonists[0];
@@ -206,7 +206,7 @@ public partial class ColonistTests : IDisposable
         Play.Do("frames 1");
         Assert.Contains("Forester", Play.Screen());
         int wood = Stock(Resource.Wood);
-        Assert.True(WaitFor(() => Stock(Resource.Wood) > wood, 400));
+        Assert.True(WaitFor(() => Stock(Resource.Wood) > wood, 400), string.Join(",", Colonists.Select(Doing)));
     }
 
     [Fact]

@@ -31,12 +31,7 @@ public class FightInjuryTradeWaterTests : IDisposable
     // Game time at very fast speed until done, at most that many steps of a second.
     static bool WaitFor(Func<bool> done, int seconds)
     {
-        for (int i = 0; i < seconds && !done(); i++)
-        {
-            Play.Do("wait 1");
-            // A hint that pops up (the camera's) pauses the game until the player dismisses it.
-            if (GameObject.Find("Canvas/messageBackground") != null) Play.Do(Dismiss);
-        }
+        for (int i = 0; i < seconds && !done(); i++) Play.Do("wait 1");
         return done();
     }
 
@@ -85,10 +80,12 @@ public class FightInjuryTradeWaterTests : IDisposable
         HumanAI trader = Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans().Single();
         // The colonist waits beside the landing: a long walk across the world meets wild animals.
         Humans.GetActiveHuman().SetPosition(trader.GetPosition() + new Vector3(2f, 0f, 0f));
-        // The view goes to the trader first (a pointer off screen would scroll the view).
+        // Paused, as a player would to click a walking trader; the view goes to the trader first (a
+        // pointer off screen would scroll the view).
+        Play.Do("click Canvas/timeControls/button0");
         Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
         Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
-        Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"));
+        Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"), "click Canvas/timeControls/button3");
         Assert.True(WaitFor(() => GameObject.Find("Canvas/TradePanel") != null, 60));
         Assert.Contains("Canvas/TradePanel/buyPanel/productList/template(Clone)/title: ", Play.Screen());
     }

@@ -156,8 +156,9 @@ public class IncidentTests : IDisposable
         Assert.True(migrants.Interact(Interaction.RejectMigrants, migrant));
         Assert.Contains("Migrants are leaving", Play.Screen());
         Assert.False(migrants.Interact(Interaction.AcceptMigrants, migrant));
-        Play.Do("wait 2");
-        Assert.Equal(Interaction.LeaveIsland, migrant.GetCurrentInteraction());
+        // The migrant walks back to the boat and boards it.
+        for (int i = 0; i < 30 && migrants.GetLivingHumans().Contains(migrant); i++) Play.Do("wait 1");
+        Assert.DoesNotContain(migrant, migrants.GetLivingHumans());
         Assert.Equal(colonists, Humans.GetColonistCount());
     }
 
