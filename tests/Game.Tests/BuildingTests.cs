@@ -244,6 +244,8 @@ public class BuildingTests : IDisposable
         {
             DesignatableModule nearest = FurnitureFactory.GetDesignatables(designation).OrderBy(d => (d.parent.GetPosition() - spawn).sqrMagnitude).First();
             Vector3 p = nearest.parent.GetPosition();
+            // The view goes there first: at a screen edge the pointer would scroll the view.
+            Camera.main.GetComponent<CameraMovement>().SetCameraPos(p, -1f);
             Play.Do("click Canvas/ColonySettingsPanel/designationButtonGroup/" + button);
             Play.Do(FormattableString.Invariant($"mouse {p.x - 1} {p.z - 1} left down"), FormattableString.Invariant($"mouse {p.x + 1} {p.z + 1}"),
                 FormattableString.Invariant($"mouse {p.x + 1} {p.z + 1} left up"));
