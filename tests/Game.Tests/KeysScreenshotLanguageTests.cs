@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -35,7 +34,7 @@ public class KeysScreenshotLanguageTests : IDisposable
         NextRun.NewGame();
         Play.Do("key F12");
         Assert.Single(Directory.GetFiles(Path.Combine(Engine.persistentDataPath, "screenshots"), "*.png"));
-        var played = (Dictionary<UISound, int>)typeof(UIAudioSource).GetField("lastPlayFrame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameObject.Find("Environment").GetComponent<UIAudioSource>());
+        var played = Play.Private<Dictionary<UISound, int>>(GameObject.Find("Environment").GetComponent<UIAudioSource>(), "lastPlayFrame");
         Assert.Contains(UISound.Screenshot, played.Keys);
     }
 

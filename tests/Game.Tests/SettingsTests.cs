@@ -75,8 +75,7 @@ public class SettingsTests : IDisposable
     static float Mixer(string name)
     {
         AudioMixer mixer = Resources.Load<AudioMixer>("mainAudioMixer");
-        var values = (Dictionary<string, float>)typeof(AudioMixer).GetField("values", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mixer);
-        return values[name];
+        return Play.Private<Dictionary<string, float>>(mixer, "values")[name];
     }
 
     [Fact]
