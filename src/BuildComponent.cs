@@ -27,6 +27,8 @@ public abstract class BuildComponent : MonoBehaviour
     {
         buildSelectPanelMode = mode;
         GameState.Instance.gameMode = GameMode.Build;
+        // Shown before it is configured: a hidden panel's category buttons are not found.
+        buildSelectPanel.gameObject.SetActive(true);
         buildSelectPanel.Configure(mode);
     }
 

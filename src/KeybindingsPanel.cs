@@ -41,7 +41,8 @@ public class KeybindingsPanel : MonoBehaviour
         {
             foreach (KeyCode keyCode in Enum.GetValues(typeof(KeyCode)))
             {
-                if (Input.GetKeyDown(keyCode))
+                // The left button clicks the UI, e.g. the button that leaves this screen.
+                if (keyCode != KeyCode.Mouse0 && Input.GetKeyDown(keyCode))
                 {
                     SettingsHandler.GetNewSettings().keybindings[waitingBinding.Value] = keyCode;
                     waitingBinding = null;
@@ -53,6 +54,12 @@ public class KeybindingsPanel : MonoBehaviour
         {
             row.Value.text = row.Key == waitingBinding ? Localization.GetText("pressKey") : Helper.GetKeyCodeName(SettingsHandler.GetNewSettings().keybindings[row.Key]);
         }
+    }
+
+    // Leaving the screen ends the wait.
+    private void OnDisable()
+    {
+        waitingBinding = null;
     }
 
     private void Apply()

@@ -178,6 +178,15 @@ public class BuildingTests : IDisposable
         Assert.False(grids.grid.activeSelf);
     }
 
+    // Opened from closed, the menu switches category at once: "Work" shows the book stand first.
+    [Fact]
+    public void CategoryClickRightAfterTheMenuOpensShowsItsIcons()
+    {
+        Play.Do("click Canvas/BuildMenuPanel/household", "click \"Canvas/BuildSelectPanel/categoryButtonGroup/categoryButtonTemplate(Clone)#3\"");
+        Play.Do("hover \"Canvas/BuildSelectPanel/sectionContainer/sectionTemplate(Clone)/gridPanel/templateIcon(Clone)/tooltip\"");
+        Assert.Contains("buildInfoPanel/titleText: Book stand", Play.Screen());
+    }
+
     [Fact]
     public void HouseholdMenuPlacesAGhostThatAColonistBuilds()
     {

@@ -28,6 +28,17 @@ public class KeysScreenshotLanguageTests : IDisposable
         Assert.NotEqual(before, camera.GetCameraPos());
     }
 
+    // A left click is no key, and leaving the screen ends the wait: "Show FPS" keeps F1.
+    [Fact]
+    public void WaitingRowKeepsItsKeyWhenTheScreenIsLeftWithAClick()
+    {
+        NextRun.Start();
+        Play.Do("click " + Menu + "settingsButton", "click " + Menu + "settingsPanel/keybindingsButton");
+        string row = Play.PathOf("Show FPS", "keybindingsPanel").Replace("/Text", "");
+        Play.Do("click " + row, "click " + Menu + "keybindingsPanel", "click " + Menu + "settingsButton", "click " + Menu + "settingsPanel/keybindingsButton");
+        Assert.Contains(row + "/keyText: F1\n", Play.Screen());
+    }
+
     [Fact]
     public void ScreenshotKeyWritesAPictureWithItsSound()
     {
