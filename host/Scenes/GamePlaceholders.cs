@@ -22,6 +22,8 @@ static class GamePlaceholders
             var smiley = new GameObject("smiley").AddComponent<Smiley>();
             smiley.image = Wiring.Add<Image>(smiley.transform, "image");
             smiley.image.gameObject.AddComponent<Animator>();
+            smiley.smileyGood = new Sprite { name = "smileyGood" };
+            smiley.smileyBad = new Sprite { name = "smileyBad" };
             return smiley.gameObject;
         });
         // A wall's shadow-casting slab.

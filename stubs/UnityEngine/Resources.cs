@@ -30,17 +30,23 @@ namespace UnityEngine
             return (T)Cached(typeof(T).FullName + ":" + path, () => Blank(typeof(T), LastPart(path)));
         }
 
-        // TextAssets: the files in the folder; other types: the registered placeholders under it.
+        // TextAssets: the files in the folder; prefabs: the registered placeholders under it; other
+        // art: a blank asset for each file in the folder (e.g. the empty placeholder clips in SFX/).
         public static T[] LoadAll<T>(string path) where T : Object
         {
+            string dir = Path.Combine(Engine.resourcesPath, path);
+            string prefix = path.TrimEnd('/') + "/";
             if (typeof(T) == typeof(TextAsset))
             {
-                string dir = Path.Combine(Engine.resourcesPath, path);
                 if (!Directory.Exists(dir)) return new T[0];
                 return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)
                     .Select(f => (T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) }).ToArray();
             }
-            string prefix = path.TrimEnd('/') + "/";
+            if (typeof(T) != typeof(GameObject))
+            {
+                if (!Directory.Exists(dir)) return new T[0];
+                return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).Select(f => Load<T>(prefix + Path.GetFileNameWithoutExtension(f))).ToArray();
+            }
             return Engine.placeholders.Keys.Where(k => k.StartsWith(prefix, StringComparison.Ordinal)).Select(LoadPrefab).OfType<T>().ToArray();
         }
 
