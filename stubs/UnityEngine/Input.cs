@@ -70,8 +70,8 @@ namespace UnityEngine
 
         // As the event system does: pointer exit to the objects the pointer leaves (the one it rested
         // on and its parents that are not the new one's), then pointer enter from the top down to the new one.
-        // A pointer on a UI object is inside the screen, off the edges that scroll the view; no layout
-        // is computed, so it is put in the middle.
+        // A pointer on a UI object is inside the screen, off the edges that scroll the view (in its
+        // middle, as no layout is computed).
         public static void PointAt(GameObject ui)
         {
             if (ui != null) mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);

@@ -80,7 +80,7 @@ public partial class ColonistTests
         Play.Do("frames 1");
         panel.GetComponentsInChildren<ProductionPanelEntry>().Single().productionModeDropdown.value = (int)ProductionMode.ProduceInfinite;
         int baked = Stock(Resource.BakedApple), apples = Stock(Resource.Apple);
-        Assert.True(WaitFor(() => Stock(Resource.BakedApple) >= baked + 3, 200));
+        Assert.True(WaitFor(() => Stock(Resource.BakedApple) >= baked + 3, 200), string.Join(",", Colonists.Select(Doing)));
         Assert.True(Stock(Resource.Apple) <= apples - 3);
     }
 }

@@ -42,10 +42,14 @@ public partial class ColonistTests : IDisposable
     // Placed as the household menu places it, then built by the colonists.
     Furniture Build(string name, float x, float z)
     {
-        // A colonist under the pointer would take the click.
-        WaitFor(() => Colonists.All(h => Vector3.Distance(h.GetPosition(), spawn + new Vector3(x, 0, z)) > 1.5f), 30);
-        Play.Do("click Canvas/BuildMenuPanel/household", "call ClickHandler SetBuildingFurniture " + name);
-        Mouse(x, z, "left click");
+        // A colonist under the pointer would take the click (and be selected, out of Build mode);
+        // then the menu is opened and the piece placed again.
+        for (int i = 0; i < 10 && (i == 0 || GameState.Instance.gameMode != GameMode.Build); i++)
+        {
+            WaitFor(() => Colonists.All(h => Vector3.Distance(h.GetPosition(), spawn + new Vector3(x, 0, z)) > 1.5f), 30);
+            Play.Do("click Canvas/BuildMenuPanel/household", "call ClickHandler SetBuildingFurniture " + name);
+            Mouse(x, z, "left click");
+        }
         Play.Do("click Canvas/BuildMenuPanel/household");
         Furniture f = FurnitureFactory.GetFurnitures().Last(f => f.GetDescription().name == name);
         Assert.True(WaitFor(() => f.IsBuilt(), 300), name + " not built " + string.Join(",", Colonists.Select(Doing)));
@@ -130,7 +134,9 @@ public partial class ColonistTests : IDisposable
     {
         Build("chairStump0", 3.5f, 0.5f);
         var idle = new[] { Interaction.Relax, Interaction.Talk, Interaction.Sit, Interaction.Enjoy };
-        Assert.True(WaitFor(() => Colonists.Any(h => idle.Contains(Doing(h))), 120), string.Join(",", Colonists.Select(Doing)));
+        // Each colonist's pastime is rolled every 40 to 80 s, and a roll may find nothing to do (no fire
+        // to enjoy, no one talkative): several rolls are waited for.
+        Assert.True(WaitFor(() => Colonists.Any(h => idle.Contains(Doing(h))), 300), string.Join(",", Colonists.Select(Doing)));
 
         // A right-click on the ground or the chair offers the orders; the chosen one runs.
         HumanAI h = Colonists[0];
@@ -206,7 +212,8 @@ public partial class ColonistTests : IDisposable
         Play.Do("frames 1");
         Assert.Contains("Forester", Play.Screen());
         int wood = Stock(Resource.Wood);
-        Assert.True(WaitFor(() => Stock(Resource.Wood) > wood, 400), string.Join(",", Colonists.Select(Doing)));
+        // Night falls after 360 s; then the colonists sleep until the next morning.
+        Assert.True(WaitFor(() => Stock(Resource.Wood) > wood, 900), string.Join(",", Colonists.Select(Doing)));
     }
 
     [Fact]
