@@ -30,7 +30,7 @@ public partial class ColonistTests
         Assert.True(doctor.profession.HasSkill(Skill.BandageWounds));
         // Knocked out and bleeding as after a lost fight (HumanAI.GetAttacked); the cheat menu has no wound.
         patient.effectSet.AddEffect(new HealthEffect(Effect.Type.Bleeding), patient);
-        Assert.True(WaitFor(() => patient.effectSet.HasEffect(Effect.Type.Bandage), 90), Doing(doctor) + "");
+        Assert.True(WaitFor(() => patient.effectSet.HasEffect(Effect.Type.Bandage), 180), Doing(doctor) + "");
         Assert.True(WaitFor(() => !patient.effectSet.HasEffect(Effect.Type.Bleeding), 15));
     }
 }

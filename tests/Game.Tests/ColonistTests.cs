@@ -19,6 +19,9 @@ public partial class ColonistTests : IDisposable
         NextRun.NewGame();
         Vector3 p = Play.World<WorldCreator>().spawnPoint;
         spawn = new Vector3((int)p.x, 0, (int)p.z);
+        // The colonists' work is tested without the bad event (raid, flu or bugs) that a new game
+        // brings after 40 s; IncidentTests start those.
+        Play.World<IncidentManager>().BlockBadEvents(3000);
         Play.Do("click Canvas/timeControls/button3");
     }
 

@@ -10,7 +10,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // A later run of the game on the same data folder: a fresh engine and the game's static state as a
-// new process has it (settings, texts and mods are read once per run).
+// new process has it (settings, texts and mods are read once per run; the colony's wealth, which
+// makes goblin raids stronger, counts from 0).
 static class NextRun
 {
     public static string Start(string data = null)
@@ -43,7 +44,7 @@ static class NextRun
     // the texts on first use while its data is null.
     public static void Forget()
     {
-        foreach (Type t in new[] { typeof(SettingsHandler), typeof(Localization), typeof(AssetBundleLoader) })
+        foreach (Type t in new[] { typeof(SettingsHandler), typeof(Localization), typeof(AssetBundleLoader), typeof(Furniture) })
         {
             foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
             {
