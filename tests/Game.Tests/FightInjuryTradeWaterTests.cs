@@ -76,6 +76,9 @@ public class FightInjuryTradeWaterTests : IDisposable
     {
         NewGame();
         Play.LightBonfire();
+        // Without the bad event (raid, flu or bugs) a new game brings after 40 s, which keeps the
+        // colonist from trading.
+        Play.World<IncidentManager>().BlockBadEvents(3000);
         Play.Do(Cheat + "traderSpawnButton", Dismiss, "click Canvas/timeControls/button3");
         HumanAI trader = Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans().Single();
         // The colonist waits beside the landing: a long walk across the world meets wild animals.
@@ -86,7 +89,7 @@ public class FightInjuryTradeWaterTests : IDisposable
         Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
         Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
         Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"), "click Canvas/timeControls/button3");
-        Assert.True(WaitFor(() => GameObject.Find("Canvas/TradePanel") != null, 60));
+        Assert.True(WaitFor(() => GameObject.Find("Canvas/TradePanel") != null, 60), Humans.GetActiveHuman().GetCurrentInteraction() + " " + trader.alive);
         Assert.Contains("Canvas/TradePanel/buyPanel/productList/template(Clone)/title: ", Play.Screen());
     }
 
