@@ -45,8 +45,10 @@ namespace UnityEngine
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static readonly Dictionary<string, float> heldAxes = new Dictionary<string, float>();
 
+        private static Vector3 ScreenMiddle => new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+
         // The pointer starts in the middle of the screen, away from the edges that scroll the view.
-        public static Vector3 mousePosition { get; private set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        public static Vector3 mousePosition { get; private set; } = ScreenMiddle;
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
 
@@ -74,7 +76,7 @@ namespace UnityEngine
         // middle, as no layout is computed).
         public static void PointAt(GameObject ui)
         {
-            if (ui != null) mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            if (ui != null) mousePosition = ScreenMiddle;
             List<GameObject> left = Chain(pointedUI), entered = Chain(ui);
             pointedUI = ui;
             var data = new PointerEventData(null) { position = mousePosition };
@@ -124,7 +126,7 @@ namespace UnityEngine
             nextAxes.Clear();
             axes.Clear();
             heldAxes.Clear();
-            mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            mousePosition = ScreenMiddle;
             pointedUI = null;
         }
     }

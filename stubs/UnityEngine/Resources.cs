@@ -30,24 +30,21 @@ namespace UnityEngine
             return (T)Cached(typeof(T).FullName + ":" + path, () => Blank(typeof(T), LastPart(path)));
         }
 
-        // TextAssets: the files in the folder; prefabs: the registered placeholders under it; other
-        // art: a blank asset for each file in the folder (e.g. the empty placeholder clips in SFX/).
+        // Prefabs: the registered placeholders under the folder; TextAssets: the files in it; other
+        // art: a blank asset for each file in it (e.g. the empty placeholder clips in SFX/).
         public static T[] LoadAll<T>(string path) where T : Object
         {
-            string dir = Path.Combine(Engine.resourcesPath, path);
             string prefix = path.TrimEnd('/') + "/";
-            if (typeof(T) == typeof(TextAsset))
+            if (typeof(T) == typeof(GameObject))
             {
-                if (!Directory.Exists(dir)) return new T[0];
-                return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)
-                    .Select(f => (T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) }).ToArray();
+                return Engine.placeholders.Keys.Where(k => k.StartsWith(prefix, StringComparison.Ordinal)).Select(LoadPrefab).OfType<T>().ToArray();
             }
-            if (typeof(T) != typeof(GameObject))
-            {
-                if (!Directory.Exists(dir)) return new T[0];
-                return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).Select(f => Load<T>(prefix + Path.GetFileNameWithoutExtension(f))).ToArray();
-            }
-            return Engine.placeholders.Keys.Where(k => k.StartsWith(prefix, StringComparison.Ordinal)).Select(LoadPrefab).OfType<T>().ToArray();
+            string dir = Path.Combine(Engine.resourcesPath, path);
+            if (!Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => typeof(T) == typeof(TextAsset)
+                    ? (T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) }
+                    : Load<T>(prefix + Path.GetFileNameWithoutExtension(f))).ToArray();
         }
 
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { asset = Load<T>(path), isDone = true };
