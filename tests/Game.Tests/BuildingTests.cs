@@ -17,6 +17,8 @@ public class BuildingTests : IDisposable
     public BuildingTests()
     {
         NextRun.NewGame();
+        // Building is tested without the bad event (raid, flu or bugs) a new game brings after 40 s.
+        Play.World<IncidentManager>().BlockBadEvents(3000);
         Play.Do("click Canvas/timeControls/button0");
         Vector3 spawn = Play.World<WorldCreator>().spawnPoint;
         x0 = (int)spawn.x + 4;
