@@ -148,8 +148,8 @@ public static class Program
             Input.PressButton("Fire1");
             return;
         }
-        // The pointer is on the button, inside the screen (its middle, as no layout is computed).
-        Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+        // The pointer is on the button, inside the screen.
+        Input.SetMousePosition(Input.ScreenMiddle);
         Button button = go.GetComponent<Button>();
         if (button != null && button.interactable) button.onClick.Invoke();
         Toggle toggle = go.GetComponent<Toggle>();

@@ -45,7 +45,8 @@ namespace UnityEngine
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static readonly Dictionary<string, float> heldAxes = new Dictionary<string, float>();
 
-        private static Vector3 ScreenMiddle => new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        // Where the pointer is on a UI object (no layout is computed) and where it starts.
+        public static Vector3 ScreenMiddle => new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
         // The pointer starts in the middle of the screen, away from the edges that scroll the view.
         public static Vector3 mousePosition { get; private set; } = ScreenMiddle;

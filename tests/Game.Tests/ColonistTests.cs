@@ -47,12 +47,13 @@ public partial class ColonistTests : IDisposable
     {
         // A colonist under the pointer would take the click (and be selected, out of Build mode);
         // then the menu is opened and the piece placed again.
-        for (int i = 0; i < 10 && (i == 0 || GameState.Instance.gameMode != GameMode.Build); i++)
+        int tries = 0;
+        do
         {
             WaitFor(() => Colonists.All(h => Vector3.Distance(h.GetPosition(), spawn + new Vector3(x, 0, z)) > 1.5f), 30);
             Play.Do("click Canvas/BuildMenuPanel/household", "call ClickHandler SetBuildingFurniture " + name);
             Mouse(x, z, "left click");
-        }
+        } while (GameState.Instance.gameMode != GameMode.Build && ++tries < 10);
         Play.Do("click Canvas/BuildMenuPanel/household");
         Furniture f = FurnitureFactory.GetFurnitures().Last(f => f.GetDescription().name == name);
         Assert.True(WaitFor(() => f.IsBuilt(), 300), name + " not built " + string.Join(",", Colonists.Select(Doing)));
