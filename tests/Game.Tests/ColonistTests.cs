@@ -56,7 +56,9 @@ public partial class ColonistTests : IDisposable
         } while (GameState.Instance.gameMode != GameMode.Build && ++tries < 10);
         Play.Do("click Canvas/BuildMenuPanel/household");
         Furniture f = FurnitureFactory.GetFurnitures().Last(f => f.GetDescription().name == name);
-        Assert.True(WaitFor(() => f.IsBuilt(), 300), name + " not built " + string.Join(",", Colonists.Select(Doing)));
+        // Colonists who fall asleep (tired, or at night) build nothing until rested: sleeping on the
+        // ground takes up to 280 s with insomnia.
+        Assert.True(WaitFor(() => f.IsBuilt(), 600), name + " not built " + string.Join(",", Colonists.Select(Doing)));
         return f;
     }
 
