@@ -228,9 +228,13 @@ public class BuildingTests : IDisposable
         Furniture other = Place("appleBasket", 2.5f, 0.5f);
         int wealth = Furniture.totalWealth, wood = Wood;
 
-        // A click selects: the status panel shows the piece's name.
-        Play.Do("click Canvas/BuildMenuPanel/household");
-        Mouse(0.5f, 0.5f, "left click");
+        // A click selects: the status panel shows the piece's name. A colonist standing in front of
+        // the basket takes the click (and is selected); then another spot of the basket is clicked.
+        for (int i = 0; i < 9 && GameState.Instance.gameMode != GameMode.FurnitureStatus; i++)
+        {
+            Play.Do("click Canvas/BuildMenuPanel/household");
+            Mouse(0.5f + ((i + 1) % 3 - 1) * 0.4f, 0.5f + ((i / 3 + 1) % 3 - 1) * 0.4f, "left click");
+        }
         Assert.Equal(GameMode.FurnitureStatus, GameState.Instance.gameMode);
         Assert.Contains("Canvas/FurnitureStatusPanel/title: " + basket.GetDisplayName(), Play.Screen());
         Play.Do("click Canvas/FurnitureStatusPanel/destroyFurnitureButton");
