@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -218,6 +219,10 @@ public partial class ColonistTests : IDisposable
         Play.Do("frames 1");
         Assert.Contains("Forester", Play.Screen());
         int wood = Stock(Resource.Wood);
+        // Some landings have no tree within the 40 units a forester searches; then the forester
+        // starts beside the nearest one.
+        Vector3 tree = FurnitureFactory.GetDesignatables(Designation.CutTree).Select(d => d.parent.GetPosition()).OrderBy(p => (p - h.GetPosition()).sqrMagnitude).First();
+        if (Vector3.Distance(tree, h.GetPosition()) > 40f && NavMesh.SamplePosition(tree, out NavMeshHit hit, 10f, -1)) h.SetPosition(hit.position);
         // Night falls after 360 s; then the colonists sleep until the next morning.
         Assert.True(WaitFor(() => Stock(Resource.Wood) > wood, 900), string.Join(",", Colonists.Select(Doing)));
     }
