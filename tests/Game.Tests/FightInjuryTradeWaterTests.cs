@@ -83,19 +83,25 @@ public class FightInjuryTradeWaterTests : IDisposable
         Play.Do(Cheat + "traderSpawnButton", Dismiss, "click Canvas/timeControls/button3");
         HumanAI trader = Humans.GetFactions().OfType<TraderFaction>().Single().GetLivingHumans().Single();
         // Paused, as a player would to click a walking trader; the view goes to the trader first (a
-        // pointer off screen would scroll the view).
-        Play.Do("click Canvas/timeControls/button0");
-        Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
-        // The colonist waits beside the landing (a long walk across the world meets wild animals),
-        // on free ground beyond the trader as the view sees it: a spot in the water goes to the
-        // nearest free point, which may be the trader's, and the human nearer the view takes the click.
-        Vector3 at = trader.GetPosition(), view = Camera.main.transform.rotation * Vector3.forward;
-        Humans.GetActiveHuman().SetPosition(Enumerable.Range(0, 24).Select(i => at + Quaternion.Euler(0f, 45f * i, 0f) * Vector3.forward * (2f + i / 8 * 2f))
-            .Select(p => NavMesh.SamplePosition(p, out NavMeshHit hit, 10f, -1) ? hit.position : at)
-            .First(p => Vector3.Distance(p, at) > 1.5f && Vector3.Dot(p - at, new Vector3(view.x, 0f, view.z)) >= 0f));
-        Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
-        Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"), "click Canvas/timeControls/button3");
-        Assert.True(WaitFor(() => GameObject.Find("Canvas/TradePanel") != null, 60), Humans.GetActiveHuman().GetCurrentInteraction() + " " + trader.alive);
+        // pointer off screen would scroll the view). The stand-in's paths are straight lines: a
+        // colonist following the walking trader may stand inside something that blocks the way (off
+        // the mesh) when the walk is planned again, and the order fails; the player gives it again.
+        for (int order = 0; order < 5 && GameObject.Find("Canvas/TradePanel") == null; order++)
+        {
+            Play.Do("click Canvas/timeControls/button0");
+            Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
+            // The colonist waits beside the landing (a long walk across the world meets wild animals),
+            // on free ground beyond the trader as the view sees it: a spot in the water goes to the
+            // nearest free point, which may be the trader's, and the human nearer the view takes the click.
+            Vector3 at = trader.GetPosition(), view = Camera.main.transform.rotation * Vector3.forward;
+            Humans.GetActiveHuman().SetPosition(Enumerable.Range(0, 24).Select(i => at + Quaternion.Euler(0f, 45f * i, 0f) * Vector3.forward * (2f + i / 8 * 2f))
+                .Select(p => NavMesh.SamplePosition(p, out NavMeshHit hit, 10f, -1) ? hit.position : at)
+                .First(p => Vector3.Distance(p, at) > 1.5f && Vector3.Dot(p - at, new Vector3(view.x, 0f, view.z)) >= 0f));
+            Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
+            Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"), "click Canvas/timeControls/button3");
+            WaitFor(() => GameObject.Find("Canvas/TradePanel") != null || Humans.GetActiveHuman().GetCurrentInteraction() != Interaction.Trade, 60);
+        }
+        Assert.True(GameObject.Find("Canvas/TradePanel") != null, Humans.GetActiveHuman().GetCurrentInteraction() + " " + trader.alive);
         Assert.Contains("Canvas/TradePanel/buyPanel/productList/template(Clone)/title: ", Play.Screen());
     }
 
