@@ -152,6 +152,12 @@ public class IncidentTests : IDisposable
         MigrantFaction migrants = MigrantsArrive();
         int colonists = Humans.GetColonistCount();
         HumanAI migrant = migrants.GetLivingHumans().First();
+        // Goblins camped by the landing draw the migrant into a fight, which goes before boarding:
+        // worlds may have such a camp, so its goblins are taken away.
+        foreach (HumanAI goblin in Humans.GetHumans().Where(h => h.faction is GoblinFaction && Vector3.Distance(h.GetPosition(), migrant.GetPosition()) < 50f).ToList())
+        {
+            Humans.DestroyHuman(goblin);
+        }
         Assert.True(migrants.Interact(Interaction.RejectMigrants, migrant));
         Assert.Contains("Migrants are leaving", Play.Screen());
         Assert.False(migrants.Interact(Interaction.AcceptMigrants, migrant));
