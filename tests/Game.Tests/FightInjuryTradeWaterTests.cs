@@ -86,7 +86,8 @@ public class FightInjuryTradeWaterTests : IDisposable
         // pointer off screen would scroll the view). The stand-in's paths are straight lines: a
         // colonist following the walking trader may stand inside something that blocks the way (off
         // the mesh) when the walk is planned again, and the order fails; the player gives it again.
-        for (int order = 0; order < 5 && GameObject.Find("Canvas/TradePanel") == null; order++)
+        static bool TradeOpen() => GameObject.Find("Canvas/TradePanel") != null;
+        for (int order = 0; order < 5 && !TradeOpen(); order++)
         {
             Play.Do("click Canvas/timeControls/button0");
             Camera.main.GetComponent<CameraMovement>().SetCameraPos(trader.GetPosition(), -1f);
@@ -99,9 +100,9 @@ public class FightInjuryTradeWaterTests : IDisposable
                 .First(p => Vector3.Distance(p, at) > 1.5f && Vector3.Dot(p - at, new Vector3(view.x, 0f, view.z)) >= 0f));
             Play.Do(FormattableString.Invariant($"mouse {trader.GetPosition().x} {trader.GetPosition().z} right click"));
             Play.Do("click " + Play.PathOf("Trade", "InteractionPanel"), "click Canvas/timeControls/button3");
-            WaitFor(() => GameObject.Find("Canvas/TradePanel") != null || Humans.GetActiveHuman().GetCurrentInteraction() != Interaction.Trade, 60);
+            WaitFor(() => TradeOpen() || Humans.GetActiveHuman().GetCurrentInteraction() != Interaction.Trade, 60);
         }
-        Assert.True(GameObject.Find("Canvas/TradePanel") != null, Humans.GetActiveHuman().GetCurrentInteraction() + " " + trader.alive);
+        Assert.True(TradeOpen(), Humans.GetActiveHuman().GetCurrentInteraction() + " " + trader.alive);
         Assert.Contains("Canvas/TradePanel/buyPanel/productList/template(Clone)/title: ", Play.Screen());
     }
 
