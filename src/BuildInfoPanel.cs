@@ -107,9 +107,9 @@ public class BuildInfoPanel : MonoBehaviour
                     }
                     costTexts[i].text = costString
                                         + " " + GameState.GetDisplayNameOfResource(enumerator.Current.resource);
-                    // Compares the raw stored cost with the stockpile, so construction costs are
-                    // checked in tenths too; a cost above the stock is tinted red.
-                    costTexts[i].color = (enumerator.Current.cost <= GameState.Instance.GetResource(enumerator.Current.resource))
+                    // Compares the cost in whole units with the stockpile, so construction costs are
+                    // converted from tenths first; a cost above the stock is tinted red.
+                    costTexts[i].color = ((isConstruction ? cost / 10f : cost) <= GameState.Instance.GetResource(enumerator.Current.resource))
                                         ? Color.white
                                         : new Color(1, 0.57f, 0.57f);
                 }
