@@ -25,9 +25,9 @@ public class BuildRaycaster
 
     var offSet = wallGrid ? 0.5f : 0;
     return new GridPoint(
-      (int)(initialPosition.x + offSet),
+      Mathf.FloorToInt(initialPosition.x + offSet),
       0,
-      (int)(initialPosition.z + offSet));
+      Mathf.FloorToInt(initialPosition.z + offSet));
   }
 
   public static Vector3 GetBuildPositionVector(bool wallGrid, float heightFromGround, bool xOffset = false, bool zOffset = false, bool halfGrid = false, Vector3 grabDiff = new Vector3())
