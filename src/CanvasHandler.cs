@@ -46,8 +46,6 @@ public class CanvasHandler : MonoBehaviour
         colonySettingsPanel.gameObject.SetActive(GameState.Instance.gameMode == GameMode.ColonySettings);
 
         buildSelectPanel.ConfigurationStep();
-
-        buildSelectPanel.ConfigurationStep();
     }
 
     public bool CheckForMouseClick()
