@@ -41,7 +41,7 @@ public class CharacterInfoPanel : MonoBehaviour, ModalElement, EscapableMenu
 
 	void SaveChanges()
 	{
-		var name = nameInput.textComponent.text;
+		var name = nameInput.text;
 		// Empty input restores the current name, and the panel stays open.
 		if (name.Length == 0)
 		{
