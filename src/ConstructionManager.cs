@@ -986,6 +986,12 @@ public class ConstructionManager : MonoBehaviour, SeasonChangeObserver
         {
             Material mat = GetRoofMaterial(SeasonManager.GetCurrentSeason());
             Material mat2 = GetRoofRidgeMaterial(SeasonManager.GetCurrentSeason());
+            Color matCol = mat.color;
+            matCol.a = Mathf.Clamp01(previousRoofAlpha);
+            mat.color = matCol;
+            Color mat2Col = mat2.color;
+            mat2Col.a = Mathf.Clamp01(previousRoofAlpha);
+            mat2.color = mat2Col;
             foreach (GameObject roof in roofs) {
                 foreach (GameObject g2 in Helper.GetAllChildren(roof)) {
                     MeshRenderer meshRenderer = g2.GetComponent<MeshRenderer>();
