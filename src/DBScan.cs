@@ -65,6 +65,7 @@ public class DBScan
   private static List<Point> ExpandCluster(List<Point> points, int index, HashSet<int> neighborhood, Label[] labels, float distanceSquared, int minPoints)
   {
     var cluster = new List<Point>() { points[index] };
+    labels[index] = Label.Cluster;
     // Tracks indices ever queued so that no neighbour is queued twice.
     var handled = new HashSet<int>(neighborhood);
 
