@@ -37,12 +37,14 @@ public class DestroyFurnitureEvent : GameEvent, ColonistMoodEvent
     {
         if(!colonist.alive || !colonist.conscious)
         {
+            colonist.onFinishedDestruction.RemoveListener(FinishedDestruction);
             return false;
         }
-        // The mood system may refuse the breakdown; returning false here leaves the colonist
-        // unchanged, so nothing has to be undone.
+        // The mood system may refuse the breakdown; returning false here only has to drop the
+        // destruction listener that the constructor added.
         if(!colonist.thoughtSet.TriggerBadMood(colonist, ThoughtSet.ThoughtStringCategory.DestroyFurniture, this))
         {
+            colonist.onFinishedDestruction.RemoveListener(FinishedDestruction);
             return false;
         }
 
@@ -87,6 +89,7 @@ public class DestroyFurnitureEvent : GameEvent, ColonistMoodEvent
     {
         colonist.uncontrollableReasons.Remove(this);
         colonist.wontWorkReasons.Remove(this);
+        colonist.onFinishedDestruction.RemoveListener(FinishedDestruction);
 
         // Must mirror the AddInteractionController call, or the colonist would keep seeking
         // furniture to destroy after the event.
