@@ -100,6 +100,7 @@ public class EffectSet
         }
 
         effects.RemoveAll( x => x.type == type );
+        effects.RemoveAll( x => x is RemovalEffect && ( x as RemovalEffect ).GetRemovalTypes().Contains( type ) );
         if( !effects.Any( x => x is HealthEffect ) )
         {
             AddEffect( new HealthEffect( Effect.Type.Healthy ), human );
