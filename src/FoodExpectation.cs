@@ -202,8 +202,8 @@ public class FoodExpectation : Expectation
             throw new Exception( "shouldn't be able to eat from anything that's not a foodcontainer, right?" );
         }
 
-        // Only containers whose meal type has more than one unit in stock are considered.
-        var foodContainers = interactables.Select( x => x.GetPrimaryHolder<Furniture>().GetModule<FoodContainerModule>() ).Where( x => GameState.Instance.GetResource( x.GetAvailableMeal() ) > 1 );
+        // Only containers whose meal type has at least one unit in stock are considered.
+        var foodContainers = interactables.Select( x => x.GetPrimaryHolder<Furniture>().GetModule<FoodContainerModule>() ).Where( x => GameState.Instance.GetResource( x.GetAvailableMeal() ) > 0 );
         foreach( var food in GetMealPreferences( human ) )
         {
             if( GameState.Instance.GetResource( food ) != 0 )
