@@ -88,7 +88,7 @@ public class FurnitureFactory : MonoBehaviour {
     }
 
     public static IEnumerable<Furniture> GetConstructableFurniture() {
-        constructableFurniture.RemoveAll(x => x == null);
+        constructableFurniture.RemoveAll(x => x == null || !x.IsValid());
         return constructableFurniture.Where(x => x.IsPlaced());
     }
 
