@@ -383,8 +383,8 @@ public class GameState
                 return false;
             }
 
-            // amount is negative here, so this compares stock to a negative number.
-            if (equipments[equipment] < amount)
+            // amount is negative here, so stock is compared to the amount being taken.
+            if (equipments[equipment] < -amount)
             {
                 return false;
             }
