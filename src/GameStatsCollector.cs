@@ -28,6 +28,7 @@ public class GameStatsCollector : MonoBehaviour
     private static GameStatsCollector gameInstance;
     private float lastStatsTime;
     private float lastStatisticsTime;
+    private bool transmitting;
     /// <summary>
     /// Snapshot every 150 s of scaled game time, upload attempt every 10 s; paused time counts
     /// toward neither.
@@ -59,10 +60,11 @@ public class GameStatsCollector : MonoBehaviour
         {
             // If the previous upload still holds the mutex, lastStatsTime stays unchanged, so the
             // next frame tries again.
-            if (!transmissionMutex.WaitOne(0))
+            if (transmitting || !transmissionMutex.WaitOne(0))
             {
                 return;
             }
+            transmitting = true;
             StartTryTransmission();
             lastStatsTime = Time.time;
         }
@@ -114,6 +116,7 @@ public class GameStatsCollector : MonoBehaviour
         }
         finally
         {
+            transmitting = false;
             transmissionMutex.ReleaseMutex();
         }
     }
