@@ -312,7 +312,8 @@ public class GodMode : MonoBehaviour
 
         // Near 90 or 270 degrees yaw the footprint turns, so X and Z sizes swap to keep the piece
         // centered on its cells.
-        if (furnitureYaw < 45 || furnitureYaw > 315 || (furnitureYaw < 225 && furnitureYaw > 135))
+        var yaw = (furnitureYaw % 360 + 360) % 360;
+        if (yaw < 45 || yaw > 315 || (yaw < 225 && yaw > 135))
         {
             offset = new Vector3(description.dimensionsX / 2f, 0, description.dimensionsZ / 2f);
         }
@@ -353,7 +354,7 @@ public class GodMode : MonoBehaviour
             var furnitureComp = Helper.GetComponentInHierarchy<FurnitureMonoBehaviour>(ref go);
             // The preview template is never removed; go is changed by the hierarchy search and may
             // be null.
-            if (go != furnitureTemplate.GetGameObject() && go != null)
+            if (go != null && (furnitureTemplate == null || go != furnitureTemplate.GetGameObject()))
             {
                 furnitureComp.furniture.Destroy();
             }
