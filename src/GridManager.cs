@@ -65,9 +65,8 @@ public class GridManager : MonoBehaviour
     grid.SetActive(alpha > 0);
     halfGrid.SetActive(alpha > 0 && useHalfGrid);
 
-    // Skips the material update for changes of 0.01 or less, so the last small step of a fade may
-    // never be written.
-    if (Mathf.Abs(alpha - previousAlpha) > 0.01)
+    // Skips the material update when the alpha did not change this frame.
+    if (alpha != previousAlpha)
     {
       gridMaterial.SetFloat("_Alpha", alpha);
       dottedGridMaterial.SetFloat("_Alpha", alpha);
