@@ -115,6 +115,7 @@ public class GridPanel : MonoBehaviour
                 }
             }
         }
+        HandleMouse(click, false, null);
         return new GridMouseCheckResult(click, iconHit, null);
     }
 
