@@ -281,8 +281,8 @@ public class HealthEffect : Effect
 
         if(IsHealthRelevant())
         {
-            // Applies the unadjusted rate, not the difficulty-adjusted one shown in the panel.
-            human.AddAttribute(HumanAttribute.Health, GetHealthPerSec() * Time.deltaTime);
+            // Applies the difficulty-adjusted rate, the same one shown in the panel.
+            human.AddAttribute(HumanAttribute.Health, GetHealthPerSecDifficultyAdjusted() * Time.deltaTime);
         }
 
         if(this.type == Type.Starving && human.hunger > 0)
