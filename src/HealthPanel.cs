@@ -63,10 +63,10 @@ public class HealthPanel : MonoBehaviour
             for (int i = 0; i < -effectDifference; i++)
             {
                 // Destroy takes effect at the end of the frame, so the rows are dropped from the
-                // list here by Unity's null check rather than by waiting.
+                // list here by index rather than by Unity's null check.
                 Destroy(effectObjects[i]);
             }
-            effectObjects.RemoveAll(x => x == null);
+            effectObjects.RemoveRange(0, -effectDifference);
         }
 
         for (int i = 0; i < effectSet.effects.Count; i++)
