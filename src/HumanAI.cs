@@ -670,7 +670,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
     /// </summary>
     public bool SetIsPositionControlledBy(HumanPositionController positionController, bool forceEvenIfLocked)
     {
-        if (IsLockedUp() && !forceEvenIfLocked)
+        if (!forceEvenIfLocked && IsLockedUp())
         {
             return false;
         }
@@ -679,7 +679,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
 
         if (this.positionController != null)
         {
-            this.positionController.GetInteractableHolder().GetInteractable();
+            this.positionController.GetInteractableHolder()?.GetInteractable();
         }
 
         if (this.positionController != null)
@@ -2292,7 +2292,7 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
             if (newWorldTarget.GetPossibleInteractions(this, true).Contains(interaction))
             {
                 // there shouldn't be other humans nearby
-                if (distanceToOtherHumans >= 0 && !humanManager.GetHumans().All(x => x == this || (x.GetPosition() - position).sqrMagnitude > distSquared))
+                if (distanceToOtherHumans >= 0 && !humanManager.GetHumans().All(x => x == this || (x.GetPosition() - tryPosition).sqrMagnitude > distSquared))
                 {
                     continue;
                 }
