@@ -436,7 +436,7 @@ public class HumanManager : MonoBehaviour
             Destroy(humanStuff.iconHuman);
         }
         teamPanel.RemoveHuman(human);
-        colonists.Remove(humanStuff);
+        bool wasColonist = colonists.Remove(humanStuff);
 
         // If the dead person was selected, selection moves to the first remaining colonist. If
         // none are left, the game ends.
@@ -462,6 +462,11 @@ public class HumanManager : MonoBehaviour
                     // single selection, and none clears the group.
                     SetActiveHumanGroup(activeHumanGroup.Where(x => x.alive).ToList());
                 }
+            }
+            if (wasColonist && colonists.Count == 0)
+            {
+                GameState.Instance.gameMode = GameMode.GameOver;
+                GameStatsCollector.LogGameEvent("game_over");
             }
         }
 
