@@ -58,6 +58,22 @@ public class InteractableBookkeeper
             data.SetPosition(interactable.GetWorldPosition());
             interactableDict[interaction][IndexOfData] = data;
         }
+
+        if (registeredInteractionsFilteredDict.ContainsKey(interactable))
+        {
+            foreach (var interactionWithFilter in registeredInteractionsFilteredDict[interactable])
+            {
+                var filteredList = interactableFilterDict[interactionWithFilter];
+                for (int i = 0; i < filteredList.Count; i++)
+                {
+                    if (filteredList[i].interactable != interactable)
+                        continue;
+                    var filteredData = filteredList[i];
+                    filteredData.SetPosition(interactable.GetWorldPosition());
+                    filteredList[i] = filteredData;
+                }
+            }
+        }
     }
 
     private InteractableData GetInteractableData(Interactable interactable)
@@ -74,10 +90,10 @@ public class InteractableBookkeeper
 
     public void RemoveInteractions(Interactable interactable)
     {
-        if (interactable == null || !registeredInteractionsDict.ContainsKey(interactable))
+        if (interactable == null)
             return;
 
-        var interactionList = registeredInteractionsDict[interactable];
+        var interactionList = registeredInteractionsDict.ContainsKey(interactable) ? registeredInteractionsDict[interactable] : new List<Interaction>();
         registeredInteractionsDict.Remove(interactable);
 
         foreach (var interaction in interactionList)
