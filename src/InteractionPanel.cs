@@ -61,9 +61,8 @@ public class InteractionPanel : MonoBehaviour
 
     public bool ShowInteractionsFor(List<HumanAI> humansToInteract, Interactable currentInteractable, Vector3 clickPosition)
     {
-        // A ring still open on a valid interactable is torn down silently before the new one is
-        // built.
-        if (this.currentInteractable != null && this.currentInteractable.IsValid())
+        // A ring still open is torn down silently before the new one is built.
+        if (this.currentInteractable != null)
             HideInteractions(false, false);
 
         // Nothing opens if no selected human is controllable. The previous state stays cleared.
