@@ -35,6 +35,6 @@ public class InteractionRestrictionOutside : InteractionRestriction
         }
         // The scene is searched by the tag "WorldScripts" on every call, and the object there must
         // carry a ConstructionManager; the interactable's position is tested, not the actor's.
-        return outside != UnityEngine.GameObject.FindWithTag("WorldScripts").GetComponent<ConstructionManager>().IsInRoom(interactable.GetWorldPosition());
+        return outside == UnityEngine.GameObject.FindWithTag("WorldScripts").GetComponent<ConstructionManager>().IsInRoom(interactable.GetWorldPosition());
     }
 }
