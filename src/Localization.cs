@@ -200,6 +200,11 @@ public class Localization
                 }
             }
 
+            if (customLanguageId != null && !genderDictionary.ContainsKey(Language.Custom) && genderDictionary.ContainsKey(Language.English))
+            {
+                genderDictionary[Language.Custom] = genderDictionary[Language.English];
+            }
+
             // Load other languages
             foreach (TextAsset localization in AssetBundleLoader.GetLocalizations())
             {
