@@ -114,6 +114,9 @@ public class MusicManager : MonoBehaviour
             // Reached only after the silence gap and any fade-out are done.
             currentTheme = nextTheme;
             PlayTheme(currentTheme);
+        } else if (isFadingOut) {
+            isFadingOut = false;
+            UpdateVolume();
         }
     }
 
