@@ -55,10 +55,11 @@ public class OffMeshLinkTraverser : HumanPositionController
 
         // Snap endPos onto the NavMesh
         NavMesh.SamplePosition(endPos, out NavMeshHit navMeshHit, 0.5f, agent.areaMask);
-        // Without NavMesh at the link end the traversal is abandoned before it starts; it only
-        // returns control because isTraversing is still false.
+        // Without NavMesh at the link end the traversal is abandoned before it starts; control is
+        // returned and the link completed before throwing.
         if (!navMeshHit.hit)
         {
+            isTraversing = true;
             CompleteOffMeshLink();
             throw new Exception("OffMeshLink target has no NavMesh! (" + human.GetFullName() + ")");
         }
