@@ -605,11 +605,12 @@ public class Profession
 
 	/// <summary>
 	/// Tasks aborted when the job changes or a specialisation is turned off; a ProfessionType
-	/// missing here, such as Soldier, makes that lookup throw.
+	/// missing here makes that lookup throw.
 	/// </summary>
 	public static readonly Dictionary<ProfessionType, HashSet<Interaction>> workInteractions = new Dictionary<ProfessionType, HashSet<Interaction>>(default(ProfessionTypeComparer))
 	{
 		{ ProfessionType.NoJob, new HashSet<Interaction>() },
+		{ ProfessionType.Soldier, new HashSet<Interaction>() },
 		{ ProfessionType.Forester, new HashSet<Interaction> { Interaction.GatherResource } },
 		{ ProfessionType.Miner, new HashSet<Interaction> { Interaction.GatherResource } },
 		{ ProfessionType.Farmer, new HashSet<Interaction> { Interaction.Sow, Interaction.GatherResource, Interaction.WaterPlant, Interaction.RemoveDeadPlants, Interaction.GatherResource, Interaction.Produce } },
