@@ -93,7 +93,10 @@ public class ProfessionPanel : MonoBehaviour, EscapableMenu
 			this.lastHuman = human;
 			UpdateUIOnce();
 			UpdateUIContinuously();
-			skillLevelDisplay.UpdateUI(human, human.profession.type);
+			if (human != null)
+			{
+				skillLevelDisplay.UpdateUI(human, human.profession.type);
+			}
 		}
 	}
 
