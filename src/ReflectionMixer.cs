@@ -44,6 +44,8 @@ public class ReflectionMixer : MonoBehaviour, SeasonChangeObserver
         // Asset name pattern is season_daytime_weather under reflectionBaked.
         string path = "reflectionBaked/" + season.ToString() + "_" + dayTime.ToString() + "_" + weather.ToString();
         nextCubemap = Resources.Load<Cubemap>(path);
+        if (lastCubemap == null)
+            lastCubemap = nextCubemap;
         cubemapSwitchTime = Time.time;
     }
 
