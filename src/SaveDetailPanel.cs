@@ -26,6 +26,7 @@ public class SaveDetailPanel : MonoBehaviour
 	/// </summary>
 	private void OnEnable()
 	{
+		rightButton.onClick.RemoveListener(new UnityEngine.Events.UnityAction(this.ButtonClicked));
 		rightButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.ButtonClicked));
 	}
 
