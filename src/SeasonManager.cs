@@ -89,7 +89,7 @@ public class SeasonManager : MonoBehaviour
 
     private void ChangeSeason(Season season, bool init = false)
     {
-        currentSeason = CalculateSeason();
+        currentSeason = season;
 
         switch (season) {
             case Season.Spring:
