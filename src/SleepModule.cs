@@ -36,13 +36,12 @@ public class SleepModule : Module
     {
         if (objectInteraction)
         {
-            // Object interactions offer only CarryToBed, but they still go on to the checks for
-            // the sleeper's own options.
+            // Object interactions offer only CarryToBed.
             yield return new InteractionRestricted(Interaction.CarryToBed, new InteractionRestrictionFaction());
+            yield break;
         }
 
-        // Enemies get nothing from a furniture with an enemy home module, apart from any
-        // CarryToBed already yielded.
+        // Enemies get nothing from a furniture with an enemy home module.
         if (actor.faction.GetFactionType() == FactionType.Goblins && parent.GetModule<EnemyHomeModule>() != null)
         {
             yield break;
