@@ -13,7 +13,7 @@ public class SoundModule : Module, IAudioPlayer, EffectControlledModule
 	public bool loop;
 	/** `global`, not `local`, just like `AudioSource.spatialBlend`. */
 	public bool global;
-	public float maxDistance = 15;
+	public float maxDistance = 35;
 	public float volume = 1;
 	/** Make sound repeat. */
 	public bool repeat;
@@ -50,7 +50,8 @@ public class SoundModule : Module, IAudioPlayer, EffectControlledModule
 		audioSource = go.AddComponent<AudioSource>();
 		audioSource.clip = WorldAudioManager.GetClip(soundName);
 		audioSource.loop = loop;
-		audioSource.maxDistance = 35f;
+		audioSource.volume = volume;
+		audioSource.maxDistance = maxDistance;
 		audioSource.rolloffMode = AudioRolloffMode.Linear;
 		// global makes the sound 2D, so maxDistance and rolloff have no effect on it.
 		audioSource.spatialBlend = global ? 0 : 1;
