@@ -89,7 +89,7 @@ public class StatsCollector : MonoBehaviour {
         var request = UnityWebRequest.Post(url, dict);
         request.timeout = 180;
         yield return request.SendWebRequest();
-        if (!request.isNetworkError && !request.isHttpError)
+        if (request.isDone && !request.isNetworkError && !request.isHttpError)
         {
             statistics.Reset();
         }

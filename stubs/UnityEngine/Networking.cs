@@ -63,6 +63,7 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
+        public bool isDone { get; private set; }
         public long responseCode { get; private set; }
         // Seconds; 0 waits without limit.
         public int timeout { get; set; }
@@ -84,6 +85,7 @@ namespace UnityEngine.Networking
             if (target == null)
             {
                 this.Fail("Cannot resolve destination host");
+                this.isDone = true;
                 op.isDone = true;
             }
             else
@@ -92,6 +94,7 @@ namespace UnityEngine.Networking
                 {
                     await this.Send(target);
                     Thread.MemoryBarrier();
+                    this.isDone = true;
                     op.isDone = true;
                 });
             }
