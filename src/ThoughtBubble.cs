@@ -66,8 +66,8 @@ public class ThoughtBubble : MonoBehaviour {
 			bubbleImage1.enabled = displayTime > 0.4f;
 			bubbleImage2.enabled = displayTime > 0.7f;
 			bubbleImage3.enabled = displayTime > 1f;
-			thoughtImage1.gameObject.SetActive(bubbleImage3.enabled);
-			thoughtImage2.gameObject.SetActive(bubbleImage3.enabled);
+			thoughtImage1.gameObject.SetActive(bubbleImage3.enabled && thoughtImage1.sprite != null);
+			thoughtImage2.gameObject.SetActive(bubbleImage3.enabled && thoughtImage2.sprite != null);
 		}
 		// After 3 s the timer wraps, so the sequence replays.
 		if (displayTime > 3f) {
