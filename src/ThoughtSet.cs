@@ -340,9 +340,9 @@ public class ThoughtSet
                 TriggerLegendaryMood();
             }
 
-            // These resets run after the countdowns: a mood of at least -40 never keeps terrible
+            // These resets run after the countdowns: a mood of at least -30 never keeps terrible
             // progress, and a non-negative mood clears both countdowns.
-            if (GetMood(human) >= -40)
+            if (GetMood(human) >= -30)
             {
                 ResetTimeUntilTerribleMoodGoesOff();
             }
