@@ -120,8 +120,7 @@ public class WallPartModule : Module
 		Serializable s = new Serializable();
 
 		s.name = this.name;
-		// 0 stands for no wall in saves; loading looks up the ID without checking whether it is
-		// present.
+		// 0 stands for no wall in saves; loading treats it as no wall.
 		s.wallID = this.wall == null ? 0 : this.wall.GetID();
 
 		return s;
@@ -134,7 +133,7 @@ public class WallPartModule : Module
 			return;
 		Serializable m = (Serializable)serial;
 
-		this.SetWall((Wall)references[m.wallID]);
+		this.SetWall(m.wallID == 0 ? null : (Wall)references[m.wallID]);
 	}
 
 	[Serializable]
