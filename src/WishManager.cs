@@ -348,7 +348,7 @@ public class WishManager {
 			TraitType trait = set.RandomElement();
 			// Offered only if lifetime points cover the trait's point value.
 			if( human.wishManager.lifetimeSatisfactionPoints >= Mathf.RoundToInt( Mathf.Abs( TraitSet.GetTraitPoints( trait ) ) ) ) {
-				simpleWishes.Add( new Pair<Wish, float>( new TraitRemovalWish( set.RandomElement(), 60, human ), 1.0f ) );
+				simpleWishes.Add( new Pair<Wish, float>( new TraitRemovalWish( trait, 60, human ), 1.0f ) );
 				didAddTraitWish = true;					
 			}
 		}
