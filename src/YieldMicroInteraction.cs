@@ -810,7 +810,10 @@ public class YieldMicroInteraction
             {
                 if (human.equipmentSet.clothingEquipment != null)
                     foreach (YieldResult yr in Unequip(false))
-                        yield return yr;
+                    {
+                        if (yr != YieldResult.Completed)
+                            yield return yr;
+                    }
             }
         }
 
