@@ -40,6 +40,20 @@ public partial class ColonistTests
     }
 
     [Fact]
+    public void SoldierFromTheTrainingDummyTakesAnotherJobInThePanel()
+    {
+        Furniture dummy = Build("trainingDummy", 4.5f, 0.5f);
+        HumanAI h = Colonists[0];
+        Select(h);
+        Order(dummy.GetPosition().x - spawn.x, dummy.GetPosition().z - spawn.z, "Become a Soldier");
+        Assert.True(WaitFor(() => h.profession.type == ProfessionType.Soldier, 30));
+        // Changed on the way: the tasks under way are checked against the old job's work.
+        Order(-8f, -8f, "Go here");
+        ProfTakeJob(ProfessionType.Miner);
+        Assert.Equal(ProfessionType.Miner, h.profession.type);
+    }
+
+    [Fact]
     public void PromotedInTheProfessionPanelOnceTheExperienceIsReached()
     {
         HumanAI h = Humans.GetActiveHuman();

@@ -300,6 +300,9 @@ public partial class ColonistTests : IDisposable
         foreach (Resource r in GameState.GetChildResources(Resource.FoodRawEdible)) GameState.Instance.AddResource(r, -Stock(r));
         Assert.Null(h.expectations.foodExpectation.SelectBestFoodContainer(new[] { basket.GetInteractable() }, h));
         Assert.DoesNotContain(Interaction.Eat, basket.GetInteractable().GetPossibleInteractions(h, false));
+        // The last strawberry in stock is still chosen.
+        GameState.Instance.AddResource(Resource.Strawberry, 1);
+        Assert.Same(basket.GetInteractable(), h.expectations.foodExpectation.SelectBestFoodContainer(new[] { basket.GetInteractable() }, h));
 
         // A recipe needs its ingredients in stock.
         Furniture fire = Build("campfire", 0.5f, -3.5f);

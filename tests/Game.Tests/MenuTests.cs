@@ -112,6 +112,21 @@ public class MenuTests
     }
 
     [Fact]
+    public void TheLastDeathEndsTheGameWhileNobodyIsSelected()
+    {
+        Play.NewGame();
+        // The build menu leaves nobody selected.
+        Play.Do("click Canvas/BuildMenuPanel/household", "frames 2");
+        Assert.Null(Play.World<HumanManager>().GetActiveHuman());
+        while (Play.World<HumanManager>().colonyFaction.GetLivingHumans().Any())
+        {
+            foreach (HumanAI colonist in Play.World<HumanManager>().colonyFaction.GetLivingHumans().ToList()) colonist.Die();
+        }
+        Play.Do("frames 5");
+        Assert.Equal(GameMode.GameOver, GameState.Instance.gameMode);
+    }
+
+    [Fact]
     public void QuitEndsTheProgram()
     {
         Play.Start();
