@@ -228,17 +228,17 @@ public class HumanInteractable : Interactable
 		// Eight positions on a ring around the person, one every 45 degrees, each rotated to face
 		// the centre. 0.8 × 1.5 gives a radius of 1.2; the diagonal 0.46 × 1.5 = 0.69 per axis
 		// gives nearly the same radius.
-		float num = 1.5f;
+		float radiusScale = 1.5f;
 		return new List<TransformStruct>
 		{
-			new TransformStruct(new Vector3(0f, 0f, -0.8f) * num, 0f),
-			new TransformStruct(new Vector3(-0.46f, 0f, -0.46f) * num, 45f),
-			new TransformStruct(new Vector3(-0.8f, 0f, 0f) * num, 90f),
-			new TransformStruct(new Vector3(-0.46f, 0f, 0.46f) * num, 135f),
-			new TransformStruct(new Vector3(0f, 0f, 0.8f) * num, 180f),
-			new TransformStruct(new Vector3(0.46f, 0f, 0.46f) * num, 225f),
-			new TransformStruct(new Vector3(0.8f, 0f, 0f) * num, 270f),
-			new TransformStruct(new Vector3(0.46f, 0f, -0.46f) * num, 315f)
+			new TransformStruct(new Vector3(0f, 0f, -0.8f) * radiusScale, 0f),
+			new TransformStruct(new Vector3(-0.46f, 0f, -0.46f) * radiusScale, 45f),
+			new TransformStruct(new Vector3(-0.8f, 0f, 0f) * radiusScale, 90f),
+			new TransformStruct(new Vector3(-0.46f, 0f, 0.46f) * radiusScale, 135f),
+			new TransformStruct(new Vector3(0f, 0f, 0.8f) * radiusScale, 180f),
+			new TransformStruct(new Vector3(0.46f, 0f, 0.46f) * radiusScale, 225f),
+			new TransformStruct(new Vector3(0.8f, 0f, 0f) * radiusScale, 270f),
+			new TransformStruct(new Vector3(0.46f, 0f, -0.46f) * radiusScale, 315f)
 		}.Select((TransformStruct x) => this.human.GetTransform() * x).ToList<TransformStruct>();
 	}
 

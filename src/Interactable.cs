@@ -252,8 +252,8 @@ public abstract class Interactable
 	public static bool CanDoWhileLockedUp(Interaction interaction, Interactable interactable, HumanAI actor)
 	{
 		Furniture primaryHolder = interactable.GetPrimaryHolder<Furniture>();
-		bool flag = primaryHolder != null && actor.GetPositionController() == primaryHolder.GetModule<PositionControlModule>() && interaction == Interaction.Sit;
-		return !Interactable.RequiresWalking(interaction) || flag;
+		bool sitsOnHoldingFurniture = primaryHolder != null && actor.GetPositionController() == primaryHolder.GetModule<PositionControlModule>() && interaction == Interaction.Sit;
+		return !Interactable.RequiresWalking(interaction) || sitsOnHoldingFurniture;
 	}
 
 	public virtual List<TransformStruct> GetInteractionTransforms(bool constructOrDestroyInteraction = false)
@@ -282,7 +282,7 @@ public abstract class Interactable
 	/// </summary>
 	public List<TransformStruct> GetValidInteractionTransforms(GameObject actor, bool constructOrDestroyInteraction)
 	{
-		Vector3 a = new Vector3(0f, this.GetInteractionHeight(), 0f);
+		Vector3 heightOffset = new Vector3(0f, this.GetInteractionHeight(), 0f);
 		List<TransformStruct> list = new List<TransformStruct>();
 		List<GameObject> ignoredGameObjects = new List<GameObject>
 		{
@@ -299,24 +299,24 @@ public abstract class Interactable
 			}
 			else
 			{
-				Vector3 vector = this.GetWorldPosition() + a;
-				Vector3 vector2 = navMeshHit.position + a;
+				Vector3 rayStart = this.GetWorldPosition() + heightOffset;
+				Vector3 standPoint = navMeshHit.position + heightOffset;
 				// Starts the ray halfway between target and stand point, so the target's own bulk
 				// near its centre is not taken as a blocker.
-				vector += (vector2 - vector) * 0.5f;
+				rayStart += (standPoint - rayStart) * 0.5f;
 				Predicate<GameObject> ignoredGameObjectsPredicate = null;
 				// On a floor, furniture standing on it does not block the way.
 				if (this.GetPrimaryHolder<Floor>() != null)
 				{
 					ignoredGameObjectsPredicate = ((GameObject x) => x.GetComponent<FurnitureMonoBehaviour>() != null);
 				}
-				if (Helper.IsAnythingInWayOfInteraction(vector, vector2, actor, this.GetGameObject(), ignoredGameObjectsPredicate))
+				if (Helper.IsAnythingInWayOfInteraction(rayStart, standPoint, actor, this.GetGameObject(), ignoredGameObjectsPredicate))
 				{
-					Debug.DrawLine(vector, vector2, Color.yellow, 10f);
+					Debug.DrawLine(rayStart, standPoint, Color.yellow, 10f);
 				}
 				else
 				{
-					Debug.DrawLine(vector, vector2, Color.green, 10f);
+					Debug.DrawLine(rayStart, standPoint, Color.green, 10f);
 					list.Add(new TransformStruct(navMeshHit.position, transformStruct.rotation));
 				}
 			}

@@ -41,10 +41,10 @@ public class InteractionRestrictionResource : InteractionRestriction
 		{
 			return !this.resources.Contains(module.GetResource());
 		}
-		SoilModule module2 = (interactable as FurnitureInteractable).GetFurniture().GetModule<SoilModule>();
-		if (module2 != null)
+		SoilModule soilModule = (interactable as FurnitureInteractable).GetFurniture().GetModule<SoilModule>();
+		if (soilModule != null)
 		{
-			return !this.resources.Contains(module2.GetResource());
+			return !this.resources.Contains(soilModule.GetResource());
 		}
 		reason = "Wrong resource";
 		return false;

@@ -66,18 +66,18 @@ public abstract class Ragdoll : MonoBehaviour
 	/// </summary>
 	protected static void SetCharacterJointLimits(CharacterJoint joint, float lowTwist, float highTwist, float swing1, float swing2)
 	{
-		SoftJointLimit limit = default(SoftJointLimit);
-		limit.limit = lowTwist;
-		joint.lowTwistLimit = limit;
-		SoftJointLimit limit2 = default(SoftJointLimit);
-		limit2.limit = highTwist;
-		joint.highTwistLimit = limit2;
-		SoftJointLimit limit3 = default(SoftJointLimit);
-		limit3.limit = swing1;
-		joint.swing1Limit = limit3;
-		SoftJointLimit limit4 = default(SoftJointLimit);
-		limit4.limit = swing2;
-		joint.swing2Limit = limit4;
+		SoftJointLimit lowTwistLimit = default(SoftJointLimit);
+		lowTwistLimit.limit = lowTwist;
+		joint.lowTwistLimit = lowTwistLimit;
+		SoftJointLimit highTwistLimit = default(SoftJointLimit);
+		highTwistLimit.limit = highTwist;
+		joint.highTwistLimit = highTwistLimit;
+		SoftJointLimit swing1Limit = default(SoftJointLimit);
+		swing1Limit.limit = swing1;
+		joint.swing1Limit = swing1Limit;
+		SoftJointLimit swing2Limit = default(SoftJointLimit);
+		swing2Limit.limit = swing2;
+		joint.swing2Limit = swing2Limit;
 	}
 
 	protected static void SetCharacterJointAnchor(CharacterJoint joint, Vector3 anchor)

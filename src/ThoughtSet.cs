@@ -250,12 +250,12 @@ public class ThoughtSet
 
             // Pain starts below 80% health. Only MinorPain is added here, but an existing Medium
             // or Extreme pain thought also counts as already in pain.
-            bool commitsInPain = human.health / human.maxHealth < 0.8f && human.traitSet.CanBeInPain();
-            if (commitsInPain && !HasThought(Thought.Type.MinorPain) && !HasThought(Thought.Type.MediumPain) && !HasThought(Thought.Type.ExtremePain))
+            bool isInPain = human.health / human.maxHealth < 0.8f && human.traitSet.CanBeInPain();
+            if (isInPain && !HasThought(Thought.Type.MinorPain) && !HasThought(Thought.Type.MediumPain) && !HasThought(Thought.Type.ExtremePain))
             {
                 AddThought(new Thought(Thought.Type.MinorPain, human), human);
             }
-            else if (!commitsInPain)
+            else if (!isInPain)
             {
                 thoughts.RemoveAll(x => x.type == Thought.Type.MinorPain || x.type == Thought.Type.MediumPain || x.type == Thought.Type.ExtremePain);
             }
