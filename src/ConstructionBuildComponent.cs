@@ -370,9 +370,9 @@ public class ConstructionBuildComponent : BuildComponent, EscapableMenu
     public bool Escape()
     {
         // Must be read before SetConstruction(null), which resets permanentBuildMode.
-        bool buildModeEquals = permanentBuildMode != ConstructionBuildMode.None;
+        bool wasDeleteToolActive = permanentBuildMode != ConstructionBuildMode.None;
         SetConstruction(null);
-        return buildModeEquals;
+        return wasDeleteToolActive;
     }
 
     public void SetDeleteMode(BuildSelectCategoryType categoryType)

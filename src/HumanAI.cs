@@ -1636,10 +1636,10 @@ public class HumanAI : HumanPositionController, IAudioPlayer, Referenceable, Int
 
         float damage = equipmentSet.GetBaseDamage();
 
-        var usedInteraction = currentInteractions[0].interactable;
+        var target = currentInteractions[0].interactable;
 
         var arrowSourcePosition = ragdoll.GetRightArmTransform().position;
-        var arrowDirection = (usedInteraction is HumanInteractable ? (usedInteraction as HumanInteractable).GetHuman().ragdoll.GetUpperBodyPosition() : usedInteraction.GetWorldPosition()) - arrowSourcePosition;
+        var arrowDirection = (target is HumanInteractable ? (target as HumanInteractable).GetHuman().ragdoll.GetUpperBodyPosition() : target.GetWorldPosition()) - arrowSourcePosition;
 
         // The integer Random.Range returns only -1 or 0, so the spread is biased toward the
         // negative axes and is at most 0.4 on each axis.

@@ -184,7 +184,7 @@ public class InteractableBookkeeper
         var sqrDistance = distance * distance;
         // Other factions get 0.3 of the reach, so it is squared as well: a distance of 10 becomes
         // 3, giving 9.
-        var sqrLargerDistance = distance * 0.3f * distance * 0.3f;
+        var sqrOtherFactionDistance = distance * 0.3f * distance * 0.3f;
 
         for (int i = 0; i < data.Count; i++)
         {
@@ -196,7 +196,7 @@ public class InteractableBookkeeper
             // A null owner counts as the actor's own faction.
             var isOtherFaction = targetFaction != null && targetFaction != actorFaction;
             var actualSqrDistance = (targetPos - point).sqrMagnitude;
-            var maxSqrDist = isOtherFaction ? sqrLargerDistance : sqrDistance;
+            var maxSqrDist = isOtherFaction ? sqrOtherFactionDistance : sqrDistance;
             if (actualSqrDistance < maxSqrDist)
             {
                 // The ratio is of squared distances in [0,1), so buckets are not linear in

@@ -113,17 +113,17 @@ public class InteractionPanel : MonoBehaviour
 
             GameObject panelObject = new GameObject();
             panelObject.transform.SetParent(transform, false);
-            Image glasses = panelObject.AddComponent<Image>();
-            glasses.sprite = glowSprite;
+            Image glowImage = panelObject.AddComponent<Image>();
+            glowImage.sprite = glowSprite;
             if (isInteractionPossible)
-                glasses.color = new Color(0, 0, 0, 1);
+                glowImage.color = new Color(0, 0, 0, 1);
             else
-                glasses.color = new Color(0.5f, 0.5f, 0.5f, 1);
+                glowImage.color = new Color(0.5f, 0.5f, 0.5f, 1);
 
             // 6.283 is about 2π. The pivot moves to the edge nearest the click point, so each
             // label grows outward. At p = 0.25 (right side) the pivot x is 0, so the label extends
             // to the right. At p = 0 (top) the pivot y is 0, so it extends upward.
-            glasses.rectTransform.pivot = new Vector2(0.5f - 0.5f * Mathf.Sin(6.283f * startProg), 0.5f - 0.5f * Mathf.Cos(6.283f * startProg));
+            glowImage.rectTransform.pivot = new Vector2(0.5f - 0.5f * Mathf.Sin(6.283f * startProg), 0.5f - 0.5f * Mathf.Cos(6.283f * startProg));
             // A negative z angle turns clockwise, so options run clockwise from the top on an
             // 80-unit radius.
             panelObject.transform.localPosition = Quaternion.Euler(0, 0, -360f * startProg) * new Vector3(0, 80, 0);

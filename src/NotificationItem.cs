@@ -135,30 +135,29 @@ public class NotificationItem : MonoBehaviour
 		if (timeToNextCheck < 0.0f && messagesWithObsoleteCheck.Contains(message)) {
 			timeToNextCheck = 0.8f;
 
-			// The name is inverted: true means the cause is gone and the item is destroyed.
-			bool showNotification = false;
+			bool isObsolete = false;
 
 			switch (message) {
 			case NotificationMessage.NeedToBuildBonfire:
-				showNotification = FurnitureFactory.GetConstructableFurniture().Any(x => x.GetModule<AttentionModule>() != null);
+				isObsolete = FurnitureFactory.GetConstructableFurniture().Any(x => x.GetModule<AttentionModule>() != null);
 				break;
 
 			case NotificationMessage.UnfulfilledExpectations:
 				// These casts assume the message was raised with a HumanAI subject. Any other
 				// subject throws here.
-				showNotification = (subject as HumanAI).expectations.IsReadyForImmigrants(subject as HumanAI);
+				isObsolete = (subject as HumanAI).expectations.IsReadyForImmigrants(subject as HumanAI);
 				break;
 
 			case NotificationMessage.NeedBookstand:
-				showNotification = FurnitureFactory.GetConstructableFurniture().Any(x => x.GetModule<ProductionModule>() != null && x.GetModule<ProductionModule>().GetOutputs().Contains("scienceCrystal"));
+				isObsolete = FurnitureFactory.GetConstructableFurniture().Any(x => x.GetModule<ProductionModule>() != null && x.GetModule<ProductionModule>().GetOutputs().Contains("scienceCrystal"));
 				break;
 
 			case NotificationMessage.NeedToSelectResearch:
-				showNotification = ResearchManager.Instance.GetCurrentResearch() != null;
+				isObsolete = ResearchManager.Instance.GetCurrentResearch() != null;
 				break;
 
 			case NotificationMessage.NeedCrystals:
-				showNotification = GameState.Instance.GetResource(Resource.Crystal) > 0;
+				isObsolete = GameState.Instance.GetResource(Resource.Crystal) > 0;
 				break;
 
 			case NotificationMessage.NeedToAnalyzeCrystals:
@@ -167,27 +166,27 @@ public class NotificationItem : MonoBehaviour
 				// unlocked.
 				if (!(ResearchManager.Instance.GetCurrentResearch() != null && GameState.Instance.GetResource(Resource.Crystal) > 0 &&
 				    ResearchManager.Instance.GetCurrentResearchProgress() == 0 && ResearchManager.Instance.IsNoneUnlocked())) {
-					showNotification = true;
+					isObsolete = true;
 				}
 				break;
 
 			case NotificationMessage.ColonistBadMood:
 				// Removed once the colonist no longer has the potential for a bad-mood event.
-				showNotification = !(subject as HumanAI).thoughtSet.PotentialForBadMoodEvent(subject as HumanAI);
+				isObsolete = !(subject as HumanAI).thoughtSet.PotentialForBadMoodEvent(subject as HumanAI);
 				break;
 			case NotificationMessage.ColonistTerribleMood:
-				showNotification = !(subject as HumanAI).thoughtSet.PotentialForTerribleMoodEvent(subject as HumanAI);
+				isObsolete = !(subject as HumanAI).thoughtSet.PotentialForTerribleMoodEvent(subject as HumanAI);
 				break;
 
 			case NotificationMessage.Party:
-				showNotification = !incidentManager.currentEvents.Any(x => x.GetEventType() == GameEventType.Party);
+				isObsolete = !incidentManager.currentEvents.Any(x => x.GetEventType() == GameEventType.Party);
 				break;
 
 			default:
 				throw new System.Exception("messagesWithObsoleteCheck doesn't match messages in switch!");
 			}
 
-			if (showNotification) {
+			if (isObsolete) {
 				Destroy(gameObject);
 				return;
 			}

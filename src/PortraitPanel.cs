@@ -102,14 +102,14 @@ public class PortraitPanel : MonoBehaviour
 				moodText	= Localization.GetText("moodDesc_Terrible");
 			}
 			else { // breakdown
-				ColonistMoodEvent moodEventText	= human.thoughtSet.colonistMoodEvent;
-				if (moodEventText == null) {
+				ColonistMoodEvent moodEvent	= human.thoughtSet.colonistMoodEvent;
+				if (moodEvent == null) {
 					moodText	= Localization.GetText("moodDesc_Breakdown");
 				}
 				else {
 					// When the description is filled twice, the first pass substitutes the name
 					// and the second applies gender-specific forms.
-					moodText = Helper.SubstituteText(moodEventText.GetColonistMoodDescription(), new Pair<string, string>("firstName", human.firstName));
+					moodText = Helper.SubstituteText(moodEvent.GetColonistMoodDescription(), new Pair<string, string>("firstName", human.firstName));
 				}
 			}
 

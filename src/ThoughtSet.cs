@@ -269,12 +269,12 @@ public class ThoughtSet
                 AddThought(new Thought(Thought.Type.MissingFloor, human), human);
             }
 
-            bool isWinter = (SeasonManager.GetCurrentSeason() == Season.Summer || SeasonManager.GetCurrentSeason() == Season.Fall) ? true : false;
+            bool isBeforeWinter = (SeasonManager.GetCurrentSeason() == Season.Summer || SeasonManager.GetCurrentSeason() == Season.Fall) ? true : false;
             // Prepared means edible food above 15 per living colonist; for example 4 colonists
             // need more than 60.
             bool preparedForWinter = human.humanManager.colonyFaction.GetLivingHumanCount() * desiredFoodPerPersonForWinter < GameState.Instance.GetResource(Resource.FoodEdible);
 
-            if (isWinter && !preparedForWinter && !HasThought(Thought.Type.UnpreparedForWinter))
+            if (isBeforeWinter && !preparedForWinter && !HasThought(Thought.Type.UnpreparedForWinter))
             {
                 AddThought(new Thought(Thought.Type.UnpreparedForWinter, human), human);
             }

@@ -298,7 +298,7 @@ public class Wall : MonoBehaviour, Referenceable, InteractableHolder
     /// </summary>
     public void SetIsBuilt(bool isBuilt)
     {
-        bool achanged = this.isBuilt != isBuilt;
+        bool builtStateChanged = this.isBuilt != isBuilt;
 
         this.isBuilt = isBuilt;
         var description = this.GetDescription();
@@ -345,7 +345,7 @@ public class Wall : MonoBehaviour, Referenceable, InteractableHolder
         this.SetSeason(SeasonManager.GetCurrentSeason());
 
         // update fence pillars
-        if (achanged)
+        if (builtStateChanged)
         {
             if (description.isFence)
             {
