@@ -162,8 +162,8 @@ public class NotificationItem : MonoBehaviour
 
 			case NotificationMessage.NeedToAnalyzeCrystals:
 				// The alert is destroyed once any of the starting conditions fails, meaning
-				// research was selected, crystals ran out, progress began or some tech is
-				// unlocked.
+				// no research is selected any more, crystals ran out, progress began or some tech
+				// is unlocked.
 				if (!(ResearchManager.Instance.GetCurrentResearch() != null && GameState.Instance.GetResource(Resource.Crystal) > 0 &&
 				    ResearchManager.Instance.GetCurrentResearchProgress() == 0 && ResearchManager.Instance.IsNoneUnlocked())) {
 					isObsolete = true;

@@ -44,8 +44,8 @@ public class ToggleButtonGroup : MonoBehaviour
             toggleButtons.ForEach(x => x.SetToggleButtonGroup(null));
             toggleButtons.Clear();
         }
-        // Because of the "|| true", inactive children are included too, so button indices follow
-        // hierarchy order regardless of visibility.
+        // Inactive children are not found, so only the shown buttons get indices, in hierarchy
+        // order; the "|| true" filter keeps all that are found.
         toggleButtons = GetComponentsInChildren<ToggleButton>().Where(x => x.gameObject.activeInHierarchy || true).ToList();
         toggleButtons.ForEach(x => x.SetToggleButtonGroup(this));
         if (selectionMandatory)
