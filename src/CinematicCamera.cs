@@ -281,7 +281,7 @@ public class CinematicCamera : MonoBehaviour, EscapableMenu
             
             // Orbit speed grows by 1.2 per speed level: level 1 gives 1 degree per second, level 8
             // about 3.6.
-            autoRotationAngle += deltaTime * autoRotationDirection * (float)Mathf.Pow(1.2f, (camSpeedLevel -1));
+            autoRotationAngle += deltaTime * autoRotationDirection * Mathf.Pow(1.2f, (camSpeedLevel -1));
 
             transform.position = autoRotationTarget + Quaternion.Euler(0, autoRotationAngle, 0) * autoRotationDirectionVector;
             rotationY = Quaternion.LookRotation(autoRotationTarget - transform.position, Vector3.up).eulerAngles.y;

@@ -165,7 +165,7 @@ public class FurnitureDescription : BuildDescription, RequiredTechDescription {
             var moduleType = GetModuleType((string)obj.GetValue("name"));
             if (moduleType == typeof(WallPartModule)) {
                 isWallPartCached = true;
-                WallPartModule wallPart = (WallPartModule)((JToken)obj).ToObject(moduleType);
+                WallPartModule wallPart = (WallPartModule)obj.ToObject(moduleType);
                 isDoorOrWindowCached = wallPart.IsDoorOrWindow();
                 wallSuffixCached = wallPart.wallModelSuffix;
             }
@@ -206,7 +206,7 @@ public class FurnitureDescription : BuildDescription, RequiredTechDescription {
         foreach (var obj in this.modules) {
             var moduleType = GetModuleType((string)obj.GetValue("name"));
             if (moduleType != null) {
-                modules.Add((Module)((JToken)obj).ToObject(moduleType));
+                modules.Add((Module)obj.ToObject(moduleType));
             }
         }
         return modules;

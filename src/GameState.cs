@@ -621,7 +621,7 @@ public class GameState
     {
         int priceBase = GetDefaultPriceOfItem(item);
         // Buying costs 1.5 times the base price, rounded: a base of 5 buys for 8 and sells for 5.
-        return (int) Mathf.RoundToInt ((float) priceBase * (buy ? 1.5f : 1f));
+        return Mathf.RoundToInt (priceBase * (buy ? 1.5f : 1f));
     }
 
     public static int GetDefaultPriceOfItem(CloudItem item)

@@ -47,7 +47,7 @@ public class HumanInteractable : Interactable
 		{
 			return this.human as T;
 		}
-		return (T)((object)null);
+		return null;
 	}
 
 	/// <summary>

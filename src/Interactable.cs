@@ -65,7 +65,7 @@ public abstract class Interactable
 
 	public virtual T GetPrimaryHolder<T>() where T : class
 	{
-		return (T)((object)null);
+		return null;
 	}
 
 	public virtual string GetInteractionName(Interaction interaction)

@@ -95,7 +95,7 @@ public class SettingsHandler
         QualitySettings.SetQualityLevel(currentSettings.graphicsQuality);
         // An unsupported saved resolution is replaced with the current one in both copies, so it
         // isn't saved again.
-        if (Screen.resolutions.Cast<Resolution>().Where(x => x.width == currentSettings.resolutionX && x.height == currentSettings.resolutionY).Count() == 0)
+        if (Screen.resolutions.Where(x => x.width == currentSettings.resolutionX && x.height == currentSettings.resolutionY).Count() == 0)
         {
             currentSettings.resolutionX = Screen.currentResolution.width;
             currentSettings.resolutionY = Screen.currentResolution.height;

@@ -39,7 +39,7 @@ public class SettingsPanel : MonoBehaviour
 
 		// Only resolutions at least 1000 pixels wide are listed. Refresh rates are dropped from
 		// the text, so duplicates such as two "1920x1080" entries are merged in the next step.
-		resolutionOptions = Screen.resolutions.Cast<Resolution>().Where(x => x.width >= 1000).Select(x => x.width.ToString() + "x" + x.height.ToString()).ToList<string>();
+		resolutionOptions = Screen.resolutions.Where(x => x.width >= 1000).Select(x => x.width.ToString() + "x" + x.height.ToString()).ToList<string>();
 		resolutionOptions = resolutionOptions.Distinct().ToList<string>();
 		this.resolutionDropdown.AddOptions(resolutionOptions);
 

@@ -68,8 +68,8 @@ public class SkeletonTransformExporter : MonoBehaviour
         SurrogateSelector ss = new SurrogateSelector();
         // Vector3 and Quaternion are not serializable by BinaryFormatter on their own, hence the
         // surrogates.
-        ss.AddSurrogate(typeof(Vector3), new StreamingContext(StreamingContextStates.All), (ISerializationSurrogate)new Vector3SerializationSurrogate());
-        ss.AddSurrogate(typeof(Quaternion), new StreamingContext(StreamingContextStates.All), (ISerializationSurrogate)new QuaternionSerializationSurrogate());
+        ss.AddSurrogate(typeof(Vector3), new StreamingContext(StreamingContextStates.All), new Vector3SerializationSurrogate());
+        ss.AddSurrogate(typeof(Quaternion), new StreamingContext(StreamingContextStates.All), new QuaternionSerializationSurrogate());
         bf.SurrogateSelector = ss;
 
         // save the file

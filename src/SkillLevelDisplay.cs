@@ -16,8 +16,7 @@ public class SkillLevelDisplay : MonoBehaviour
 
 	public void UpdateUI(HumanAI human, ProfessionType type)
 	{
-		// The profession level is truncated to an int.
-		UpdateUI(type, (int)human.profession.GetProfessionLevel(type));
+		UpdateUI(type, human.profession.GetProfessionLevel(type));
 	}
 
 	public void UpdateUI(ProfessionType type, int level)

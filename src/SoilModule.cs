@@ -395,7 +395,7 @@ public class SoilModule : Module, SeasonChangeObserver
 			GameObject prefabParticles = Resources.Load<GameObject>("VFX/" + infestationParticlesName);
 			if(prefabParticles == null)
 				throw new Exception("SoilModule: Couldn't load infestation particles prefab 'Resources/VFX/" + infestationParticlesName + "'");
-			infestationParticles = (GameObject)GameObject.Instantiate(prefabParticles, parent.GetTransform());
+			infestationParticles = GameObject.Instantiate(prefabParticles, parent.GetTransform());
 			Bounds bounds = Helper.GetBounds(plant);
 			// Particles sit at 70% of the way from the plant's centre to its top, stored relative
 			// to the tile position.
@@ -470,7 +470,7 @@ public class SoilModule : Module, SeasonChangeObserver
 			GameObject modelPrefab = (GameObject)Resources.Load("Furniture/" + modelName);
 			if(modelPrefab == null)
 				throw new Exception("Couldn't load plant model with name 'Resources/Furniture/'" + modelName);
-			plant = (GameObject)GameObject.Instantiate(modelPrefab, parent.GetTransform());
+			plant = GameObject.Instantiate(modelPrefab, parent.GetTransform());
 			plant.transform.localRotation = Quaternion.AngleAxis(plantRotation, Vector3.up);
 			plant.transform.localScale = plant.transform.localScale * plantScale;
 		}

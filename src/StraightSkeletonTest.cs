@@ -155,7 +155,7 @@ public class StraightSkeletonTest : MonoBehaviour
 
     static GameObject GetRidgeFromTemplate(GameObject ridgeTemplate, Transform parent)
     {
-        GameObject result = (GameObject) GameObject.Instantiate(ridgeTemplate, parent);
+        GameObject result = GameObject.Instantiate(ridgeTemplate, parent);
         result.name = "roofRidge";
         foreach (GameObject child in Helper.GetAllChildren(result))
         {

@@ -83,7 +83,7 @@ public class TraitSet
     {
         return
             !activeTraits.Contains(attemptedTrait) &&
-            Enumerable.Cast<TraitPair>(forbiddenPairs).All(x =>
+            forbiddenPairs.All(x =>
                 attemptedTrait != x.trait1 && attemptedTrait != x.trait2 ||
                 !activeTraits.Contains(x.trait1) && !activeTraits.Contains(x.trait2));
     }

@@ -788,7 +788,7 @@ public class YieldMicroInteraction
 
         TurnToTarget();
 
-        Equipment equipment = (InteractionTarget.GetPrimaryHolder<Furniture>().GetModule<EquipmentStorageModule>() as EquipmentStorageModule).equipment;
+        Equipment equipment = InteractionTarget.GetPrimaryHolder<Furniture>().GetModule<EquipmentStorageModule>().equipment;
         if (equipment == null)
             yield return YieldResult.Failed;
 
