@@ -144,9 +144,7 @@ public class DestroyFurnitureInteractionController : InteractionController
     {
         // An ID of 0 or less means no preferred victim was saved; the serializer writes 0 for
         // null.
-        HumanAI victim = (serial.preferredVictimID <= 0L) ? null : (references[serial.preferredVictimID] as HumanAI);
-
-        this.preferredVictim = victim;
+        this.preferredVictim = (serial.preferredVictimID <= 0L) ? null : (references[serial.preferredVictimID] as HumanAI);
     }
 
     /// <summary>

@@ -264,8 +264,7 @@ public class FurnitureDescription : BuildDescription, RequiredTechDescription {
     /// Any type other than "digging" falls back to "hammer".
     /// </summary>
     public string GetConstructionSoundName() {
-        string type = constructionType;
-        switch (type) {
+        switch (constructionType) {
             case "digging": return "SFX_dirt_shovel";
             default: return "hammer";
         }

@@ -495,13 +495,12 @@ public class IncidentManager : MonoBehaviour
             return;
         }
         // Even 50/50 split between not working and a lazy day.
-        int choiceFromProbabilities = Helper.GetChoiceFromProbabilities(new int[]
+        int choice = Helper.GetChoiceFromProbabilities(new int[]
         {
             50,
             50
         });
         GameEvent gameEvent = null;
-        int choice = choiceFromProbabilities;
         if (choice != 0)
         {
             if (choice == 1)
@@ -542,13 +541,12 @@ public class IncidentManager : MonoBehaviour
             return;
         }
         // 20% crazy colonist, 80% destroying furniture.
-        int choiceFromProbabilities = Helper.GetChoiceFromProbabilities(new int[]
+        int choice = Helper.GetChoiceFromProbabilities(new int[]
         {
             20,
             80
         });
         GameEvent gameEvent = null;
-        int choice = choiceFromProbabilities;
         if (choice != 0)
         {
             if (choice == 1)

@@ -30,7 +30,6 @@ public class TimedThought:Thought
     /// </summary>
     public float GetRemainingTime()
     {
-        Thought.Type type = this.type;
         switch (type)
         {
         case Thought.Type.DebugGood:
