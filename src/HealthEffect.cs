@@ -110,9 +110,9 @@ public class HealthEffect : Effect
         if(healthPerSec < 0)
         {
             if(GameState.Instance.worldSettings.difficulty == 0)
-                healthPerSec *= 0.5f;
+                healthPerSec *= WorldSettings.damageMultiplayerDifficulty0;
             else if(GameState.Instance.worldSettings.difficulty == 2)
-                healthPerSec *= 1.5f;
+                healthPerSec *= WorldSettings.damageMultiplayerDifficulty2;
         }
         return healthPerSec;
     }

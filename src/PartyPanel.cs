@@ -51,7 +51,7 @@ public class PartyPanel : MonoBehaviour
 			// plus a flat 100 coins.
 			int neededBeer	= humanManager.colonyFaction.GetLivingHumanCount() * 6;
 			int neededFood	= humanManager.colonyFaction.GetLivingHumanCount() * 6;
-			bool hasCoins	= GameState.Instance.GetResource(Resource.Coins) >= 100;
+			bool hasCoins	= GameState.Instance.GetResource(Resource.Coins) >= PartyEvent.partyCostCoins;
 			bool hasBeer	= GameState.Instance.GetResource(Resource.Beer) >= neededBeer;
 			bool hasFood	= GameState.Instance.GetResource(Resource.FoodEdible) >= neededFood;
 
@@ -61,7 +61,7 @@ public class PartyPanel : MonoBehaviour
 			else {
 				partyTooltipString.Append("<color=#FFACAC>✗ ");
 			}
-			partyTooltipString.Append(Helper.SubstituteText(Localization.GetText("coinsToStartParty"), new Pair<string, string>("coins", 100.ToString())));
+			partyTooltipString.Append(Helper.SubstituteText(Localization.GetText("coinsToStartParty"), new Pair<string, string>("coins", PartyEvent.partyCostCoins.ToString())));
 			partyTooltipString.Append("</color>\n");
 
 			if (hasBeer) {

@@ -356,7 +356,7 @@ public class Thought
                 // colonist; for example, 4 colonists with 60 or less food keep the thought.
                 if (SeasonManager.GetCurrentSeason() != Season.Summer &&
                     SeasonManager.GetCurrentSeason() != Season.Fall ||
-                    human.humanManager.colonyFaction.GetLivingHumanCount() * 15 <
+                    human.humanManager.colonyFaction.GetLivingHumanCount() * ThoughtSet.desiredFoodPerPersonForWinter <
                     GameState.Instance.GetResource(Resource.FoodEdible))
                 {
                     stack = 0;
