@@ -1,6 +1,6 @@
 // Building jobs from the player's mouse and keys: construction menu, walls, fences, floors,
-// fortifications, roofs, deleting, wall parts, the grid (B); household menu, placing, moving,
-// deleting and selecting furniture (C); designating trees and rocks (E4).
+// fortifications, roofs, deleting, wall parts, the grid; household menu, placing, moving,
+// deleting and selecting furniture; designating trees and rocks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -299,7 +299,7 @@ public class BuildingTests : IDisposable
         Assert.Contains("Not enough resources", Play.Screen());
     }
 
-    // B6: a closed ring of walls makes a room, and its house a hipped roof with ridges, shown only
+    // A closed ring of walls makes a room, and its house a hipped roof with ridges, shown only
     // with the camera zoomed out.
     [Fact]
     public void AClosedHouseGetsARoofShownFromAfar()

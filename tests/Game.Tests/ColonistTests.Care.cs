@@ -1,4 +1,4 @@
-// Tending: a farmer waters the field from the well (E2), a promoted doctor bandages a wound (E9).
+// Tending: a farmer waters the field from the well, a promoted doctor bandages a wound.
 using System.Linq;
 using Xunit;
 

@@ -1,11 +1,11 @@
-// Guard towers and the lock-up of prisoners (job T10), with the colonists' helpers.
+// Guard towers and the lock-up of prisoners, with the colonists' helpers.
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public partial class ColonistTests
 {
-    // T10: a colonist ordered up the watchtower stands on its platform, then frees another from
+    // A colonist ordered up the watchtower stands on its platform, then frees another from
     // a goblin cage.
     [Fact]
     public void GuardTowerLockUpAndFree()

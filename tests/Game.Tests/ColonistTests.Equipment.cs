@@ -1,4 +1,4 @@
-// Equipment (jobs F1, F2, F3, F5, E10): tool racks owned, stocked from the status panel's
+// Equipment: tool racks owned, stocked from the status panel's
 // overview, equipped by choice or by order, put away and taken off.
 using System.Linq;
 using UnityEngine;

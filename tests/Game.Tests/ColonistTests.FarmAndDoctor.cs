@@ -1,4 +1,4 @@
-// Farming (E2), doctor care (E9) and cooking orders (E5): field, patient and fire set up beside the colonists.
+// Farming, doctor care and cooking orders: field, patient and fire set up beside the colonists.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

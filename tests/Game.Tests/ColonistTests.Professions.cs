@@ -1,4 +1,4 @@
-// Professions in the character panel (jobs G3-G5) and the queue of manual orders (E11).
+// Professions in the character panel and the queue of manual orders.
 using System;
 using System.Collections.Generic;
 using System.Linq;

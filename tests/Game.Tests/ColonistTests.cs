@@ -1,4 +1,4 @@
-// Colonists' needs, work, equipment and professions in a new game (jobs D, E except E4, F, G):
+// Colonists' needs, work, equipment and professions in a new game:
 // orders given with the start's commands, then game time waited at very fast speed.
 using System;
 using System.Linq;

@@ -1,6 +1,5 @@
-// Blows that land in a raid, injuries at work, a trader reached by a right click, the water at night
-// (jobs J1, J7, K1, I6): the animator's clip events and states, the navigation's obstacles and the
-// scene's colours.
+// Blows that land in a raid, injuries at work, a trader reached by a right click, the water at
+// night: the animator's clip events and states, the navigation's obstacles and the scene's colours.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -36,7 +35,7 @@ public class FightInjuryTradeWaterTests : IDisposable
         return done();
     }
 
-    // J1: in a raid the attack clips' hits land: someone loses health.
+    // In a raid the attack clips' hits land: someone loses health.
     [Fact]
     public void RaidersAndColonistsHurtEachOther()
     {
@@ -51,7 +50,7 @@ public class FightInjuryTradeWaterTests : IDisposable
         Assert.True(WaitFor(() => Humans.GetHumans().Any(h => h.health < 100f), 30));
     }
 
-    // J7: the injury timer hurts a colonist whose work may hurt an arm or a leg.
+    // The injury timer hurts a colonist whose work may hurt an arm or a leg.
     [Fact]
     public void InjuryAtWorkWhenTheTimerEnds()
     {
@@ -70,7 +69,7 @@ public class FightInjuryTradeWaterTests : IDisposable
         Assert.False(Play.World<IncidentManager>().shouldHurtSoon);
     }
 
-    // K1, J6: the trader steps off the boat, so a right click on the trader offers trading; the
+    // The trader steps off the boat, so a right click on the trader offers trading; the
     // colonist walks over and the trade panel opens.
     [Fact]
     public void RightClickOnTheTraderOpensTheOffer()
@@ -106,7 +105,7 @@ public class FightInjuryTradeWaterTests : IDisposable
         Assert.Contains("Canvas/TradePanel/buyPanel/productList/template(Clone)/title: ", Play.Screen());
     }
 
-    // I6: the water takes other colours at night.
+    // The water takes other colours at night.
     [Fact]
     public void WaterColourChangesAtNight()
     {

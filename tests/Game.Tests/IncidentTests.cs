@@ -1,5 +1,5 @@
-// Incidents, mood, wishes, trading, tutorial and the HUD's helpers in a running game (jobs H, I4-I7,
-// J, K, Q, T): the cheat menu of the editor (--editor) starts what a timer would start later.
+// Incidents, mood, wishes, trading, tutorial and the HUD's helpers in a running game: the cheat
+// menu of the editor (--editor) starts what a timer would start later.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +53,7 @@ public class IncidentTests : IDisposable
     }
 
 
-    // J5, J6, J1, J4, J12, T8, I7: with bonfires lit, the cheats bring a trader, migrants, bugs and a
+    // With bonfires lit, the cheats bring a trader, migrants, bugs and a
     // raid; each shows its message with its sound, a blocking one pauses the game until dismissed;
     // the raid brings the fight music.
     [Fact]
@@ -87,7 +87,7 @@ public class IncidentTests : IDisposable
         Assert.StartsWith("fight/", Private<string>(MusicManager.Instance, "currentTrackName"));
     }
 
-    // K1: the trader's goods are bought and the colony's sold at the code's prices.
+    // The trader's goods are bought and the colony's sold at the code's prices.
     [Fact]
     public void TradingChangesStockAndCoinsAtTheCodesPrices()
     {
@@ -120,7 +120,7 @@ public class IncidentTests : IDisposable
         return Humans.GetFactions().OfType<MigrantFaction>().Single();
     }
 
-    // J6: accepted migrants join the colony.
+    // Accepted migrants join the colony.
     [Fact]
     public void AcceptedMigrantsJoinTheColony()
     {
@@ -131,7 +131,7 @@ public class IncidentTests : IDisposable
         Assert.Equal(colonists + 1, Humans.GetColonistCount());
     }
 
-    // T7: the pointer resting on an expectation icon shows its tooltip until the mouse moves on.
+    // The pointer resting on an expectation icon shows its tooltip until the mouse moves on.
     [Fact]
     public void TooltipOfTheIconUnderThePointer()
     {
@@ -145,7 +145,7 @@ public class IncidentTests : IDisposable
         Assert.DoesNotContain("tooltipPanel/", Play.Screen());
     }
 
-    // J6: rejected migrants say so and sail off.
+    // Rejected migrants say so and sail off.
     [Fact]
     public void RejectedMigrantsLeave()
     {
@@ -167,7 +167,7 @@ public class IncidentTests : IDisposable
         Assert.Equal(colonists, Humans.GetColonistCount());
     }
 
-    // J3, J7, J8, H3, H4, J12, T6: the colonist cheats: flu and a hurt leg (notified), a good thought
+    // The colonist cheats: flu and a hurt leg (notified), a good thought
     // (shown with its impact), a tantrum (a blocking message).
     [Fact]
     public void ColonistCheatsInfectHurtCheerAndBreakDown()
@@ -187,7 +187,7 @@ public class IncidentTests : IDisposable
         Assert.Contains("MessagePanel/titleText: Breakdown", Play.Screen());
     }
 
-    // J8, P2: the other breakdowns from the cheat menu, refusing work and a lazy day (each on its
+    // The other breakdowns from the cheat menu, refusing work and a lazy day (each on its
     // own colonist), then research points for the current research and the stock reset.
     [Fact]
     public void RefusalLazyDayResearchAndResetCheats()
@@ -218,7 +218,7 @@ public class IncidentTests : IDisposable
         Assert.Equal(0, GameState.Instance.GetEquipment("wateringCan"));
     }
 
-    // H1: the wish panel shows two wishes; declining one replaces it and saddens the colonist;
+    // The wish panel shows two wishes; declining one replaces it and saddens the colonist;
     // fulfilling raises the satisfaction level.
     [Fact]
     public void WishesAreDeclinedAndFulfilled()
@@ -235,7 +235,7 @@ public class IncidentTests : IDisposable
         Assert.Contains("WishPanel/satisfactionLevelText: 1", Play.Screen());
     }
 
-    // J10, H2: five good thoughts bring a legendary mood; a level of satisfaction buys forgetting
+    // Five good thoughts bring a legendary mood; a level of satisfaction buys forgetting
     // the bad thoughts.
     [Fact]
     public void LegendaryMoodAndSpendingSatisfaction()
@@ -257,7 +257,7 @@ public class IncidentTests : IDisposable
         Assert.Null(GameObject.Find("Canvas/SatisfactionPanel"));
     }
 
-    // H6, J11: the pay level set in the possessions panel is paid at the day's change.
+    // The pay level set in the possessions panel is paid at the day's change.
     [Fact]
     public void PayLevelIsPaidAtTheDaysChange()
     {
@@ -275,7 +275,7 @@ public class IncidentTests : IDisposable
         Assert.True(GameState.Instance.GetResource(Resource.Coins) <= coins - paid * Humans.colonyFaction.GetLivingHumans().Count(h => h.paymentLevel > 0));
     }
 
-    // H8, H9: the food ration buttons, renaming, the info tabs and the control mode.
+    // The food ration buttons, renaming, the info tabs and the control mode.
     [Fact]
     public void ColonistPanelsSetRationNameAndControlMode()
     {
@@ -291,7 +291,7 @@ public class IncidentTests : IDisposable
         Assert.Equal(ControlMode.Combat, human.controlMode);
     }
 
-    // I4-I7: at night the water takes its night colours and the night music plays; in winter the
+    // At night the water takes its night colours and the night music plays; in winter the
     // weather rolls snow and storms, and the reflection follows season, time and weather.
     [Fact]
     public void NightAndWinterChangeWaterMusicWeatherAndReflection()
@@ -319,7 +319,7 @@ public class IncidentTests : IDisposable
         Assert.Equal("Winter_Night_" + weather.currentWeather, Private<Cubemap>(GameObject.Find("Environment").GetComponent<ReflectionMixer>(), "nextCubemap").name);
     }
 
-    // H5, H7, H8: a colonist takes a bed, which its panel shows; the ration buttons set the ration;
+    // A colonist takes a bed, which its panel shows; the ration buttons set the ration;
     // migrants come by their timer only while every colonist's expectations are met.
     [Fact]
     public void OwnedBedRationAndExpectationsGateMigrants()
@@ -345,7 +345,7 @@ public class IncidentTests : IDisposable
         Assert.InRange(Incidents.timeToNextMigrant, 590f, 600f);
     }
 
-    // J2, T4, T9: the spawn key brings a goblin; the resource bar describes a resource under the
+    // The spawn key brings a goblin; the resource bar describes a resource under the
     // pointer; new furniture joins the navigation mesh.
     [Fact]
     public void GoblinKeyResourceDescriptionAndNavigationRebuild()
@@ -366,7 +366,7 @@ public class IncidentTests : IDisposable
         Assert.True(Private<System.Collections.IList>(handler, "sources").Count > sources);
     }
 
-    // Q1-Q3, T3: a hint comes after three minutes; the help button opens the help menu, which
+    // A hint comes after three minutes; the help button opens the help menu, which
     // pauses the game, and Escape closes it; the tutorial arrow leads to the bonfire.
     [Fact]
     public void HintsHelpMenuAndTutorialArrow()
@@ -389,7 +389,7 @@ public class IncidentTests : IDisposable
         Assert.NotSame(arrows.furnitureMenuButton, Private<Highlightable>(arrows, "currentHighlight"));
     }
 
-    // T10: the combat toggle switches every colonist.
+    // The combat toggle switches every colonist.
     [Fact]
     public void CombatToggleSwitchesEveryColonist()
     {

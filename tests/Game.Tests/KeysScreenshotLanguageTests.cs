@@ -1,4 +1,4 @@
-// The keybindings screen, the screenshot key and the language switch (issue 17: jobs M3, T2, M4).
+// The keybindings screen, the screenshot key and the language switch.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The main menu, the crew screen, the loading screen and a new world (issue 4's jobs A1-A9).
+// The main menu, the crew screen, the loading screen and a new world.
 public class MenuTests
 {
     private const string Crew = "Canvas/crewSelectPanel/";

@@ -1,4 +1,4 @@
-// Saving and loading a game as a player does it (job L): quick save and load, autosave, named
+// Saving and loading a game as a player does it: quick save and load, autosave, named
 // slots from the menu, the test slot, and the refusals.
 using System;
 using System.Collections.Generic;

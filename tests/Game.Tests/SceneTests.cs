@@ -1,4 +1,4 @@
-// What the start's scenes show (issue 15): an item's costs, the editor-only debug switch, the help
+// What the start's scenes show: an item's costs, the editor-only debug switch, the help
 // pages, the settings' labels and chosen options, a rack's equipment list.
 using System;
 using UnityEngine;
@@ -8,7 +8,7 @@ public class SceneTests : IDisposable
 {
     public void Dispose() => Play.LeaveEditor();
 
-    // B1, C1: an item pointed at in the build menu shows what it costs.
+    // An item pointed at in the build menu shows what it costs.
     [Fact]
     public void TheBuildInfoPanelShowsTheCost()
     {
@@ -17,7 +17,7 @@ public class SceneTests : IDisposable
         Assert.Contains("buildInfoPanel/costPanel/costText0: 5 Wood", Play.Screen());
     }
 
-    // P1: out of the editor the debug key opens nothing and the switch is out of reach; in the
+    // Out of the editor the debug key opens nothing and the switch is out of reach; in the
     // editor the key opens the popup with the switch.
     [Fact]
     public void TheDebugSwitchIsOnlyInTheEditor()
@@ -31,7 +31,7 @@ public class SceneTests : IDisposable
         Assert.Contains("debugPopup/debugStatusText: Debug mode is ON", Play.Screen());
     }
 
-    // Q3: the help menu opens on its first page; a category button shows its page instead.
+    // The help menu opens on its first page; a category button shows its page instead.
     [Fact]
     public void TheHelpMenuShowsThePageOfACategory()
     {
@@ -44,7 +44,7 @@ public class SceneTests : IDisposable
         Assert.DoesNotContain("Canvas/HelpMenu/Basics/", screen);
     }
 
-    // M1: each setting has its label and a dropdown shows the option chosen.
+    // Each setting has its label and a dropdown shows the option chosen.
     [Fact]
     public void TheSettingsShowTheirLabelsAndChoices()
     {
@@ -56,7 +56,7 @@ public class SceneTests : IDisposable
         Assert.Contains(Panel + "displayModeDropdown/Label: Windowed", screen);
     }
 
-    // F2, E10: a pick closes the rack's equipment list; the stored item's image opens it again.
+    // A pick closes the rack's equipment list; the stored item's image opens it again.
     [Fact]
     public void TheRackImageOpensTheEquipmentListAgain()
     {

@@ -1,4 +1,4 @@
-// The game's web traffic (jobs O1-O7) against the server stand-in, started once for these tests on
+// The game's web traffic against the server stand-in, started once for these tests on
 // a free loopback port; GAME_SERVER_URL sends the game's requests there.
 using System;
 using System.Collections.Generic;
@@ -67,7 +67,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     public void Dispose() => Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
 
     [Fact]
-    public void O1_FeedbackIsSentAndThanked()
+    public void FeedbackIsSentAndThanked()
     {
         Play.Start();
         SendFeedback();
@@ -80,7 +80,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O1_FeedbackWithoutServerShowsTheConnectionIssue()
+    public void FeedbackWithoutServerShowsTheConnectionIssue()
     {
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
         Play.Start();
@@ -90,7 +90,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O2_UpdateCheckShowsTheNewerVersion()
+    public void UpdateCheckShowsTheNewerVersion()
     {
         Play.Start();
         Assert.EndsWith("-> 200", Received("GET /scripts/updateInfo.php"));
@@ -100,7 +100,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O3_NewsMessageShowsItsImage()
+    public void NewsMessageShowsItsImage()
     {
         Play.Start();
         Received("GET /scripts/customMessageInfo.php");
@@ -110,7 +110,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O4_GameTelemetryIsUploaded()
+    public void GameTelemetryIsUploaded()
     {
         StartNewGame();
         long gameId = Play.World<GameStatsCollector>().gameId;
@@ -121,7 +121,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O5_PlayTimeIsSentEveryFiveMinutesAndTheCounterSaved()
+    public void PlayTimeIsSentEveryFiveMinutesAndTheCounterSaved()
     {
         Play.Start();
         Play.Do("wait 301");
@@ -136,7 +136,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O6_LoggedErrorIsReported()
+    public void LoggedErrorIsReported()
     {
         Play.Start();
         Debug.LogError("Test error outside a game");
@@ -144,7 +144,7 @@ public class ServerTests : IClassFixture<GameServer>, IDisposable
     }
 
     [Fact]
-    public void O7_LongPlayAsksToSupportDevelopment()
+    public void LongPlayAsksToSupportDevelopment()
     {
         StartNewGame();
         // The player pauses and leaves the game open for three hours: only play time passes, in

@@ -1,4 +1,4 @@
-// Settings, keybindings, language, custom translation and mods from the main menu (jobs M and N).
+// Settings, keybindings, language, custom translation and mods from the main menu.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Game speed, day and night, seasons, the camera and the colony statistics (issue 4).
+// Game speed, day and night, seasons, the camera and the colony statistics.
 public class TimeTests
 {
     [Fact]

@@ -1,4 +1,4 @@
-// The tools (jobs P7, P8, R1, S1-S7) opened as the start opens them (--scene NAME, --tests) and
+// The tools opened as the start opens them (--scene NAME, --tests) and
 // used through the player's commands.
 #pragma warning disable SYSLIB0050 // the exporter's file is read as the game reads it, with BinaryFormatter surrogates
 using System;

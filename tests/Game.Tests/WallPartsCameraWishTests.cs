@@ -1,5 +1,5 @@
-// Doors built with their wall (B8), right click putting the furniture tool away (C2), edge
-// scrolling (M7), the camera hint (Q1) and spending lifetime points from the wish panel (H2).
+// Doors built with their wall, right click putting the furniture tool away, edge
+// scrolling, the camera hint and spending lifetime points from the wish panel.
 using System;
 using System.Linq;
 using UnityEngine;
