@@ -97,15 +97,20 @@ public class MenuTests
         Assert.Equal("mainMenuBackground", Play.Scene);
     }
 
-    [Fact]
-    public void TheLastDeathEndsTheGame()
+    static void KillAllColonists()
     {
-        Play.NewGame();
         // The Survivor trait cancels a death once.
         while (Play.World<HumanManager>().colonyFaction.GetLivingHumans().Any())
         {
             foreach (HumanAI colonist in Play.World<HumanManager>().colonyFaction.GetLivingHumans().ToList()) colonist.Die();
         }
+    }
+
+    [Fact]
+    public void TheLastDeathEndsTheGame()
+    {
+        Play.NewGame();
+        KillAllColonists();
         Play.Do("frames 5");
         Assert.Equal(GameMode.GameOver, GameState.Instance.gameMode);
         Assert.True(GameObject.Find("GameOverCanvas").activeSelf);
@@ -118,10 +123,7 @@ public class MenuTests
         // The build menu leaves nobody selected.
         Play.Do("click Canvas/BuildMenuPanel/household", "frames 2");
         Assert.Null(Play.World<HumanManager>().GetActiveHuman());
-        while (Play.World<HumanManager>().colonyFaction.GetLivingHumans().Any())
-        {
-            foreach (HumanAI colonist in Play.World<HumanManager>().colonyFaction.GetLivingHumans().ToList()) colonist.Die();
-        }
+        KillAllColonists();
         Play.Do("frames 5");
         Assert.Equal(GameMode.GameOver, GameState.Instance.gameMode);
     }
