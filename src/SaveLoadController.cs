@@ -47,6 +47,7 @@ public class SaveLoadController : MonoBehaviour
 
         bf = new BinaryFormatter();
         bf.SurrogateSelector = ss;
+        bf.Binder = new SaveSerializationBinder();
 
         return bf;
     }
