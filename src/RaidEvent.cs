@@ -230,7 +230,6 @@ public class RaidEvent : GameEvent
             {
                 triesToKidnap = false;
             }
-            triesToKidnap = true;
 
             this.Start();
             return true;

@@ -81,6 +81,8 @@ public class IncidentTests : IDisposable
         GoblinCamp();
         Play.Do("click Canvas/messageBackground/MessagePanel/dismissButton", Cheat + "goblinAttackButton", "wait 3");
         Assert.True(Running(GameEventType.GoblinRaid));
+        // Against two colonists the raiders don't try to kidnap.
+        Assert.False(Private<bool>(Incidents.currentEvents.OfType<RaidEvent>().Single(), "triesToKidnap"));
         Assert.Contains("MessagePanel/titleText: Goblins attack!", Play.Screen());
         Assert.Contains(Humans.GetHumans(), h => h.faction is GoblinFaction && h.alive);
         Play.Do("wait 3");
