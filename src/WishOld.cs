@@ -51,8 +51,8 @@ public class WishOld {
 	}
 
 	/// <summary>
-	/// Only Relax, SitOnChair, Talk and ResearchTech get event listeners; other types rely on
-	/// CheckFulfillment being polled.
+	/// Only Relax, SitOnChair, Talk, ResearchTech and BuildFurniture get event listeners; other types
+	/// rely on CheckFulfillment being polled.
 	/// </summary>
 	private void Init() {
 		fulfilled = false;
@@ -65,6 +65,9 @@ public class WishOld {
 				break;
 			case Type.ResearchTech:
 				ResearchManager.Instance.onTechUnlocked.AddListener( TechUnlocked );
+				break;
+			case Type.BuildFurniture:
+				GameObject.FindWithTag( "WorldScripts" ).GetComponent<FurnitureFactory>().onFurnitureBuilt.AddListener( furniture => FurnitureIsBuilt( furniture.furnitureName ) );
 				break;
 			default:
 				break;
