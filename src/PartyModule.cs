@@ -6,7 +6,7 @@ public class PartyModule : Module
     /// <summary>
     /// Stored only; nothing in this module reads it.
     /// </summary>
-    private PartyEvent partyEvent;
+    internal PartyEvent partyEvent;
 
     public void SetPartyEvent(PartyEvent partyEvent)
     {
