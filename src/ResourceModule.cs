@@ -36,8 +36,8 @@ public class ResourceModule : Module
 
     public Resource GetResource()
     {
-        // NONE doubles as "not yet looked up", so the lookup runs lazily and again whenever the
-        // name maps to NONE.
+        // None doubles as "not yet looked up", so the lookup runs lazily and again whenever the
+        // name maps to None.
         if (resource == Resource.None)
         {
             resource = GameState.GetResourceByString(this.resourceName);
